@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to its base class.
+/// </summary>
+public class FlyCam : FPSMovementBase
+{
+}

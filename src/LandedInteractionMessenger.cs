@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Receives the landing and takeoff messages and forwards them, in list order, to each non-null
+/// interaction.
+/// </summary>
+public class LandedInteractionMessenger : MonoBehaviour
+{
+    public List<LandedInteraction> interactions;
+
+    protected void OnPetLandedMessage()
+    {
+        for (int i = 0; i < this.interactions.Count; i++)
+        {
+            if (this.interactions[i] != null)
+                this.interactions[i].OnPetLanded(this);
+        }
+    }
+    protected void OnPetTakeoffMessage()
+    {
+        for (int i = 0; i < this.interactions.Count; i++)
+        {
+            if (this.interactions[i] != null)
+                this.interactions[i].OnPetTakeoff(this);
+        }
+    }
+
+    /// <summary>
+    /// Called by interactions during the loop above, which shifts later entries. The entry right
+    /// after a removed one is skipped for that message.
+    /// </summary>
+    public void RemoveInteraction(LandedInteraction interaction)
+    {
+        this.interactions.Remove(interaction);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Concurrent;
+using UnityEngine;
+
+public class LayerAttribute : PropertyAttribute
+{
+	public LayerAttribute()
+	{
+	}
+}

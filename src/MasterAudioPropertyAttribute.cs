@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks string fields holding Master Audio sound names for a custom inspector.
+/// </summary>
+public class MasterAudioPropertyAttribute : PropertyAttribute
+{
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class PlayerDetectionTrigger : MonoBehaviour {
+    [SerializeField]
+    protected PlayerSockets sockets;
+
+
+    public PlayerSockets Sockets
+    {
+        get
+        {
+            return sockets;
+        }
+    }
+}

@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using ExtensionMethods;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+// Token: 0x02000039 RID: 57
+public class PrefabPools : MonoBehaviour
+{
+	// Token: 0x17000048 RID: 72
+	// (get) Token: 0x0600026C RID: 620 RVA: 0x0000A2DC File Offset: 0x000084DC
+	// (set) Token: 0x0600026D RID: 621 RVA: 0x0000A2E3 File Offset: 0x000084E3
+	public static PrefabPools instance { get; private set; }
+
+	// Token: 0x17000049 RID: 73
+	// (get) Token: 0x0600026E RID: 622 RVA: 0x0000A2EB File Offset: 0x000084EB
+	public Transform AnimatorParent
+	{
+		get
+		{
+			return this.animatorParent;
+		}
+	}
+
+	// Token: 0x0600026F RID: 623 RVA: 0x0000A2F3 File Offset: 0x000084F3
+	protected void Awake()
+	{
+		// Singleton; the last PrefabPools to wake becomes the instance used by all callers.
+		PrefabPools.instance = this;
+		this.pools = new PrefabPools.PoolDefinition[this.poolData.prefabs.Length];
+		for (int i = 0; i < this.poolData.prefabs.Length; i++)
+		{
+			// Null entries leave a default pool with a null prefab and no instance array.
+			if (!(this.poolData.prefabs[i].prefab == null))
+			{
+				this.pools[i].Prefab = this.poolData.prefabs[i].prefab;
+				this.pools[i].prewarm = this.poolData.prefabs[i].prewarm;
+				this.pools[i].instances = new PooledPrefab[this.poolData.prefabs[i].instanceCount];
+				for (int j = 0; j < this.poolData.prefabs[i].instanceCount; j++)
+				{
+					PooledPrefab pooledPrefab = UnityEngine.Object.Instantiate<PooledPrefab>(this.poolData.prefabs[i].prefab, this.instanceParent);
+					pooledPrefab.SetPrefab(this.poolData.prefabs[i].prefab);
+					this.pools[i].instances[j] = pooledPrefab;
+					pooledPrefab.PoolInit();
+				}
+			}
+		}
+		for (int k = 0; k < this.pools.Length; k++)
+		{
+			if (this.pools[k].prewarm)
+			{
+				// Prewarm takes and returns each instance once so the animator parents are
+				// recorded and the first real spawn is cheaper.
+				for (int l = 0; l < this.pools[k].instances.Length; l++)
+				{
+					this.pools[k].instances[l].TakeFromPool(base.transform, false);
+					this.pools[k].instances[l].ReturnToPool();
+				}
+			}
+		}
+	}
+
+	// Token: 0x06000271 RID: 625 RVA: 0x0000A4C0 File Offset: 0x000086C0
+	public PooledPrefab GetInstance(PooledPrefab prefab, Transform newParent, bool stealInstance = false, bool forceWorldPosition = false)
+	{
+		int num = -1;
+		if (newParent != null)
+		{
+			Scene scene = newParent.gameObject.scene;
+			num = scene.buildIndex;
+			// Spawns into a scene being unloaded are refused, so they cannot outlive their scene.
+			if (newParent != null && scene.IsValid() && OLSceneManager.instance.IsUnloadingScene(scene.buildIndex))
+			{
+				return null;
+			}
+		}
+		for (int i = 0; i < this.pools.Length; i++)
+		{
+			if (this.pools[i].Prefab == prefab)
+			{
+				PrefabPools.PoolDefinition poolDefinition = this.pools[i];
+				int num2 = int.MaxValue;
+				int num3 = 0;
+				// Returns the first free instance, otherwise remembers the one taken out earliest.
+				for (int j = 0; j < poolDefinition.instances.Length; j++)
+				{
+					if (poolDefinition.instances[j].IsInPool)
+					{
+						poolDefinition.instances[j].TakeFromPool(newParent, forceWorldPosition);
+						this.AddSceneInstance(poolDefinition.instances[j], num);
+						return poolDefinition.instances[j];
+					}
+					int unpooledFrame = poolDefinition.instances[j].UnpooledFrame;
+					if (unpooledFrame < num2)
+					{
+						num2 = unpooledFrame;
+						num3 = j;
+					}
+				}
+				// A full pool without stealing gives null, which callers must handle.
+				if (!stealInstance)
+				{
+					return null;
+				}
+				// The stolen instance is told first, returned to run its return handlers, then
+				// taken again for the new owner.
+				this.RemoveSceneInstance(poolDefinition.instances[num3]);
+				poolDefinition.instances[num3].StealFromPool();
+				poolDefinition.instances[num3].ReturnToPool();
+				poolDefinition.instances[num3].TakeFromPool(newParent, forceWorldPosition);
+				this.AddSceneInstance(poolDefinition.instances[num3], num);
+				return poolDefinition.instances[num3];
+			}
+		}
+		// Unknown prefabs log an error and give null rather than creating objects.
+		Debug.LogError("Prefab " + prefab.name + " does not exist in pools");
+		return null;
+	}
+
+	// Token: 0x06000272 RID: 626 RVA: 0x0000A66C File Offset: 0x0000886C
+	public int CalculateMaxInstances(PooledPrefab prefab)
+	{
+		for (int i = 0; i < this.pools.Length; i++)
+		{
+			if (this.pools[i].Prefab == prefab)
+			{
+				return this.pools[i].instances.Length;
+			}
+		}
+		// Zero for prefabs without a pool.
+		return 0;
+	}
+
+	// Token: 0x06000273 RID: 627 RVA: 0x0000A6B0 File Offset: 0x000088B0
+	public void ReturnToPool(PooledPrefab instance)
+	{
+		this.RemoveSceneInstance(instance);
+		instance.transform.SetParent(this.instanceParent, false);
+	}
+
+	// Token: 0x06000274 RID: 628 RVA: 0x0000A6C8 File Offset: 0x000088C8
+	private void AddSceneInstance(PooledPrefab pp, int buildIndex)
+	{
+		// -1 means no scene tracking, e.g. no parent was given.
+		pp.SceneBuildIndex = buildIndex;
+		if (buildIndex == -1)
+		{
+			return;
+		}
+		// The list is indexed by build index and grows with null slots as needed.
+		while (this.instancesByScene.Count <= buildIndex)
+		{
+			this.instancesByScene.Add(null);
+		}
+		if (this.instancesByScene[buildIndex] == null)
+		{
+			this.instancesByScene[buildIndex] = new List<PooledPrefab>(32);
+		}
+		this.instancesByScene[buildIndex].Add(pp);
+	}
+
+	// Token: 0x06000275 RID: 629 RVA: 0x0000A734 File Offset: 0x00008934
+	private void RemoveSceneInstance(PooledPrefab pp)
+	{
+		int sceneBuildIndex = pp.SceneBuildIndex;
+		if (sceneBuildIndex >= 0 && sceneBuildIndex < this.instancesByScene.Count && this.instancesByScene[sceneBuildIndex] != null)
+		{
+			this.instancesByScene[sceneBuildIndex].RemoveSwap(pp);
+		}
+		pp.SceneBuildIndex = -1;
+	}
+
+	// Token: 0x06000276 RID: 630 RVA: 0x0000A77E File Offset: 0x0000897E
+	public void MoveSceneInstance(int prevIndex, int newIndex, PooledPrefab pp)
+	{
+		if (prevIndex == newIndex)
+		{
+			return;
+		}
+		if (prevIndex >= 0 && prevIndex < this.instancesByScene.Count && this.instancesByScene[prevIndex] != null)
+		{
+			this.instancesByScene[prevIndex].RemoveSwap(pp);
+		}
+		this.AddSceneInstance(pp, newIndex);
+	}
+
+	// Token: 0x06000277 RID: 631 RVA: 0x0000A7BC File Offset: 0x000089BC
+	public bool UnloadBatch(int buildIndex)
+	{
+		if (buildIndex >= 0 && buildIndex < this.instancesByScene.Count && this.instancesByScene[buildIndex] != null)
+		{
+			List<PooledPrefab> list = this.instancesByScene[buildIndex];
+			// Returns at most 4 instances per call; true means the scene's list is now empty, so a
+			// caller can spread unloading over frames.
+			int num = Mathf.Max(list.Count - 4, 0);
+			for (int i = list.Count - 1; i >= num; i--)
+			{
+				list[i].ReturnToPool();
+				// Returning removes from the list by swap, so the index is clamped to the shrunk
+				// count.
+				i = Mathf.Min(i, list.Count);
+			}
+			return num == 0;
+		}
+		return true;
+	}
+
+	// Token: 0x06000278 RID: 632 RVA: 0x0000A830 File Offset: 0x00008A30
+	public PooledPrefab LookupPrefab(string prefabName)
+	{
+		for (int i = 0; i < this.pools.Length; i++)
+		{
+			// Linear search by name; the first match wins, and a null prefab slot would throw
+			// here.
+			if (this.pools[i].Prefab.name == prefabName)
+			{
+				return this.pools[i].Prefab;
+			}
+		}
+		return null;
+	}
+
+	// Token: 0x04000243 RID: 579
+	[SerializeField]
+	protected PrefabPoolData poolData;
+
+	// Token: 0x04000244 RID: 580
+	[SerializeField]
+	protected Transform instanceParent;
+
+	// Token: 0x04000245 RID: 581
+	[SerializeField]
+	protected Transform animatorParent;
+
+	// Token: 0x04000246 RID: 582
+	protected PrefabPools.PoolDefinition[] pools;
+
+	// Token: 0x04000247 RID: 583
+	public List<List<PooledPrefab>> instancesByScene = new List<List<PooledPrefab>>(64);
+
+	// Token: 0x02000140 RID: 320
+	protected struct PoolDefinition
+	{
+		// Token: 0x04000B49 RID: 2889
+		public PooledPrefab Prefab;
+
+		// Token: 0x04000B4A RID: 2890
+		public PooledPrefab[] instances;
+
+		// Token: 0x04000B4B RID: 2891
+		public bool prewarm;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SetHandTowelTrigger : MonoBehaviour
+{
+    public void Execute()
+    {
+        PlayerToolHand.leftHand.Anim.SetTowel();
+    }
+}

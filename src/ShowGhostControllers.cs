@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ShowGhostControllers : MonoBehaviour
+{
+    void OnEnable()
+    {
+    }
+
+    void OnDisable()
+    {
+    }
+}

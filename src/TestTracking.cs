@@ -1,0 +1,16 @@
+using UnityEngine;
+using MathLib;
+
+
+/// <summary>
+/// Update is empty; lastPos is never written or read.
+/// </summary>
+public class TestTracking : MonoBehaviour
+{
+	private Vector3 lastPos;
+
+
+	protected void Update()
+	{
+	}
+}

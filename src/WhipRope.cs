@@ -1,0 +1,162 @@
+using UnityEngine;
+
+/// <summary>
+/// Draws a noisy line between two set points; the caller drives it by calling DoUpdate, since it
+/// has no Update of its own.
+/// </summary>
+public class WhipRope : MonoBehaviour
+{
+	[SerializeField]
+	private LineRenderer _lineRenderer;
+
+	[SerializeField]
+	private Vector3 _startPos;
+
+	[SerializeField]
+	private Vector3 _targetPos;
+
+	private Vector3[] points;
+
+	[SerializeField]
+	private AnimationCurve _amplitudeCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.15f, 1f), new Keyframe(0.85f, 1f), new Keyframe(1f, 0f));
+
+	[SerializeField]
+	private float _noiseScale = 0.5f;
+
+	[SerializeField]
+	private float _noiseAmplitude = 1f;
+
+	[SerializeField]
+	private float _noiseAnimSpeed = 2f;
+
+	[SerializeField]
+	private float _noisePanRate = 10f;
+
+	[SerializeField]
+	private float _pointsPerUnit = 2f;
+
+	[SerializeField]
+	private int _maxPointCount = 100;
+
+	private float _noiseAmplitudeScale = 1f;
+
+	private float _noiseAmplitudeTargetScale = 1f;
+
+	private float _noiseAmplitudeTargetTime = -1f;
+
+	private float _noiseAmplitudeTargetRate = -1f;
+
+	public float noiseAmplitudeScale
+	{
+		get
+		{
+			return _noiseAmplitudeScale;
+		}
+		set
+		{
+			_noiseAmplitudeScale = value;
+		}
+	}
+
+	/// <summary>
+	/// A zero or negative duration applies the scale at once; otherwise DoUpdate moves toward it at
+	/// a constant rate, e.g. 1 to 3 over 2 s steps by 1 per second.
+	/// </summary>
+	public void SetNoiseAmplitudeScale(float newScale, float tweenDuration = 0f)
+	{
+		if (tweenDuration <= 0f)
+		{
+			_noiseAmplitudeScale = newScale;
+			_noiseAmplitudeTargetTime = -1f;
+		}
+		else
+		{
+			_noiseAmplitudeTargetScale = newScale;
+			_noiseAmplitudeTargetTime = Time.timeSinceLevelLoad + tweenDuration;
+			_noiseAmplitudeTargetRate = (_noiseAmplitudeTargetScale - _noiseAmplitudeScale) / tweenDuration;
+		}
+	}
+
+	public void ResetNoiseAmplitudeScale()
+	{
+		_noiseAmplitudeScale = 1f;
+		_noiseAmplitudeTargetTime = -1f;
+	}
+
+	public void SetEndPoints(Vector3 start, Vector3 target)
+	{
+		_startPos = start;
+		_targetPos = target;
+	}
+
+	private void Awake()
+	{
+		ResetNoiseAmplitudeScale();
+		// With no LineRenderer the component disables itself, so DoUpdate must not be called on
+		// it.
+		_lineRenderer = ((_lineRenderer != null) ? _lineRenderer : GetComponent<LineRenderer>());
+		if (_lineRenderer == null)
+		{
+			base.enabled = false;
+			return;
+		}
+		_lineRenderer.useWorldSpace = true;
+		// Sized once from _maxPointCount, so changing that field after Awake has no effect.
+		points = new Vector3[_maxPointCount];
+	}
+
+	public void DoUpdate()
+	{
+		if (_noiseAmplitudeTargetTime > 0f)
+		{
+			if (_noiseAmplitudeTargetTime > Time.timeSinceLevelLoad)
+			{
+				_noiseAmplitudeScale += _noiseAmplitudeTargetRate * Time.deltaTime;
+			}
+			else
+			{
+				_noiseAmplitudeTargetTime = -1f;
+				_noiseAmplitudeScale = _noiseAmplitudeTargetScale;
+			}
+		}
+		float num = Vector3.Distance(_startPos, _targetPos);
+		// One point per 1/_pointsPerUnit of length plus the start point, capped; a 10 unit span at
+		// 2 per unit gives 21 points.
+		int num2 = Mathf.Min((int)(num * _pointsPerUnit) + 1, _maxPointCount);
+		// With zero distance num2 is 1 and this divides by zero, giving a non-finite spacing.
+		float num3 = num / (float)(num2 - 1);
+		Vector3 normalized = (_targetPos - _startPos).normalized;
+		// When the line runs straight up or down this cross product is zero and the side axes
+		// vanish, so noise disappears.
+		Vector3 normalized2 = Vector3.Cross(normalized, Vector3.up).normalized;
+		Vector3 normalized3 = Vector3.Cross(normalized, normalized2).normalized;
+		Vector3 vector = normalized * num3;
+		Vector3 a = _startPos;
+		_lineRenderer.positionCount = num2;
+		points[0] = a;
+		float num4 = Time.timeSinceLevelLoad * _noiseAnimSpeed;
+		// Offsetting the second sample row by 50 keeps the two perpendicular offsets from moving
+		// in step.
+		float num5 = num4 - 50f;
+		float num6 = Time.timeSinceLevelLoad * _noisePanRate;
+		float num7 = _noiseAmplitude * _noiseAmplitudeScale;
+		for (int i = 1; i < num2; i++)
+		{
+			a += vector;
+			points[i] = a;
+			float num8 = (float)i * num3 * _noiseScale + num6;
+			float num9 = num7;
+			if (_amplitudeCurve != null)
+			{
+				float time = (float)i / (float)(num2 - 1);
+				// Here num7 is applied twice, so the offset grows with the square of the amplitude
+				// times the curve.
+				num9 *= _amplitudeCurve.Evaluate(time) * num7;
+			}
+			points[i] += normalized3 * (Mathf.PerlinNoise(num8, num4) * 2f - 1f) * num9;
+			points[i] += normalized2 * (Mathf.PerlinNoise(num8, num5) * 2f - 1f) * num9;
+		}
+		// The whole array is passed, but positionCount limits the line to the first num2 entries.
+		_lineRenderer.SetPositions(points);
+	}
+}
