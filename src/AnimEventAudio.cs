@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using VectorExtension;
 using VacuumShaders.TerrainToMesh;
 using DarkTonic.MasterAudio;
 using UnityEngine.Audio;
@@ -79,8 +78,7 @@ public class AnimEventAudio : MonoBehaviour
     }
 
     /// <summary>
-    /// Uses a box test on x and y only, so height above or below the camera counts but z distance
-    /// is ignored.
+    /// Uses a horizontal box test on x and z, so height above or below the camera is ignored.
     /// </summary>
     public void OnUpdate()
     {
@@ -93,9 +91,9 @@ public class AnimEventAudio : MonoBehaviour
         Vector3 npcPos = transform.position;
 
         float dx = camPos.x - npcPos.x;
-        float dy = camPos.y - npcPos.y;
+        float dz = camPos.z - npcPos.z;
 
-        if (dx > maxEventAABSRange || dy > maxEventAABSRange || dx < -maxEventAABSRange || dy < -maxEventAABSRange)
+        if (dx > maxEventAABSRange || dz > maxEventAABSRange || dx < -maxEventAABSRange || dz < -maxEventAABSRange)
         {
             // The firing flag avoids writing anim.fireEvents every evaluation and only changes it
             // on a crossing.

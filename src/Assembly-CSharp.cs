@@ -19,7 +19,7 @@ public class QuitUIPanel : PanelUIRoot.PanelUIBase
 
 	public void OnYes()
 	{
-		panelRoot.Close(keepCursor: false);
+		panelRoot.Close(withAnimation: false);
 		QuitToMainMenu.instance.Quit();
 	}
 
@@ -32,7 +32,7 @@ public class QuitUIPanel : PanelUIRoot.PanelUIBase
 	{
 		base.OpenFromRoot();
 		selectedYes = false;
-		yesHighlight.SetHighlight(on: false);
+		yesHighlight.SetHighlight(highlight: false);
 		// With a gamepad the safe answer "No" starts highlighted; with motion controllers neither
 		// option is highlighted.
 		noHighlight.SetHighlight(VRModeManager.instance.GamepadMode);
@@ -406,7 +406,7 @@ public class ResolutionUI : PanelUIRoot.PanelUIBase, IExecInt
 			{
 				if (!Screen.fullScreen)
 				{
-					elements[i].ShowAsCurrentRes(enable: false);
+					elements[i].ShowAsCurrentRes(current: false);
 				}
 				else
 				{

@@ -1,4 +1,3 @@
-using MathLib;
 using UnityEngine;
 using UnityEngine.Audio;
 using DarkTonic.MasterAudio;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MathLib;
 using UnityEngine;
 using UnityEngine.Audio;
 using DarkTonic.MasterAudio;

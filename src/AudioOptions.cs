@@ -60,7 +60,7 @@ public class AudioOptions
         {
             // Converts a linear fraction to decibels, e.g. 0.5 gives about -6 dB, 1 gives 0 dB
             // before offsets; only the master gets the boost and platform offset.
-            mixer.SetFloat(mixerLabel, Mathf.Log(frac) * 20 + (useMasterBoost ? initialMasterVolume : 0) + (usePlatformModifier ? PlatformMasterModifier : 0));
+            mixer.SetFloat(mixerLabel, Mathf.Log10(frac) * 20 + (useMasterBoost ? initialMasterVolume : 0) + (usePlatformModifier ? PlatformMasterModifier : 0));
         }
     }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using MyLibrary;
 using I2.Loc;
 using Rewired;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using MyLibrary;
 
 /// <summary>
 /// One binding cell; ids are -1 when the cell is empty.

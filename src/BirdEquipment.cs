@@ -32,7 +32,8 @@ public class BirdEquipment : BirdAcceptItem, PlayerPickupableObject.IPickup {
         HAT01,
         MATERIALS,
         MOUSTACHE,
-        MAX
+        MAX,
+        COUNT = MAX
     }
 
     #region References
@@ -212,7 +213,7 @@ public class BirdEquipment : BirdAcceptItem, PlayerPickupableObject.IPickup {
             TimerManager.RemoveTimer(UnequipAction);
         }
         if (pickupObject != null) {
-            pickupObject.SetEquipped(true);
+            pickupObject.SetEquipped(false);
         }
         equipped = false;
         RemoveBuffs();

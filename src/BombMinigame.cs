@@ -184,15 +184,14 @@ public class BombMinigame : MinigameBase
             }
         }
 
-        // Running out of time writes QUIT; if all targets were also hit this same frame, the check
-        // below overwrites the status and FinishGame runs a second time.
+        // Running out of time writes QUIT and finishes the game once.
         if (timer.finished)
         {
             InkManager.instance.SetInkInt(inkStatusString, (int)MinigameStatus.QUIT);
             FinishGame();
         }
 
-        if (targetsHit == targets.Length)
+        else if (targetsHit == targets.Length)
         {
             // Elapsed time is maxTime minus remaining; e.g. maxTime 60, remaining 25 gives 35,
             // which passes only when goodTime is above 35.

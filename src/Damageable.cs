@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using UnityEngine;
+using GlobalReference;
 
 /// <summary>
 /// Breakable object. Damage is a fraction where 1 or more defeats it, and only the defeated flag is

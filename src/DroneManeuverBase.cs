@@ -1,5 +1,4 @@
 using ExtensionMethods;
-using GameOptionsStuff;
 using UnityEngine;
 
 /// <summary>

@@ -225,9 +225,8 @@ public class FarmPlant : PlayerHandTrigger
 			for (int i = 0; i < growingPlants.Length; i++)
 			{
 				growingPlants[i].gameObject.SetActive(value: false);
-				// Runs once per growing plant; with an empty array the regrower is never refilled.
-				regrower.RespawnNow();
 			}
+			regrower.RespawnNow();
 			base.enabled = false;
 			return;
 		}

@@ -30,7 +30,12 @@ public class FlyingPetBrain : MonoBehaviour
         interest,
         food,
         command,
-        currentAction
+        currentAction,
+        high,
+        HANDSHAKE_TARGET,
+        ALT_HANDSHAKE_TARGET,
+        TARGET_HEADLOCK,
+        GAMEPAD_HEADLOCK
     }
 
     public static FlyingPetBrain pet;

@@ -84,7 +84,7 @@ public class GameObjectAwakeManager
 	Queue<AwakenStepData> awakenSteps = new Queue<AwakenStepData>(32);
 	Stack<AwakenStepData> freeAwakenSteps = new Stack<AwakenStepData>(32);
 
-	public void AddAwakenStep(IAwakenStep step, UnityEngine.Object safetyObject, object contextObject)
+	public void AddAwakenStep(IAwakenStep step, UnityEngine.Object safetyObject, object contextObject = null)
 	{
 		// Reuses pooled records to avoid an allocation per call.
 		AwakenStepData awakenStep = freeAwakenSteps.Count > 0 ? freeAwakenSteps.Pop() : new AwakenStepData();

@@ -145,8 +145,7 @@ public class GamepadLook
         }
 
         var horizontal = horizontalCurve.Evaluate(xValue) * horizontalMultiplier;
-        // Pitch also goes through horizontalCurve; vericalCurve is not read here.
-        var vertical = yawOnly ? 0: horizontalCurve.Evaluate(zero.y) * verticalMultiplier;
+        var vertical = yawOnly ? 0: vericalCurve.Evaluate(zero.y) * verticalMultiplier;
 
         if(VRModeManager.instance.isVR)
         {

@@ -7,7 +7,7 @@ using GlobalReference;
 public class UGWAttribute : PropertyAttribute
 {
   public bool AutoGenerate;
-  public UGWAttribute(bool autoGenerate) { AutoGenerate = autoGenerate; }
+  public UGWAttribute(bool autoGenerate = true) { AutoGenerate = autoGenerate; }
 }
 /// <summary>
 /// Persists a Guid through Unity serialization as raw bytes, since Guid itself is not serialized.

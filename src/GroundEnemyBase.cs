@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
+using ExtensionMethods;
 
 public abstract class GroundEnemyBase : MonoBehaviour, MeleeTarget, IVelocityProvider, IWhipTarget {
 

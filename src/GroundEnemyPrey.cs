@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.AI;
+using ExtensionMethods;
 
 public class GroundEnemyPrey : GroundEnemyBase
 {

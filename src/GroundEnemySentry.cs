@@ -615,7 +615,7 @@ public class GroundEnemySentry : GroundEnemyBase, IExplosionTarget, IWhipTarget,
             // This does not happen when the next state is REPEL_BIRD, which handles the bird
             // itself.
             if(myBehavior.linkupTarget != null && FlyingPetBrain.pet.LandedAt == myBehavior.linkupTarget.transform &&
-                FlyingPetBrain.pet.flyTo == myBehavior.linkupTarget && nextState != GroundEnemyState.REPEL_BIRD)
+                FlyingPetBrain.pet.flyTo.target == myBehavior.linkupTarget && nextState != GroundEnemyState.REPEL_BIRD)
             {
                 FlyingPetBrain.pet.RequestFlyToTarget(myBehavior.GetComponent<FlyToTarget>(), false);
             }

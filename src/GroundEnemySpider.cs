@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DarkTonic.MasterAudio;
 using ExtensionMethods;
-using Glimmer;
 
 public class GroundEnemySpider : GroundEnemyBase, IExplosionTarget, IWhipTarget, IDropNotify, IOnExplode, IExec
 {
@@ -35,10 +34,10 @@ public class GroundEnemySpider : GroundEnemyBase, IExplosionTarget, IWhipTarget,
 
     private GroundEnemyBase.ClingState clingState;
 
-    private Glimmer.SimpleTimer finishExplodeTimer;
+    private SimpleTimer finishExplodeTimer;
 
     private bool immuneToCollision;
-    private Glimmer.SimpleTimer meleeHitTimer;
+    private SimpleTimer meleeHitTimer;
 
     private bool silentDefeat;
 
@@ -317,7 +316,7 @@ public class GroundEnemySpider : GroundEnemyBase, IExplosionTarget, IWhipTarget,
         }
     }
 
-    void IExplosionTarget.OnExplosionHit(Glimmer.ExploderBase exploder)
+    void IExplosionTarget.OnExplosionHit(ExploderBase exploder)
     {
         if (exploder is ExploderBlind)
         {

@@ -94,9 +94,9 @@ public class GroundEnemyWolf : GroundEnemyBase, GlobalReference.IGlobalReference
             }
             myBehavior.SetRenderer(true);
 
-            // LURK does not count as combat; every other next state adds the wolf back to the
+            // WAIT does not count as combat; every other next state adds the wolf back to the
             // music combatants taken out on entry.
-            if (nextState != GroundEnemyState.LURK)
+            if (nextState != GroundEnemyState.WAIT)
                 MusicManager.AddCombatant(myBehavior);
         }
     }
@@ -1074,8 +1074,8 @@ public class GroundEnemyWolf : GroundEnemyBase, GlobalReference.IGlobalReference
     protected override void RequestState(GroundEnemyState newState)
     {
         // With recoverBurrowChance 0.5, a RECOVER request becomes BURROW about half the time;
-        // raising the value makes BURROW rarer.
-        if(newState == GroundEnemyState.RECOVER && UnityEngine.Random.value > recoverBurrowChance)
+        // raising the value makes BURROW more likely.
+        if(newState == GroundEnemyState.RECOVER && UnityEngine.Random.value < recoverBurrowChance)
         {
             newState = GroundEnemyState.BURROW;
         }

@@ -47,10 +47,10 @@ public class HeavySentryProjectile : MonoBehaviour
         // Made this check because the projectile can get into a weird state (primarily from hitting Explode() by hitting
         // something while in the middle of spawning a projectile) when trying to partially ignore collision between a collider 
         // and itself.
-        if ( sourceCollider != null )
+        if ( this.sourceCollider != null )
         {
             // Clears any ignore pair left on this collider before setting the new one.
-            Physics.IgnoreCollision( myCollider, sourceCollider, false );
+            Physics.IgnoreCollision( myCollider, this.sourceCollider, false );
         }
 
         this.sourceCollider = sourceCollider;

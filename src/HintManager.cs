@@ -70,6 +70,7 @@ public class HintManager : GameSave.IGameSaveMainObjectAuto, GameSave.IGameSaveR
 
     public void Initialize()
     {
+        GameSave.AddSaveObject(this);
         // Add a reload for this object.
         GameSave.AddReload(this);
     }

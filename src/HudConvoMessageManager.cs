@@ -164,7 +164,7 @@ public class HudConvoMessageManager : MonoBehaviour
     /// <param name="responses">A set of responses the player can make, if any.</param>
     /// <param name="responseHandler">InkConversation to send response choice
     /// number to.</param>
-    public MessageID AddMessage(string message, bool interruptible,
+    public MessageID AddMessage(string message, bool interruptible = false,
         string[] responses = null, InkConversation responseHandler = null,
         bool noHandTrigger = true, Texture icon = null)
     {

@@ -333,7 +333,7 @@ public class InteractiveHint : MonoBehaviour {
 						_textAnim.StartFade(0.15f, 0f, 1f);
 					else
 						_textAnim.StartAnim(false);
-					if (!applyingAdhesion)
+					if (adhesion && !applyingAdhesion)
 					{
 						applyingAdhesion = true;
 						GamepadLook.AddAdhesionObject(this);

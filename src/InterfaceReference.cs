@@ -10,4 +10,7 @@ public class InterfaceReference : PropertyAttribute {
   public InterfaceReference(Type type) {
     this.type = type;
   }
+
+  public InterfaceReference(Type[] types) : this(types[0]) {
+  }
 }

@@ -1,5 +1,6 @@
 using DarkTonic.MasterAudio;
 using UnityEngine;
+using ExtensionMethods;
 
 /// <summary>
 /// Mine that immobilises the player once they come close inside its trigger, then kills them after

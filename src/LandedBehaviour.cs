@@ -1,4 +1,5 @@
 using UnityEngine;
+using ExtensionMethods;
 
 /// <summary>
 /// Runs only while the bird is perched: the component's enabled flag is the landed state, switched

@@ -47,7 +47,7 @@ public class LandedInteractionAnimate : LandedInteraction
     {
         // Once the bird is within 1 degree of its default angle, it disables itself so the trigger
         // fires only once.
-        if (FlyingPetBrain.pet.landedBehaviour.CalculateDefaultAngle() < 1f)
+        if (Mathf.Abs(FlyingPetBrain.pet.landedBehaviour.CalculateDefaultAngle()) < 1f)
         {
             this.enabled = false;
             FlyingPetBrain.pet.Anim.SetTrigger(this.animTrigger);

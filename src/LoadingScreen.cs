@@ -39,12 +39,12 @@ public class LoadingScreen : MonoBehaviour
 		finishHideAction = FinishHide;
 		loadingScreenUI.SetActive(false);
 		instance = this;
+		startFrame = int.MaxValue;
 		// showSources is static, so sources added before any instance exists are shown here.
 		if(showSources.Count > 0)
 		{
 			ShowInternal();
 		}
-		startFrame = int.MaxValue;
 
 		PlayerSpawning.OnDidRespawn += OnDidRespawn;
 	}

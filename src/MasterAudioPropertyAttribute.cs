@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -5,4 +6,7 @@ using UnityEngine;
 /// </summary>
 public class MasterAudioPropertyAttribute : PropertyAttribute
 {
+	public MasterAudioPropertyAttribute(params Type[] types)
+	{
+	}
 }

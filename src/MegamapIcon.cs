@@ -20,7 +20,7 @@ public class MegamapIconManager {
     public void Init() {
         if (MegamapCameraController.instance == null) {
             // Retries every second until the camera controller exists.
-            TimerManager.AddTimer(1, Init);
+            TimerManager.AddTimer(1f, Init);
         } else {
             UpdateAction = Update;
             MegamapCameraController.instance.OnChangeCamera += OnChangeCamera;
@@ -37,7 +37,7 @@ public class MegamapIconManager {
         // Swap-removal moves the last icon into the gap, so the rescan resumes from there to still
         // rescale it; the order change is not marked dirty.
         int at = allIcons.RemoveSwap(icon);
-        if (at < lastIndex) {
+        if (at >= 0 && at < lastIndex) {
             lastIndex = at;
         }
     }
@@ -57,10 +57,8 @@ public class MegamapIconManager {
     }
 
     private void OnChangeCamera() {
-        // The handle is never assigned from AddUpdate here, so this check alone does not stop
-        // repeated registrations.
         if (!updateHandle.IsValid) {
-            Updater.instance.AddUpdate(UpdateAction);
+            updateHandle = Updater.instance.AddUpdate(UpdateAction);
         }
         lastIndex = 0;
     }

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using DarkTonic.MasterAudio;
-using PotionBelt;
 
 /// <summary>
 /// Swings indirect weapons can feel weird over time. A while ago a thing was added that made them do damage in front on the swing path, instead of at the

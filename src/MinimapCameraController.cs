@@ -167,7 +167,7 @@ public class MinimapCameraController : MonoBehaviour
                 newPos.z += sign * ( toTarget.z * sign - maxZ );
         }
 
-        Mathf.MoveTowards( myCamera.orthographicSize, targetSize, Time.deltaTime * maxScaleSpeed );
+        myCamera.orthographicSize = Mathf.MoveTowards( myCamera.orthographicSize, targetSize, Time.deltaTime * maxScaleSpeed );
 
         Vector3 newCameraPos = newPos + worldOffset;
         newCameraPos.x = Mathf.MoveTowards( transform.position.x, newCameraPos.x, Time.deltaTime * maxTranslateSpeed );
@@ -186,8 +186,5 @@ public class MinimapCameraController : MonoBehaviour
             transform.SetPositionAndRotation( newPos + worldOffset, targetRot );
         else
             transform.SetPositionAndRotation( newCameraPos, targetRot );
-
-        // Size is applied directly each frame, so the scale speed has no effect on it.
-        myCamera.orthographicSize = targetSize;
     }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using alyx.Gameplay.Inventory;
 
 
 /// <summary>
@@ -29,7 +28,7 @@ public class MoveBabyHatControlHints : MoveControlHintsBase, HintManager.IHintDi
 		_initialized = true;
 		ShowControlHintRight(babyHat);
 		// Removed again in Shutdown, so a stale timer cannot fire after the hint has ended.
-		TimerManager.AddTimer(15, SuggestOpenInventory);
+		TimerManager.AddTimer(15f, SuggestOpenInventory);
 		PlayerInventoryUI.instance.myRoot.OnRootOpened += OnInventoryOpen;
 		return true;
 	}
@@ -38,7 +37,7 @@ public class MoveBabyHatControlHints : MoveControlHintsBase, HintManager.IHintDi
 	private void SuggestOpenInventory()
 	{
 		ShowControlHintRight(openInventory);
-		TimerManager.AddTimer(8, OnInventoryOpen);
+		TimerManager.AddTimer(8f, OnInventoryOpen);
 	}
 
 

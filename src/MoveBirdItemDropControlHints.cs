@@ -89,7 +89,7 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 		}
 		_flyingToDropOff = false;
 		_itemDropState = itemDropStateEnum.NONE;
-		TimerManager.AddTimer(10, shutdownAction);
+		TimerManager.AddTimer(10f, shutdownAction);
 		FlyToTarget ftt = FlyingPetBrain.pet.flyTo.target;
 		if (ftt != null)
 		{
@@ -111,7 +111,7 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 	private void RestartAutoShutdown()
 	{
 		TimerManager.RemoveTimer(shutdownAction);
-		TimerManager.AddTimer(10, shutdownAction);
+		TimerManager.AddTimer(10f, shutdownAction);
 	}
 
 
@@ -245,7 +245,7 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 		ShowControlHintRight(birdDropAutoCollect);
 		hintManager.ClearHint(((HintManager.IHintDisplay)this).hint);
 		// The auto-collect prompt stays for 5 s before cleanup.
-		TimerManager.AddTimer(5, shutdownAction);
+		TimerManager.AddTimer(5f, shutdownAction);
 	}
 
 

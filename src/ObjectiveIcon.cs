@@ -25,6 +25,7 @@ public class ObjectiveIcon : MonoBehaviour
     {
         iconRenderer.GetPropertyBlock( _matBlock );
         _matBlock.SetFloat( _startTimeID, Time.timeSinceLevelLoad );
+        iconRenderer.SetPropertyBlock( _matBlock );
     }
 
     /// <summary>

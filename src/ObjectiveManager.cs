@@ -215,12 +215,6 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 		if (!loadedObjectives.ContainsKey(definition))
 		{
 			ObjectiveRuntimeData runtimeData = GetRuntimeData(definition);
-			// Completed objectives are never reloaded, so the complete-load branch below cannot
-			// run from this path.
-			if (runtimeData.state == ObjectiveState.COMPLETE)
-			{
-				return;
-			}
 			loadedObjectives.Add(definition, runtimeData);
 			runtimeData.loaded = true;
 			definition.LoadQuests();

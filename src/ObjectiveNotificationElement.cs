@@ -34,9 +34,9 @@ public class ObjectiveNotificationElement : ObjectiveElement
             if( openObjectivesHintParent != null )
             {
                 openObjectivesHintParent.SetActive( false );
-                // Drops a pending hint left over from the previous objective. The stop timer is
-                // not removed, so an earlier one can reset OpenToObjectives early.
+                // Drops a pending hint and stop timer left over from the previous objective.
                 TimerManager.RemoveTimer( ShowOpenToObjectivesHint );
+                TimerManager.RemoveTimer( StopOpenToObjectives );
 
                 // The hint is skipped only when the objective is complete and no objectives remain
                 // loaded.

@@ -18,9 +18,7 @@ public class OptionElementLabel : OptionElementBase {
 	public override void Refresh(bool language) {
 		base.Refresh(false);
 		if(language) {
-			// Re-translates from the stored term; Init(string) on the base receives the translated
-			// text, not the term itself.
-			Init(locStr);
+			InitLabel(locStr);
 		}
 	}
 }

@@ -61,7 +61,7 @@ public class OptionElementSlider : OptionElementBase {
 		// at -10000 so the first call always writes it.
 		if(lastValue != currentValue || language) {
 			OptionDefinitions.SliderType type = Options.GetSliderType(option);
-			if(type == OptionDefinitions.SliderType.PERCENT) {
+			if(type == OptionDefinitions.SliderType.PERCENTAGE) {
 				Preallocations.stringFast256.Clear();
 				// Percent display uses the 0-1 fraction, e.g. 0.375 shows as 38.
 				Preallocations.stringFast256.Append(Mathf.RoundToInt(fraction * 100f));

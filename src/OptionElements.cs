@@ -177,7 +177,7 @@ public class OptionElementButton : OptionElementBase, IExec {
           PlayerInventoryUI.instance.myRoot.OpenRebindingPanel();
         } else if (VRModeManager.instance.IsSteamVR) {
           Application.OpenURL("http://localhost:8998/dashboard/controllerbinding.html?app=system.generated.falconage.exe");
-          HudConvoMessageManager.instance.AddMessage(LocalizationManager.GetTranslation("OPEN_STEAM_BINDING"), color: false);
+          HudConvoMessageManager.instance.AddMessage(LocalizationManager.GetTranslation("OPEN_STEAM_BINDING"), interruptible: false);
         }
         break;
       case Options.AllOptions.RESOLUTION_X:

@@ -71,6 +71,16 @@ public static class Options {
     INVALID = 1000
   }
 
+  //VR_FACING values; 1 follows the head (the callers test == 1)
+  public enum VRFacing {
+    HEAD = 1
+  }
+
+  //MOVEMENT_CONTROLS_WHIP_DIRECTION values; 1 pulls along the stick's aiming direction
+  public enum MovementControlsWhipDirection {
+    AIMING_DIR = 1
+  }
+
   #endregion
   #region PROPERTIES
 
@@ -512,6 +522,8 @@ public static class Options {
         val = Mathf.Min (1, val);
       }
       optionValues [(int)option] = val;
+      SetCustomQuality ();
+      optionValues [(int)AllOptions.FX_QUALITY_CUSTOM] = val;
       if (OnOptionChanged != null) {
         OnOptionChanged (AllOptions.FX_QUALITY);
       }
@@ -566,7 +578,7 @@ public static class Options {
   /// <summary>
   /// The save flag is not used here; values reach disk only through SaveOptions.
   /// </summary>
-  public static void SetOption (AllOptions option, int val, bool save) {
+  public static void SetOption (AllOptions option, int val, bool save = false) {
     if ((UnityEngine.Object)_definitions == null) { return; }
 
     if (_definitions[(int)option].isCodeManagedOption) {

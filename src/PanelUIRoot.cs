@@ -759,7 +759,7 @@ public class PanelUIRoot : MonoBehaviour, IExecInt {
             }
         }
 
-        public void Close(bool withAnimation) {
+        public void Close(bool withAnimation = true) {
             if(open && !panelRoot.isOpening && !panelRoot.isClosing) {
                 PlayerTeleport.RemoveImmobilizingObject(this);
                 panelRoot.Close(this, withAnimation);

@@ -51,5 +51,5 @@ public class PeckTarget : MonoBehaviour, IPetTarget
             FlyingPetBrain.pet.RemoveInterestObject(this);
         }
     }
-    public virtual void OnPeck(bool instant) { }
+    public virtual void OnPeck(bool instant = false) { }
 }

@@ -112,9 +112,6 @@ public class PerfWatch : MonoBehaviour
 		{
 			flag = false;
 		}
-		// This overrides the spawn and loading checks, so the threshold blocks below never fire
-		// and any set timer is cleared on the next frame.
-		flag = false;
 		if (PerfWatch.instance != null)
 		{
 			if (PerfWatch.instance.selfDisable)

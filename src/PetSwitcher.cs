@@ -1,5 +1,5 @@
 using DarkTonic.MasterAudio;
-using GameSave;
+using static GameSave;
 using UnityEngine;
 
 /// <summary>
@@ -103,17 +103,17 @@ public class PetSwitcher : MonoBehaviour, IGameSaveMainObjectAuto, IGameSaveRelo
 
 	protected void Start()
 	{
-		GameSave.GameSave.AddClassType(typeof(PetSwitcher));
-		GameSave.GameSave.AddSaveObject(this);
-		GameSave.GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
-		GameSave.GameSave.AddReload(this);
+		GameSave.AddClassType(typeof(PetSwitcher));
+		GameSave.AddSaveObject(this);
+		GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
+		GameSave.AddReload(this);
 	}
 
 	void IGameSaveReload.Reload()
 	{
 		FlyingPetBrain.pet.DestroyHeldObject();
 		// No save data falls back to the adult bird.
-		if (!GameSave.GameSave.Load(guid._GUIDBytes, this, guid.base64cache))
+		if (!GameSave.Load(guid._GUIDBytes, this, guid.base64cache))
 		{
 			SwitchBirdType(BirdType.ADULT, birds[0].transform);
 		}

@@ -1750,8 +1750,8 @@ public class PhysicsFlyManeuvers : FlyManeuversBase
 
             // GainAltitude re-checks each step whether a PetAttackFlyTo has come within
             // alwaysDirectRange and dives at once. The leash check is inside the same condition,
-            // so it runs only for attack targets with a command queued.
-            if (myBehavior.stateMachine.currentState == this && paft && myBehavior.nextManeuverTarget)
+            // so it runs only for attack targets with no command queued.
+            if (myBehavior.stateMachine.currentState == this && paft && !myBehavior.nextManeuverTarget)
             {
                 var targetDisp = paft.transform.position - myBehavior.transform.position;
                 var normalizedTargetDisp = targetDisp.normalized;
@@ -1999,8 +1999,7 @@ public class PhysicsFlyManeuvers : FlyManeuversBase
 
         public override void OnStateExit(FlyManeuverStates nextState)
         {
-            // This exit calls base.OnStateEnter rather than base.OnStateExit.
-            base.OnStateEnter();
+            base.OnStateExit(nextState);
             myBehavior.OnCollision -= OnCollision;
 
             // Preland is kept only when FlyDirect hands over to LandOn.
@@ -2274,9 +2273,7 @@ public class PhysicsFlyManeuvers : FlyManeuversBase
 
                 float upAngle = Vector3.Angle(disp, Vector3.up);
 
-                // Abs(disp.y) < disp.y is never true, so this branch always turns and accelerates
-                // rather than hovering.
-                if (Mathf.Abs(disp.y) < disp.y && (upAngle < myBehavior.stats.vtolAngle || upAngle > 360f - myBehavior.stats.vtolAngle || (disp.Flatten(0f).sqrMagnitude < myBehavior.stats.vtolRadius * myBehavior.stats.vtolRadius || disp.magnitude < myBehavior.stats.physicsLandHoverRange)))
+                if (Mathf.Abs(disp.y) < myBehavior.stats.vtolMaxHeight && (upAngle < myBehavior.stats.vtolAngle || upAngle > 360f - myBehavior.stats.vtolAngle || (disp.Flatten(0f).sqrMagnitude < myBehavior.stats.vtolRadius * myBehavior.stats.vtolRadius || disp.magnitude < myBehavior.stats.physicsLandHoverRange)))
                 {
                     myBehavior.VTOLTowardsPoint(targetPosition, maxSpeed, disp.Flatten(0));
                 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PotionBelt;
 
 public class PlayerBackpack : MonoBehaviour
 {

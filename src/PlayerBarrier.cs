@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using GameSave;
+using static GameSave;
 
 public class PlayerBarrier : MonoBehaviour, IGameSaveMainObjectAuto
 {
@@ -32,7 +32,7 @@ public class PlayerBarrier : MonoBehaviour, IGameSaveMainObjectAuto
     // Loading overwrites barrierRemainingParts with saved bits when a guid exists.
     if(guid._GUIDBytes.Length > 0)
     {
-      GameSave.GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
+      GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
     }
 
     // Broken parts are hidden and nulled so BarrierObjectHit can no longer match them.
@@ -69,7 +69,7 @@ public class PlayerBarrier : MonoBehaviour, IGameSaveMainObjectAuto
         barrierRemainingParts &= ~(1 << i);
 
         // Saves on each break so the barrier state survives a reload.
-        guid.base64cache = GameSave.GameSave.Save(guid._GUIDBytes, this, guid.base64cache);
+        guid.base64cache = GameSave.Save(guid._GUIDBytes, this, guid.base64cache);
         break;
       }
     }

@@ -43,9 +43,6 @@ public class PlayerBirdScreen : MonoBehaviour {
 	}
 
 	private void SetHiddenInternal(bool hidden) {
-		// The argument is overwritten here, so every call leads to the hidden state and the open
-		// path below is never reached.
-		hidden = true;
 		if (hidden == isHidden) {
 			return;
 		}

@@ -607,9 +607,7 @@ public class PlayerGrabObject : PlayerHandTool
                             && !FlyingPetBrain.pet.Pecking
                             && pt.CanPeckGamepad)
                         {
-                            // The angle is not taken as an absolute value here, so any negative
-                            // angle also passes the 5 degree check.
-                            if (FlyingPetBrain.pet.landedBehaviour.CalculateDefaultAngle() < 5)
+                            if (Mathf.Abs(FlyingPetBrain.pet.landedBehaviour.CalculateDefaultAngle()) < 5)
                             {
                                 // Stamped so CanStopTool lets the tool switch during this feed
                                 // frame.

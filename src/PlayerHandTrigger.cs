@@ -1,5 +1,4 @@
 using UnityEngine;
-using CustomLayers;
 
 public class PlayerHandTrigger : MonoBehaviour {
 	/****************************************
@@ -14,7 +13,8 @@ public class PlayerHandTrigger : MonoBehaviour {
 		PICKUP,
 		TALK,
 		SAVE,
-		NONE
+		NONE,
+		USE
 	}
 
 	[SerializeField] protected bool validInUIPause;
@@ -246,8 +246,7 @@ public class PlayerHandTrigger : MonoBehaviour {
 		bool ret = (hands.Count == 0);
 		bool found = false;
 		for (int i=0;i<hands.Count;i++) {
-			// This compares the stored PlayerToolHand against the HandInteraction itself.
-			if (hands[i].Key == handInteraction) {
+			if (hands[i].Key == handInteraction.ToolHand) {
 				found = true;
 			}
 		}

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using DarkTonic.MasterAudio;
-using CustomLayers;
 
 /// <summary>
 /// A saved plot that stores the planted prefab name and plant time under its guid, and restores the

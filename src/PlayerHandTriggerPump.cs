@@ -407,7 +407,7 @@ public class PlayerHandTriggerPump : PlayerHandTrigger, TimerManager.ITimerActio
                 waterAnim.enabled = true;
                 waterAnim.Play("fill");
                 // After 3 s the fill animator is turned off so the water keeps its filled state.
-                TimerManager.AddTimer(3, this, this);
+                TimerManager.AddTimer(3f, this, this);
             }
         }
     }

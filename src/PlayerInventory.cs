@@ -28,6 +28,10 @@ public class PlayerInventory : GameSave.IGameSaveMainObjectAuto, GameSave.IGameS
 		HIDE_BODY			= 1<<15,
 		PREVENT_BIRD_EQUIP	= 1<<16,
 		CREDITS_SCREEN		= 1<<17,
+		END_BIRD_RELEASE	= 1<<18,
+		ARRROW_SWITCHING	= 1<<19,
+
+		NONE				= 0,
 
 		ALL					= ~0,
 		ALLDEBUG			= ~0x38200,

@@ -853,7 +853,7 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 		// With time stopped at a scale of zero or less, taking an item closes the panel at once.
 		if (open && TimeManager.instance.timeScale <= 0f)
 		{
-			Close(immediate: true);
+			Close(withAnimation: false);
 		}
 	}
 

@@ -21,7 +21,7 @@ public class PlayerMeatTrigger : PlayerToolTrigger
 
     protected override void HandLeft()
     {
-        base.HandEntered();
+        base.HandLeft();
         pouchAnim.CrossFade("pouchclose", 0.1f, 0, 0);
     }
 }

@@ -180,7 +180,7 @@ public class PlayerPointingTool : PlayerHandTool
                 else
                 {
                     blockedLineEnd.SetActive(false);
-                    SetLineEnd(false);
+                    SetLineEnd(true);
 
                     raycastHitValid = true;
                     currentHit = hit;

@@ -85,15 +85,13 @@ public class PlayerSpawning : MonoBehaviour
             VRModeManager.instance.SetFixedResetPosition(spawnPoint.transform.position + extraOffset,
                 spawnPoint.transform.rotation);
         }
-        // Without the immobilized flag, the block below removes the immobilizing object again,
-        // including one just added for a fully immobilized spawn.
         if (spawnPoint.ImmobilizedSpawn)
         {
             PlayerTeleport.AddSpawnImmobilizingObject(SpawnPointManager.instance);
             VRModeManager.instance.SetFixedResetPosition(spawnPoint.transform.position + extraOffset,
                 spawnPoint.transform.rotation);
         }
-        else
+        else if (!spawnPoint.FullyImmobilizedSpawn)
         {
             PlayerTeleport.RemoveImmobilizingObject(SpawnPointManager.instance);
             VRModeManager.instance.ClearFixedResetPosition();

@@ -429,8 +429,7 @@ public class PlayerTeleport : PlayerPointingTool
                 {
                     invalidStartCostFactor = 0.8f;
                 }
-                // This overwrites the 0.8 above. With a cost of -1 the ratio is negative, so the
-                // drawn arc is cut to nothing until the cost is known.
+                else
                 invalidStartCostFactor = Mathf.Min(chargeTime * chargeupCostPerSecond / currentCost, 1f);
             }
         }

@@ -15,7 +15,7 @@ public class PlayerTeleportSnapLocation : PlayerTeleportSnap {
 	/// </summary>
 	public override Vector3 IndicatorPosition => indicatorRenderer != null ? indicatorRenderer.transform.position : position + indicatorOffset;
 	public override Renderer IndicatorRenderer => indicatorRenderer;
-	public virtual bool UseAngleCheck => useAngleCheck;
+	public override bool UseAngleCheck => useAngleCheck;
 
 	private bool _addedToAll;
 	

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Holds one active tool per hand; falls back to defaultTool whenever no tool is set.
 /// </summary>
-public class PlayerToolHand : MonoBehaviour
+public partial class PlayerToolHand : MonoBehaviour
 {
 	[SerializeField]
 	private PlayerHandTool[] tools;

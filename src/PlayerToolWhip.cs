@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using ExtensionMethods;
 
 public class PlayerToolWhip : PlayerHandTool {
     [SerializeField]
@@ -39,7 +40,9 @@ public class PlayerToolWhip : PlayerHandTool {
         Back,
         Down,
         Left,
-        Right
+        Right,
+        TO_PLAYER,
+        TO_WHIP
     }
 
     public static class WhipWeights {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using DarkTonic.MasterAudio;
 using ExtensionMethods;
-using MathLib;
 using Rewired;
 using Valve.VR;
 

@@ -61,7 +61,7 @@ public class PrefabPools : MonoBehaviour
 	}
 
 	// Token: 0x06000271 RID: 625 RVA: 0x0000A4C0 File Offset: 0x000086C0
-	public PooledPrefab GetInstance(PooledPrefab prefab, Transform newParent, bool stealInstance = false, bool forceWorldPosition = false)
+	public PooledPrefab GetInstance(PooledPrefab prefab, Transform newParent = null, bool stealInstance = false, bool forceWorldPosition = false)
 	{
 		int num = -1;
 		if (newParent != null)

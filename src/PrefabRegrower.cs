@@ -334,12 +334,9 @@ public class PrefabRegrower : MonoBehaviour, GameSave.IGameSaveMainObjectAuto, T
     {
         if (!timerIsSet && !noTimer)
         {
-            // The stagger offset is added here as milliseconds while respawnTime is in seconds.
-            // For respawnTime 60 with offset 0.26, the total is 60000 ms, since the cast drops the
-            // 0.26.
-            ulong time = TimeManager.instance.GetGlobalTimeMilliseconds() + (ulong)(myExtraRegrowerTime +respawnTime * 1000);
+            ulong time = TimeManager.instance.GetGlobalTimeMilliseconds() + (ulong)((myExtraRegrowerTime +respawnTime) * 1000);
             scheduledRespawnTime = new TimeManager.SaveableGlobalTime(time);
-            TimerManager.AddTimer(respawnTime, this, this);
+            TimerManager.AddTimer(myExtraRegrowerTime +respawnTime, this, this);
             timerIsSet = true;
             timerIsRecheckEmpty = false;
             emptyCheckList = 0;

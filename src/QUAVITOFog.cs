@@ -27,5 +27,6 @@ public class QUAVITOFog : MonoBehaviour {
 		overrides.fogRamp = texture;
 		overrides.skybox = skybox;
 		overrides.mainLight = mainLight;
+		EnvironmentLightingManager.SetNewEnvironmentLighting(overrides);
 	}
 }

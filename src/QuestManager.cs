@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using GameSave;
+using static GameSave;
 using GlobalReference;
 using System;
 using QuestInternals;
@@ -66,22 +66,22 @@ public class QuestManager : MonoBehaviour, IGlobalReference, IGameSaveMainObject
         }
 
         this.Init();
-        GameSave.GameSave.AddClassType(typeof(QuestManager));
-        GameSave.GameSave.AddClassType(typeof(QuestRuntime.QuestRuntimePersistence));
-        GameSave.GameSave.AddSaveObject(this);
-        GameSave.GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
-        GameSave.GameSave.AddReload(this);
+        GameSave.AddClassType(typeof(QuestManager));
+        GameSave.AddClassType(typeof(QuestRuntime.QuestRuntimePersistence));
+        GameSave.AddSaveObject(this);
+        GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
+        GameSave.AddReload(this);
     }
 
     protected void OnDestroy () {
-        GameSave.GameSave.RemoveSaveObject(this);
+        GameSave.RemoveSaveObject(this);
     }
 
     void IGameSaveReload.Reload () {
         // Drops runtimes without calling their requirements' Cleanup, so their event handlers stay
         // attached.
         ClearAll();
-        GameSave.GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
+        GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
     }
 
     public void LoadQuest (QuestData quest) {

@@ -837,8 +837,8 @@ public class RewiredBindingUI : PanelUIRoot.PanelUIBase, IExecInt
         if (map != null)
         {
             map.DeleteElementMap(actionElementMapId);
-            // Flags the layout stale, but nothing here marks the change for saving.
             instance.isDirty = true;
+            instance.didChangeMap = true;
 
             for (int i = 0; i < instance.allElements.Length; i++)
             {
@@ -866,6 +866,7 @@ public class RewiredBindingUI : PanelUIRoot.PanelUIBase, IExecInt
             aemap.invert = !aemap.invert;
 
             instance.isDirty = true;
+            instance.didChangeMap = true;
             return aemap.invert;
         }
 

@@ -74,9 +74,7 @@ public class RewiredMeleeControlHints : RewiredControlHintsBase, HintManager.IHi
 			HintManager.StopHint(((HintManager.IHintDisplay)this).hint);
 			PlayerToolMelee.OnMeleeSwing -= OnMeleeSwing;
 			PlayerToolMelee.OnMeleeHit -= OnMeleeHit;
-			// This timer is never added in the shown code, and the 5 second OnMeleeHit timer is
-			// not removed here.
-			TimerManager.RemoveTimer(OnMeleeBegin);
+			TimerManager.RemoveTimer(OnMeleeHit);
 		}
 	}
 

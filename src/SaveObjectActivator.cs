@@ -2,7 +2,7 @@ using GlobalReference;
 using System;
 using UnityEngine;
 using System.Linq;
-using GameSave;
+using static GameSave;
 
 public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMainObjectManual, IGameSaveReload
 {
@@ -34,7 +34,7 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 		// data. A registered instance is written only when it has alwaysSaveImmediately set.
 		SaveObjectActivator saveObj = GlobalReferences.Get<SaveObjectActivator>(myGuid.GUID);
 		if(saveObj == null || saveObj.alwaysSaveImmediately)
-            myGuid.base64cache = GameSave.GameSave.SaveField(myGuid._GUIDBytes, myGuid.base64cache, "TargetActive", active);
+            myGuid.base64cache = GameSave.SaveField(myGuid._GUIDBytes, myGuid.base64cache, "TargetActive", active);
 
 		if(saveObj != null)
 			saveObj.Target.SetActive(active);
@@ -66,7 +66,7 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 	protected void Awake()
 	{
 		// When nothing is saved for this guid, the target falls back to defaultActive.
-		if(!GameSave.GameSave.Load(guidBytes, this, guidBase64))
+		if(!GameSave.Load(guidBytes, this, guidBase64))
 		{
 			target.SetActive(defaultActive);
 		}
@@ -77,13 +77,13 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 		// it.
 		loadedValue = target.activeSelf;
 		if(savesOnGameSave)
-			GameSave.GameSave.AddSaveObject(this);
+			GameSave.AddSaveObject(this);
 
 		// Only objects in the persistent scene register for Reload, which reapplies the saved or
 		// default state.
 		if(isInPersistentScene)
 		{
-			GameSave.GameSave.AddReload(this);
+			GameSave.AddReload(this);
 		}
 	}
 	//
@@ -93,12 +93,12 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 		// This must mirror the AddSaveObject call in Awake, so savesOnGameSave must not change at
 		// runtime.
 		if(savesOnGameSave)
-			GameSave.GameSave.RemoveSaveObject(this);
+			GameSave.RemoveSaveObject(this);
 	}
 	#region IGameSave_Reloadable
 	void IGameSaveReload.Reload()
 	{
-		if(!GameSave.GameSave.Load(guidBytes, this, guidBase64))
+		if(!GameSave.Load(guidBytes, this, guidBase64))
 		{
 			target.SetActive(defaultActive);
 		}
@@ -115,11 +115,11 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 			{
 				// A value that is back at default is deleted rather than stored, so save data
 				// holds only non-default states.
-				GameSave.GameSave.DeleteSaveObject(typeof(SaveObjectActivator), guidBytes, guidBase64);
+				GameSave.DeleteSaveObject(typeof(SaveObjectActivator), guidBytes, guidBase64);
 			}
 			else
 			{
-				guidBase64 = GameSave.GameSave.Save(guidBytes, this, guidBase64);
+				guidBase64 = GameSave.Save(guidBytes, this, guidBase64);
 			}
 		}
 		// Always reports success, including when nothing was written.
@@ -132,7 +132,7 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 		// Without alwaysSaveImmediately, the change reaches save data only through OnSaveAll, and
 		// only if savesOnGameSave registered this object.
 		if(alwaysSaveImmediately)
-			guid.base64cache = GameSave.GameSave.SaveField(guid._GUIDBytes, guid.base64cache, "TargetActive", active);
+			guid.base64cache = GameSave.SaveField(guid._GUIDBytes, guid.base64cache, "TargetActive", active);
 		Target.SetActive(active);
 
 	}
@@ -142,7 +142,7 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 	{
 		// The live target is left untouched, so it differs from save data until the next Load or
 		// Reload.
-		guid.base64cache = GameSave.GameSave.SaveField(guid._GUIDBytes, guid.base64cache, "TargetActive", active);
+		guid.base64cache = GameSave.SaveField(guid._GUIDBytes, guid.base64cache, "TargetActive", active);
 	}
 	//
 	// Make sure the object is in the default state.

@@ -134,9 +134,9 @@ public class SoundPlayer : MonoBehaviour, IOnDefeat
 
     IEnumerator FadeCoroutine(bool fadeIn, float time)
     {
-        // The fade restarts the sound from the beginning, even when fading out something already
-        // playing.
-        Play();
+        // A fade in starts the sound; a fade out fades what is already playing.
+        if (fadeIn)
+            Play();
         isFading = true;
 
         float startVolume = volumePercentage;

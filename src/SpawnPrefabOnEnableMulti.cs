@@ -61,6 +61,8 @@ public class SpawnPrefabOnEnableMulti : MonoBehaviour
 
     private void OnEnable()
     {
+        if (spawnOnce && hasSpawned)
+            return;
         // Drops any leftover countdown; Spawn sets it again.
         timer.Clear();
         Spawn();

@@ -79,10 +79,8 @@ public class SpiderSpawnerBase : MonoBehaviour, IExec {
             PooledPrefab spawned = PrefabPools.instance.GetInstance(spiderPrefab, spawnParent, false, false);
             if (spawned == null) return false;
 
-            // The world position of spawnPoint is written as a local position, so this only lines
-            // up when spawnParent sits at the origin of world space.
-            spawned.transform.localPosition = spawnPoint.position;
-            spawned.transform.localRotation = spawnPoint.rotation;
+            spawned.transform.position = spawnPoint.position;
+            spawned.transform.rotation = spawnPoint.rotation;
 
             spawnedSpiders.Add(spawned.gameObject);
 

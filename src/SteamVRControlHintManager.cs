@@ -10,7 +10,7 @@ using I2.Loc;
 public class SteamVRControlHintManager : MonoBehaviour
 {
     [Serializable]
-    public struct HintInfo
+    public class HintInfo
     {
         [SerializeField]
         [TextArea(1, 3)]

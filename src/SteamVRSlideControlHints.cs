@@ -1,4 +1,4 @@
-using HintManager;
+using static HintManager;
 using UnityEngine;
 
 /// <summary>

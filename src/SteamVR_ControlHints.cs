@@ -81,7 +81,7 @@ public class SteamVRBirdItemGrabControlHints : SteamVRControlHintsBase, HintMana
 
         // Starts the idle timeout. While the bird heads for the hand this timer is removed, so the
         // hint stays up for the whole approach.
-        TimerManager.AddTimer(10, this.shutdownAction);
+        TimerManager.AddTimer(10f, this.shutdownAction);
 
         // Picks the starting step from the bird's current state, so a hint shown mid-action starts
         // at the right step and not at the beginning.
@@ -113,7 +113,7 @@ public class SteamVRBirdItemGrabControlHints : SteamVRControlHintsBase, HintMana
     private void RestartAutoShutdown()
     {
         TimerManager.RemoveTimer(this.shutdownAction);
-        TimerManager.AddTimer(10, this.shutdownAction);
+        TimerManager.AddTimer(10f, this.shutdownAction);
     }
 
     private void OnFlyTargetChanged(FlyToTarget ftt)
@@ -219,7 +219,7 @@ public class SteamVRBirdItemGrabControlHints : SteamVRControlHintsBase, HintMana
         RestartAutoShutdown();
         // The player gets 5 seconds to put the item away. If no item is added in that time, Finish
         // clears the hint anyway. The 10 second shutdown timer restarted above is also pending.
-        TimerManager.AddTimer(5, this.finishAction);
+        TimerManager.AddTimer(5f, this.finishAction);
     }
 
     private void OnAddItem(InventoryItem itemPrefab, int itemCount)
@@ -477,7 +477,7 @@ public class SteamVRConversationControlHints : SteamVRControlHintsBase, HintMana
 
         ShowControlHintRight(rotateToChoose);
 
-        TimerManager.AddTimer(5, OnRotateTimerAction);
+        TimerManager.AddTimer(5f, OnRotateTimerAction);
 
         return true;
     }
@@ -859,7 +859,7 @@ public class SteamVRMeleeControlHints : SteamVRControlHintsBase, HintManager.IHi
 
             PlayerToolMelee.OnMeleeSwing -= this.OnMeleeSwing;
 
-            TimerManager.AddTimer(5, this.OnMeleeHit);
+            TimerManager.AddTimer(5f, this.OnMeleeHit);
         }
     }
 

@@ -1,5 +1,5 @@
 using ExtensionMethods;
-using GameSave;
+using static GameSave;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,8 +34,8 @@ public class TimeManager : IGameSaveMainObjectManual, IGameSaveReload
 
     public void Initialize ()
     {
-        GameSave.GameSave.AddClassType(typeof(TimeManager));
-        GameSave.GameSave.AddClassType(typeof(SaveableGlobalTime));
+        GameSave.AddClassType(typeof(TimeManager));
+        GameSave.AddClassType(typeof(SaveableGlobalTime));
         guidBase64 = System.Convert.ToBase64String(guid);
 
         // Load current save data
@@ -47,12 +47,12 @@ public class TimeManager : IGameSaveMainObjectManual, IGameSaveReload
         temp1 = default1;
         // The 64-bit base time is saved as two ints because fields are stored as int; a missing
         // field reads as 0.
-        GameSave.GameSave.LoadField(guid, guidBase64, "baseTime0", typeof(int), out temp0, temp0);
-        GameSave.GameSave.LoadField(guid, guidBase64, "baseTime1", typeof(int), out temp1, temp1);
+        GameSave.LoadField(guid, guidBase64, "baseTime0", typeof(int), out temp0, temp0);
+        GameSave.LoadField(guid, guidBase64, "baseTime1", typeof(int), out temp1, temp1);
 
         // Add this save object and reload object to start listening to save and reloads
-        GameSave.GameSave.AddSaveObject(this);
-        GameSave.GameSave.AddReload(this);
+        GameSave.AddSaveObject(this);
+        GameSave.AddReload(this);
 
         // Reassembles the ulong: the (uint) cast stops sign extension, e.g. low -1 and high 1 give
         // 0x1_FFFFFFFF.
@@ -68,8 +68,8 @@ public class TimeManager : IGameSaveMainObjectManual, IGameSaveReload
         int default1 = 0;
         temp0 = default0;
         temp1 = default1;
-        GameSave.GameSave.LoadField(guid, guidBase64, "baseTime0", typeof(int), out temp0, temp0);
-        GameSave.GameSave.LoadField(guid, guidBase64, "baseTime1", typeof(int), out temp1, temp1);
+        GameSave.LoadField(guid, guidBase64, "baseTime0", typeof(int), out temp0, temp0);
+        GameSave.LoadField(guid, guidBase64, "baseTime1", typeof(int), out temp1, temp1);
 
         globalBaseTime = (ulong)(uint)(int)temp0 | ((ulong)(uint)(int)temp1) << 32;
     }
@@ -79,8 +79,8 @@ public class TimeManager : IGameSaveMainObjectManual, IGameSaveReload
         // Get global time and store in 2 parts
         ulong globalTime = globalBaseTime + (ulong)(Time.timeSinceLevelLoad * 1000.0f);
 
-        GameSave.GameSave.SaveField(guid, guidBase64, "baseTime0", (int)(globalTime & 0xFFFFFFFF));
-        GameSave.GameSave.SaveField(guid, guidBase64, "baseTime1", (int)((globalTime & 0xFFFFFFFF00000000) >> 32));
+        GameSave.SaveField(guid, guidBase64, "baseTime0", (int)(globalTime & 0xFFFFFFFF));
+        GameSave.SaveField(guid, guidBase64, "baseTime1", (int)((globalTime & 0xFFFFFFFF00000000) >> 32));
 
         return true;
     }

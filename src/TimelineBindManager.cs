@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using ExtensionMethods;
 
 /// <summary>
 /// Global name-to-object registry used to fill timeline track bindings that are empty in the scene.

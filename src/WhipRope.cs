@@ -149,9 +149,7 @@ public class WhipRope : MonoBehaviour
 			if (_amplitudeCurve != null)
 			{
 				float time = (float)i / (float)(num2 - 1);
-				// Here num7 is applied twice, so the offset grows with the square of the amplitude
-				// times the curve.
-				num9 *= _amplitudeCurve.Evaluate(time) * num7;
+				num9 *= _amplitudeCurve.Evaluate(time);
 			}
 			points[i] += normalized3 * (Mathf.PerlinNoise(num8, num4) * 2f - 1f) * num9;
 			points[i] += normalized2 * (Mathf.PerlinNoise(num8, num5) * 2f - 1f) * num9;

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class CompleteBuffDefinition
+{
+	public BuffDefinition.BuffCategory category;
+
+	public BuffDefinition definition;
+
+	public float time;
+}

@@ -1,0 +1,9 @@
+namespace GlobalReference
+{
+  public interface IGlobalReference
+  {
+    System.Guid guid { get; }
+
+    UnityEngine.Object Object { get; }
+  }
+}

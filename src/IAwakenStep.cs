@@ -1,0 +1,4 @@
+public interface IAwakenStep
+{
+	bool Step(object context);
+}

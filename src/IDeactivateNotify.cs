@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IDeactivateNotify
+{
+	void OnGameObjectDeactivated(GameObject go);
+}

@@ -1,0 +1,4 @@
+public interface IDropNotify
+{
+	void OnDrop();
+}

@@ -1,0 +1,4 @@
+public interface IExecInt
+{
+	void Execute(int intVal);
+}

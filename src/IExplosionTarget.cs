@@ -1,0 +1,4 @@
+public interface IExplosionTarget
+{
+	void OnExplosionHit(ExploderBase exploder);
+}

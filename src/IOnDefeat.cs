@@ -1,0 +1,4 @@
+public interface IOnDefeat
+{
+	void OnDefeated();
+}

@@ -1,0 +1,4 @@
+public interface IOnExplode
+{
+	void OnExploded();
+}

@@ -1,0 +1,4 @@
+public interface ITakeMeleeDamage
+{
+	void AddDamage(float amount);
+}

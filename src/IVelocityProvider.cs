@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IVelocityProvider
+{
+	Vector3 Velocity { get; }
+}

@@ -1,0 +1,8 @@
+public interface IWeakPoint
+{
+	void OnWeakPointEngaged();
+
+	void OnWeakPointUnengaged();
+
+	void OnWeakPointComplete();
+}
