@@ -119,12 +119,14 @@ namespace UnityEngine
 			this.direction = direction;
 			this.distance = distance;
 			this.layerMask = layerMask;
+			maxHits = 1;
 		}
 
 		public Vector3 from { get; set; }
 		public Vector3 direction { get; set; }
 		public float distance { get; set; }
 		public int layerMask { get; set; }
+		public int maxHits { get; set; }
 
 		// Runs at once: every ray hits nothing, so each result is an empty hit.
 		public static JobHandle ScheduleBatch(NativeArray<RaycastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default)
