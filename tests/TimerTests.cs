@@ -10,10 +10,9 @@ public class TimerTests
 	{
 		bool fired = false;
 		TimerManager.AddTimer(3f, () => fired = true);
-		float start = Time.time;
-		while (Time.time - start < 2.9f) EngineLoop.RunFrame();
+		TestKit.Run(2.9f);
 		Assert.False(fired);
-		while (Time.time - start < 3.1f) EngineLoop.RunFrame();
+		TestKit.Run(0.2f);
 		Assert.True(fired);
 	}
 }

@@ -7,29 +7,44 @@ namespace UnityEngine
 	{
 		static double s_nextFixedTime;
 
-		// One frame: time advances by dt; pending scene loads finish; Starts; FixedUpdate for each fixed step due (and the
+		// One frame: time advances by dt; pending scene loads finish; Starts; then the player loop's phases: FixedUpdate for each fixed step due (and the
 		// coroutines waiting for it); Update; coroutines and Invokes; LateUpdate; end-of-frame coroutines; pending Destroys.
 		public static void RunFrame(float dt = 1f / 60f)
 		{
 			Time.BeginFrame(dt);
 			SceneManager.ProcessPending();
 			Lifecycle.RunStarts();
-			while (Time.NextFixedStep(ref s_nextFixedTime))
-			{
-				Time.s_inFixedStep = true;
-				try
-				{
-					Lifecycle.RunUpdate("FixedUpdate");
-					Coroutines.Run(FramePhase.Fixed);
-				}
-				finally { Time.s_inFixedStep = false; }
-			}
-			Lifecycle.RunUpdate("Update");
-			Coroutines.Run(FramePhase.Update);
-			Invokes.Run();
-			Lifecycle.RunUpdate("LateUpdate");
+			// The engine's phases run where the player loop (which scripts may replace) puts them.
+			Experimental.LowLevel.PlayerLoop.Run(RunPhase);
 			Coroutines.Run(FramePhase.EndOfFrame);
 			Lifecycle.RunPendingDestroys();
+		}
+
+		static void RunPhase(System.Type phase)
+		{
+			if (phase == typeof(Experimental.PlayerLoop.FixedUpdate))
+			{
+				while (Time.NextFixedStep(ref s_nextFixedTime))
+				{
+					Time.s_inFixedStep = true;
+					try
+					{
+						Lifecycle.RunUpdate("FixedUpdate");
+						Coroutines.Run(FramePhase.Fixed);
+					}
+					finally { Time.s_inFixedStep = false; }
+				}
+			}
+			else if (phase == typeof(Experimental.PlayerLoop.Update))
+			{
+				Lifecycle.RunUpdate("Update");
+				Coroutines.Run(FramePhase.Update);
+				Invokes.Run();
+			}
+			else if (phase == typeof(Experimental.PlayerLoop.PreLateUpdate))
+			{
+				Lifecycle.RunUpdate("LateUpdate");
+			}
 		}
 
 		public static void RunFrames(int n, float dt = 1f / 60f)
@@ -56,6 +71,7 @@ namespace UnityEngine
 			PlayerPrefs.DeleteAll();
 			Resources.Clear();
 			Application.ResetInternal();
+			Experimental.LowLevel.PlayerLoop.SetPlayerLoop(Experimental.LowLevel.PlayerLoop.GetDefaultPlayerLoop());
 		}
 
 		// Makes an asset GameObject (a prefab): it lives in no scene and gets no messages; build (if given) adds its

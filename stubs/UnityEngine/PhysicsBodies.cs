@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): rigid bodies, colliders, joints, and the character controller. Plain: only what src/ calls; values are kept, nothing is simulated.
+// Stand-in for the Unity engine (UnityEngine): rigid bodies, colliders, joints and the character controller. Plain: only what src/ calls; values are kept, nothing is simulated.
 using System;
 
 namespace UnityEngine

@@ -1,0 +1,54 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+// Test helpers: build objects as a scene would (serialized fields filled before Awake) and run frames.
+// The engine is one shared world for all tests: never call EngineLoop.Reset (the game's own singletons keep their state).
+public static class TestKit
+{
+	// Saves (under the user's documents folder) and options (under persistentDataPath) go to a fresh temp folder.
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void Init()
+	{
+		string home = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(home);
+		Environment.SetEnvironmentVariable("HOME", home);
+		Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
+		Application.persistentDataPath = home;
+	}
+
+	// Creates an inactive GameObject with the component, lets `fill` set its serialized fields, then activates it
+	// (Awake, OnEnable; Start on the next frame), as a scene load would.
+	public static T Make<T>(Action<T> fill = null, string name = null, Transform parent = null) where T : Component
+	{
+		GameObject go = new GameObject(name ?? typeof(T).Name);
+		go.SetActive(false);
+		if (parent != null) go.transform.SetParent(parent, false);
+		T c = go.AddComponent<T>();
+		fill?.Invoke(c);
+		go.SetActive(true);
+		return c;
+	}
+
+	// Sets a field (public or not, on the type or a base) by name, as the scene's serialized data would.
+	public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
+
+	public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
+
+	static FieldInfo Field(Type t, string name)
+	{
+		for (; t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (f != null) return f;
+		}
+		throw new MissingFieldException(name);
+	}
+
+	// Runs frames until `seconds` of game time have passed.
+	public static void Run(float seconds)
+	{
+		float end = Time.time + seconds;
+		while (Time.time < end) EngineLoop.RunFrame();
+	}
+}
