@@ -27,15 +27,32 @@ public static class Program
 		Directory.CreateDirectory(dataPath);
 		Application.persistentDataPath = dataPath;
 		Log("persistentDataPath: " + dataPath);
-		Log("saves go under the documents folder: " + Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+		Log("saves go under the documents folder: " + Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create));
 
 		StartupScene.Load();
-		if (!RunUntil(() => MainMenu.MainMenuOpen, 120f))
+		int code;
+		try
+		{
+			code = Run();
+		}
+		finally
+		{
+			Shutdown();
+		}
+		return code;
+	}
+
+	static int Run()
+	{
+		// Until the main menu is open; with a saved scene configuration in the default save slot, the start goes on
+		// into the saved game (OLSceneManager.LoadSavedSceneConfiguration) without the menu.
+		bool started = RunUntil(() => MainMenu.MainMenuOpen || (SceneManager.GetSceneByName(StartupScene.GameScene).isLoaded && PlayerSpawning.SpawnSucceeded), 120f);
+		if (!started)
 		{
 			Log(Application.quitRequested ? "Application.Quit before the main menu opened" : "the main menu did not open");
 			return Application.quitRequested ? 0 : 1;
 		}
-		Log("main menu open at frame " + Time.frameCount + "; scenes: " + LoadedScenes());
+		Log((MainMenu.MainMenuOpen ? "main menu open" : "the start continued the saved game") + " at frame " + Time.frameCount + "; scenes: " + LoadedScenes());
 		Log("words: " + Words);
 
 		string line;
@@ -51,7 +68,7 @@ public static class Program
 				RunUntil(() => SceneManager.GetSceneByName(StartupScene.GameScene).isLoaded && !QuitToMainMenu.instance.quitting, 60f);
 			}
 			RunUntil(() => false, 5f);
-			Log("frame " + Time.frameCount + "; scenes: " + LoadedScenes() + (MainMenu.MainMenuOpen ? "; main menu open" : ""));
+			Log("frame " + Time.frameCount + "; scenes: " + LoadedScenes() + (MainMenu.MainMenuOpen ? "; main menu open" : "") + (PlayerInventoryUI.instance != null && PlayerInventoryUI.instance.IsRootOpen ? "; menu panel open" : ""));
 		}
 		Log(Application.quitRequested ? "Application.Quit: the run ends" : "end of input: the run ends");
 		return 0;
@@ -112,6 +129,30 @@ public static class Program
 	{
 		Log("the main menu is not loaded");
 		return false;
+	}
+
+	// What the engine does when the player quits: OnApplicationQuit to every object (the loaded scenes' and those kept
+	// with DontDestroyOnLoad, reached through the game's Updater), then every object is destroyed (OnDisable, OnDestroy).
+	static void Shutdown()
+	{
+		var scenes = new System.Collections.Generic.List<Scene> { Updater.instance.gameObject.scene };
+		foreach (string name in new[] { StartupScene.PreStartupScene, StartupScene.Startup, StartupScene.MainMenuScene, StartupScene.GameScene })
+		{
+			scenes.Add(SceneManager.GetSceneByName(name));
+		}
+		foreach (Scene scene in scenes)
+		{
+			if (!scene.isLoaded) continue;
+			foreach (GameObject root in scene.GetRootGameObjects()) SendToAll(root.transform, "OnApplicationQuit");
+		}
+		EngineLoop.Reset();
+	}
+
+	static void SendToAll(Transform t, string message)
+	{
+		if (t == null) return;
+		t.gameObject.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+		foreach (Transform child in t) SendToAll(child, message);
 	}
 
 	// Runs frames until the condition holds (true) or the game time runs out or the game quits (false).

@@ -61,10 +61,10 @@ public class SpawnPrefabOnEnableMulti : MonoBehaviour
 
     private void OnEnable()
     {
-        if (spawnOnce && hasSpawned)
-            return;
         // Drops any leftover countdown; Spawn sets it again.
         timer.Clear();
+        if (spawnOnce && hasSpawned)
+            return;
         Spawn();
         hasSpawned = true;
     }

@@ -55,6 +55,7 @@ namespace DarkTonic.MasterAudio
 		internal SoundGroupVariation PickVariation(string variationName)
 		{
 			Register();
+			if (variationName == "") variationName = null; // as MasterAudio: an empty name (Unity serializes strings as "") names no variation
 			variations.RemoveAll(v => v == null);
 			SoundGroupVariation pick = null;
 			for (int i = 0; i < variations.Count && pick == null; i++)

@@ -90,6 +90,7 @@ namespace UnityEngine
 		// Runs the coroutine until its next yield or its end.
 		static void Advance(Coroutine co)
 		{
+			IEnumerator fresh = null;
 			while (!co.m_finished)
 			{
 				if (co.m_stack.Count == 0) { co.m_finished = true; break; }
@@ -103,9 +104,15 @@ namespace UnityEngine
 					break;
 				}
 				if (co.m_finished) break;
-				if (!moved) { co.m_stack.Pop(); continue; }
+				if (!moved)
+				{
+					co.m_stack.Pop();
+					// A yielded enumerator that ends at its first step (a wait already over) resumes its caller on the next frame.
+					if (top == fresh && co.m_stack.Count > 0) { co.m_wait = null; co.m_waitFrame = Time.frameCount; co.m_waitPhase = s_phase; return; }
+					continue;
+				}
 				object y = top.Current;
-				if (y is IEnumerator nested) { co.m_stack.Push(nested); continue; }
+				if (y is IEnumerator nested) { co.m_stack.Push(nested); fresh = nested; continue; }
 				co.m_wait = y;
 				co.m_waitFrame = Time.frameCount;
 				co.m_waitPhase = s_phase;

@@ -83,7 +83,10 @@ namespace UnityEngine.Experimental.LowLevel
 		private static void Run(PlayerLoopSystem system, Action<Type> runPhase)
 		{
 			if (system.updateDelegate != null)
-				system.updateDelegate();
+			{
+				try { system.updateDelegate(); }
+				catch (Exception e) { Debug.LogException(e); }
+			}
 			else if (system.type != null && system.type.DeclaringType == null)
 				runPhase(system.type);
 			if (system.subSystemList == null) return;

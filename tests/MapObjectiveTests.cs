@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using GlobalReference;
+using QuestInternals;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Map, objectives and the loading screen (issue 11).
+public class MapObjectiveTests
+{
+	static UnityGuidWrapper NewGuid(byte[] bytes = null)
+	{
+		var g = new UnityGuidWrapper();
+		g.SetGuid(bytes ?? Guid.NewGuid().ToByteArray());
+		return g;
+	}
+
+	// The megamap camera as the map scene holds it: overview at size 40, first close-up at 20.
+	static MegamapCameraController MakeMapCamera()
+	{
+		return TestKit.Make<MegamapCameraController>(m =>
+		{
+			Camera cam = new GameObject("map camera").AddComponent<Camera>();
+			MeshRenderer marker = new GameObject("objective marker").AddComponent<MeshRenderer>();
+			marker.sharedMaterial = new Material((Shader)null);
+			TestKit.Set(m, "myCamera", cam);
+			TestKit.Set(m, "zoomedOutPoint", new MegamapCameraController.MapCameraPoint { size = 40f });
+			TestKit.Set(m, "zoomedInPoints", new[] { new MegamapCameraController.MapCameraPoint { size = 20f } });
+			TestKit.Set(m, "objectiveMarker", marker);
+			TestKit.Set(m, "objectiveMaterial", new Material((Shader)null));
+		});
+	}
+
+	static void Destroy(params Object[] objects)
+	{
+		foreach (Object o in objects) Object.Destroy(o is Component c ? c.gameObject : o);
+		EngineLoop.RunFrame();
+	}
+
+	static ObjectiveManager MakeObjectiveManager(ObjectiveDefinition[] all, byte[] guid)
+	{
+		ObjectiveManager m = TestKit.Make<ObjectiveManager>(o =>
+		{
+			TestKit.Set(o, "allObjectives", all);
+			TestKit.Set(o, "guid", NewGuid(guid));
+		});
+		// Start runs here; its Update then needs the player rig (VRModeManager), which this test does not build.
+		EngineLoop.RunFrame();
+		m.enabled = false;
+		return m;
+	}
+
+	[Fact]
+	public void AnObjectiveCompletedSavedAndLoadedAgainRunsItsCompleteLoadActions()
+	{
+		// A completed objective's load action hides a scene object (referenced by guid, as quest actions are).
+		byte[] doorGuid = Guid.NewGuid().ToByteArray();
+		var field = new GlobalReferenceField();
+		TestKit.Set(field, "guid", NewGuid(doorGuid));
+		var hideDoor = new QuestAction();
+		TestKit.Set(hideDoor, "target", field);
+		TestKit.Set(hideDoor, "paramType", QuestAction.ParamType.SETACTIVE);
+		TestKit.Set(hideDoor, "boolParam", false);
+		ObjectiveDefinition objective = ScriptableObject.CreateInstance<ObjectiveDefinition>();
+		objective.name = "tplayer_open_the_gate";
+		TestKit.Set(objective, "questsToLoad", new QuestData[0]);
+		TestKit.Set(objective, "incompleteLoadActions", new QuestAction[0]);
+		TestKit.Set(objective, "completeLoadActions", new[] { hideDoor });
+		TestKit.Set(objective, "completeActions", new QuestAction[0]);
+		objective.indicatorData = new List<ObjectiveDefinition.ObjectiveIndicatorData>();
+		var all = new[] { objective };
+		byte[] managerGuid = Guid.NewGuid().ToByteArray();
+		MegamapCameraController map = MakeMapCamera();
+
+		GlobalReferenceGameObject door = TestKit.Make<GlobalReferenceGameObject>(d => TestKit.Set(d, "guid", NewGuid(doorGuid)));
+		ObjectiveManager first = MakeObjectiveManager(all, managerGuid);
+		first.LoadObjective(objective);
+		first.CompleteObjective(objective);
+		first.LoadObjective(objective); // a quest loads it again after completion
+		Assert.False(door.gameObject.activeSelf);
+
+		// Saved as GameSave saves an automatic object, written to disk, and read back from disk.
+		GameSave.Save(first.guidBytes, first, first.guidBase64);
+		GameSave.WriteToDisk();
+		GameSave.DeleteSaveObject(typeof(ObjectiveManager), managerGuid);
+		GameSave.SetSaveSlot(GameSave.GetSaveSlot());
+		GameSave.RemoveSaveObject(first);
+		first.UnloadObjective(objective);
+		Destroy(first, door);
+
+		// The scene again: the door is back, and the manager loads the save.
+		GlobalReferenceGameObject door2 = TestKit.Make<GlobalReferenceGameObject>(d => TestKit.Set(d, "guid", NewGuid(doorGuid)));
+		ObjectiveManager second = MakeObjectiveManager(all, managerGuid);
+		try
+		{
+			Assert.True(second.IsObjectiveComplete(objective));
+			Assert.True(second.IsObjectiveLoaded(objective));
+			Assert.False(door2.gameObject.activeSelf);
+		}
+		finally
+		{
+			second.UnloadObjective(objective);
+			GameSave.RemoveSaveObject(second);
+			GameSave.DeleteSaveObject(typeof(ObjectiveManager), managerGuid);
+			Destroy(second, door2, map);
+		}
+	}
+
+	[Fact]
+	public void ASceneLoadedBehindAnEarlyLoadingScreenActivates()
+	{
+		const string sceneName = "tplayer_behind_loading";
+		SceneManager.RegisterScene(sceneName, () => new GameObject("tplayer scene content"));
+		Camera cam = TestKit.Make<Camera>(c => c.gameObject.tag = "MainCamera");
+		OLSceneManager scenes = OLSceneManager.instance != null ? OLSceneManager.instance
+			: TestKit.Make<OLSceneManager>(s => TestKit.Set(s, "guid", NewGuid()));
+
+		// A source asks for the loading screen before the screen's own Awake (as quitting to the menu can). A startup
+		// screen another test keeps is set aside meanwhile (it would take the request and freeze time for good).
+		LoadingScreen kept = LoadingScreen.instance;
+		SetLoadingScreenInstance(null);
+		object quitting = new object();
+		LoadingScreen.ShowLoadingScreen(quitting);
+		LoadingScreen screen = TestKit.Make<LoadingScreen>(l =>
+		{
+			TestKit.Set(l, "loadingScreenUI", new GameObject("loading ui"));
+			TestKit.Set(l, "positionTransform", l.transform);
+		});
+		try
+		{
+			Assert.True(screen.IsShowing);
+			scenes.LoadUniqueSceneAdditiveAsync(sceneName, setActiveScene: false, isMainScene: false);
+			scenes.RequestLoadingScreenForCurrentLoads();
+			EngineLoop.RunFrames(5); // game time is frozen behind the screen
+			Assert.True(SceneManager.GetSceneByName(sceneName).isLoaded);
+		}
+		finally
+		{
+			LoadingScreen.HideLoadingScreen(quitting);
+			EngineLoop.RunFrames(40);
+			TimeManager.instance.RemoveMod(screen);
+			scenes.UnloadScene(sceneName);
+			Destroy(screen, cam);
+			if (kept != null) SetLoadingScreenInstance(kept);
+		}
+	}
+
+	static void SetLoadingScreenInstance(LoadingScreen s) => typeof(LoadingScreen).GetProperty("instance").SetValue(null, s);
+
+	static MegamapIcon MakeIcon(bool scaling)
+	{
+		GameObject go = new GameObject("icon");
+		go.SetActive(false);
+		go.AddComponent<MeshRenderer>();
+		go.AddComponent<MeshFilter>();
+		MegamapIcon icon = go.AddComponent<MegamapIcon>();
+		TestKit.Set(icon, "scaling", scaling);
+		go.SetActive(true);
+		return icon;
+	}
+
+	[Fact]
+	public void AnIconNeverAddedLeavingTheMapDoesNotStopTheNextRescale()
+	{
+		MegamapCameraController map = MakeMapCamera();
+		MegamapIconManager.instance.Init();
+		MegamapIcon scaled = MakeIcon(true);
+		MegamapIcon fixedSize = MakeIcon(false);
+		Assert.Equal(2f, scaled.transform.localScale.x, 3);
+
+		// The map zooms out further, and in the same frame a fixed-size icon leaves the map.
+		TestKit.Get<Camera>(map, "myCamera").orthographicSize = 60f;
+		map.OnChangeCamera();
+		fixedSize.gameObject.SetActive(false);
+		EngineLoop.RunFrames(2);
+		Assert.Equal(3f, scaled.transform.localScale.x, 3);
+
+		Destroy(scaled, fixedSize, map);
+	}
+}
