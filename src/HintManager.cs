@@ -56,7 +56,7 @@ public class HintManager : GameSave.IGameSaveMainObjectAuto, GameSave.IGameSaveR
     /// <summary>
     /// All bits set, so every hint starts enabled until a save is loaded.
     /// </summary>
-    [SaveElement] private uint enabledHints = ~(uint)0;
+    [SaveElement] private int enabledHints = ~0;
 
     byte[] GameSave.IGameSaveMainObjectAuto.guidBytes => guid;
     string GameSave.IGameSaveMainObjectAuto.guidBase64 { get => guidbase64; set => guidbase64 = value; }
@@ -239,7 +239,7 @@ public class HintManager : GameSave.IGameSaveMainObjectAuto, GameSave.IGameSaveR
 
     public void ResetAllHints()
     {
-        enabledHints = uint.MaxValue;
+        enabledHints = ~0;
     }
     public void ClearAllHints()
     {
@@ -256,7 +256,7 @@ public class HintManager : GameSave.IGameSaveMainObjectAuto, GameSave.IGameSaveR
         // Sets the bit only when it is clear; XOR on a clear bit turns it on.
         if ((enabledHints & (int)hint) == 0)
         {
-            enabledHints ^= (uint)hint;
+            enabledHints ^= (int)hint;
         }
     }
 
@@ -265,7 +265,7 @@ public class HintManager : GameSave.IGameSaveMainObjectAuto, GameSave.IGameSaveR
         // Clears the bit only when it is set, so calling it twice leaves it off.
         if ((enabledHints & (int)hint) != 0)
         {
-            enabledHints ^= (uint)hint;
+            enabledHints ^= (int)hint;
         }
     }
 
