@@ -57,11 +57,6 @@ namespace Rewired
 
 		public class InputMappedEventData
 		{
-			internal InputMappedEventData(InputMapper inputMapper)
-			{
-				this.inputMapper = inputMapper;
-			}
-
 			public InputMapper inputMapper { get; private set; }
 		}
 

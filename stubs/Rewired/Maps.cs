@@ -6,8 +6,7 @@ namespace Rewired
 {
 	public enum InputActionType
 	{
-		Axis,
-		Button
+		Axis
 	}
 
 	public enum AxisRange
@@ -31,8 +30,7 @@ namespace Rewired
 
 	public enum AxisType
 	{
-		None,
-		Normal
+		None
 	}
 
 	/// <summary>An action of the input configuration. The setters stand in for the Rewired editor data.</summary>

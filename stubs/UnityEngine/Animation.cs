@@ -38,8 +38,6 @@ namespace UnityEngine
 		public void SetFloat(int id, float value) { floats[id] = value; }
 		// No animation graph runs, so the damped value is taken at once.
 		public void SetFloat(string name, float value, float dampTime, float deltaTime) { floats[StringToHash(name)] = value; }
-		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-		public float GetFloat(int id) { float v; return floats.TryGetValue(id, out v) ? v : 0f; }
 
 		public void SetBool(string name, bool value) { bools[StringToHash(name)] = value; }
 		public void SetBool(int id, bool value) { bools[id] = value; }

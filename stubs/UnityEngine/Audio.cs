@@ -4,7 +4,7 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+	public enum AudioRolloffMode { Logarithmic = 0, Custom = 2 }
 
 	public enum AudioSourceCurveType { CustomRolloff = 0 }
 

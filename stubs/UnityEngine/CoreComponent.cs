@@ -27,8 +27,6 @@ namespace UnityEngine
 			set => m_gameObject.tag = value;
 		}
 
-		public bool CompareTag(string tag) => m_gameObject.CompareTag(tag);
-
 		public T GetComponent<T>() => m_gameObject.GetComponent<T>();
 
 		public void GetComponents<T>(List<T> results) => m_gameObject.GetComponents(results);

@@ -62,9 +62,6 @@ namespace UnityEngine
 			return Q(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
 		}
 
-		// Unity's order: z, then x, then y.
-		internal static Quaternion Euler(Vector3 e) => Mul(Mul(AngleAxis(e.y, Up), AngleAxis(e.x, Right)), AngleAxis(e.z, Forward));
-
 		internal static Vector3 ToEuler(Quaternion q)
 		{
 			q = Normalize(q);

@@ -17,15 +17,6 @@ namespace UnityEngine
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-	// A yield instruction that waits while keepWaiting is true (run as a nested IEnumerator).
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public virtual void Reset() { }
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_isDone;

@@ -6,8 +6,6 @@ namespace UnityEngine
 	public enum WrapMode
 	{
 		Default = 0,
-		Once = 1,
-		Clamp = 1,
 		Loop = 2,
 		PingPong = 4,
 		ClampForever = 8,
@@ -16,9 +14,6 @@ namespace UnityEngine
 	public enum WeightedMode
 	{
 		None = 0,
-		In = 1,
-		Out = 2,
-		Both = 3,
 	}
 
 	public struct Keyframe

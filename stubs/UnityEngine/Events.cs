@@ -16,8 +16,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction call) => m_Calls.Add(call);
 
-		public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
-
 		public void Invoke()
 		{
 			foreach (UnityAction call in m_Calls.ToArray()) call();
@@ -28,10 +26,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0>
 	{
 		List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
-
-		public void AddListener(UnityAction<T0> call) => m_Calls.Add(call);
-
-		public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
 
 		public void Invoke(T0 arg0)
 		{

@@ -35,9 +35,6 @@ namespace UnityEngine
 			m_Distance = -Vector3.Dot(m_Normal, inPoint);
 		}
 
-		public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-		public float distance { get => m_Distance; set => m_Distance = value; }
-
 		/// Distance along the ray to the plane; false when parallel or when the plane is behind the ray.
 		public bool Raycast(Ray ray, out float enter)
 		{

@@ -8,7 +8,6 @@ namespace UnityEngine
 		/// <summary>Draws into a render texture in Unity; nothing is drawn here.</summary>
 		public static void Blit(Texture source, RenderTexture dest) { }
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
 
 		/// <summary>Copies the pixels when both are readable 2D textures of one size; other textures hold no pixels here.</summary>
 		public static void CopyTexture(Texture src, Texture dst)
@@ -17,8 +16,6 @@ namespace UnityEngine
 		}
 
 		public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
-		public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex) { }
-		public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }
 		public static void SetRenderTarget(RenderTexture rt) { }
 	}
 
@@ -56,13 +53,13 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	public enum CameraEvent { BeforeDepthTexture = 0, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer, BeforeLighting, AfterLighting, BeforeFinalPass, AfterFinalPass, BeforeForwardOpaque, AfterForwardOpaque, BeforeImageEffectsOpaque, AfterImageEffectsOpaque, BeforeSkybox, AfterSkybox, BeforeForwardAlpha, AfterForwardAlpha, BeforeImageEffects, AfterImageEffects, AfterEverything }
-	public enum BuiltinRenderTextureType { None = 0, CurrentActive = 1, CameraTarget = 2 }
+	public enum CameraEvent { BeforeDepthTexture = 0, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer, BeforeLighting, AfterLighting, BeforeFinalPass, AfterFinalPass, BeforeForwardOpaque, AfterForwardOpaque, BeforeImageEffectsOpaque, AfterImageEffectsOpaque, BeforeSkybox, AfterSkybox, BeforeForwardAlpha, AfterForwardAlpha }
+	public enum BuiltinRenderTextureType { None = 0, CameraTarget = 2 }
 	public enum DefaultReflectionMode { Skybox = 0, Custom = 1 }
 	public enum ReflectionProbeMode { Baked = 0, Realtime = 1, Custom = 2 }
-	public enum ReflectionProbeRefreshMode { OnAwake = 0, EveryFrame = 1, ViaScripting = 2 }
-	public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce = 0, IndividualFaces = 1, NoTimeSlicing = 2 }
-	public enum ReflectionProbeClearFlags { Skybox = 1, SolidColor = 2 }
+	public enum ReflectionProbeRefreshMode { OnAwake = 0, ViaScripting = 2 }
+	public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce = 0, IndividualFaces = 1 }
+	public enum ReflectionProbeClearFlags { Skybox = 1 }
 
 	/// <summary>Names a render target: a temporary one by id, a texture, or a built-in one.</summary>
 	public struct RenderTargetIdentifier
@@ -72,12 +69,9 @@ namespace UnityEngine.Rendering
 		public readonly BuiltinRenderTextureType type;
 
 		public RenderTargetIdentifier(int nameID) { this.nameID = nameID; texture = null; type = BuiltinRenderTextureType.None; }
-		public RenderTargetIdentifier(Texture tex) { nameID = 0; texture = tex; type = BuiltinRenderTextureType.None; }
 		public RenderTargetIdentifier(BuiltinRenderTextureType type) { nameID = 0; texture = null; this.type = type; }
 
 		public static implicit operator RenderTargetIdentifier(int nameID) => new RenderTargetIdentifier(nameID);
-		public static implicit operator RenderTargetIdentifier(Texture tex) => new RenderTargetIdentifier(tex);
-		public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type) => new RenderTargetIdentifier(type);
 	}
 
 	/// <summary>A list of drawing commands a camera runs: nothing runs here, so the commands are not kept.</summary>

@@ -9,14 +9,7 @@ namespace UnityEngine
 	public enum HideFlags
 	{
 		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61
+		DontSave = 52
 	}
 
 	public class Object
@@ -132,11 +125,6 @@ namespace UnityEngine
 
 		// ---- instantiating ----
 
-		public static Object Instantiate(Object original)
-		{
-			return Cloner.Clone(original, null, null, null, false);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Cloner.Clone(original, null, null, null, false);
@@ -145,11 +133,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Transform parent) where T : Object
 		{
 			return (T)Cloner.Clone(original, parent, null, null, false);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, null, null, worldPositionStays);
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object

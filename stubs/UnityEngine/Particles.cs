@@ -37,7 +37,6 @@ namespace UnityEngine
 
 			public int maxParticles { get => _system._maxParticles; set => _system._maxParticles = value < 0 ? 0 : value; }
 			public MinMaxGradient startColor { get => _system._startColor; set => _system._startColor = value; }
-			public float startLifetime { get => _system._startLifetime; set => _system._startLifetime = value; }
 		}
 
 		int _maxParticles = 1000;
@@ -77,9 +76,6 @@ namespace UnityEngine
 			foreach (var ps in GetComponentsInChildren<ParticleSystem>())
 				if (!ReferenceEquals(ps, this)) yield return ps;
 		}
-
-		/// <summary>Adds count particles at the system's position (up to maxParticles).</summary>
-		public void Emit(int count) => Emit(new EmitParams(), count);
 
 		/// <summary>Adds count particles, at emitParams.position when it was set (up to maxParticles).</summary>
 		public void Emit(EmitParams emitParams, int count)

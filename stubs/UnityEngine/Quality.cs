@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): QualitySettings and its enums. Plain: each setting keeps the value set on it; the quality level is an index into names (Unity's default level names unless the host sets the project's). Only what src/ calls.
 namespace UnityEngine
 {
-	public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
-	public enum BlendWeights { OneBone = 1, TwoBones = 2, FourBones = 4 }
+	public enum ShadowQuality { Disable = 0, All = 2 }
+	public enum BlendWeights { FourBones = 4 }
 
 	public static class QualitySettings
 	{

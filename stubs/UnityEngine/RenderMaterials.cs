@@ -31,7 +31,6 @@ namespace UnityEngine
 		internal static Vector4 ToVector(Color c) => new Vector4(c.r, c.g, c.b, c.a);
 		internal static Color ToColor(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 
-		internal float GetFloat(int id) => floats.TryGetValue(id, out var f) ? f : 0f;
 		internal Vector4 GetVector(int id) => vectors.TryGetValue(id, out var v) ? v : new Vector4(0f, 0f, 0f, 0f);
 		internal Texture GetTexture(int id) => textures.TryGetValue(id, out var t) ? t : null;
 	}
@@ -87,27 +86,15 @@ namespace UnityEngine
 
 		public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
 		public void SetColor(int nameID, Color value) => props.vectors[nameID] = R_PropertyStore.ToVector(value);
-		public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
 		public Color GetColor(int nameID) => R_PropertyStore.ToColor(props.GetVector(nameID));
-		public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-		public void SetVector(int nameID, Vector4 value) => props.vectors[nameID] = value;
-		public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-		public Vector4 GetVector(int nameID) => props.GetVector(nameID);
 		public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
 		public void SetFloat(int nameID, float value) => props.floats[nameID] = value;
-		public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-		public float GetFloat(int nameID) => props.GetFloat(nameID);
-		public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
-		public void SetInt(int nameID, int value) => props.floats[nameID] = value;
-		public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-		public int GetInt(int nameID) => (int)props.GetFloat(nameID);
 		public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
 		public void SetTexture(int nameID, Texture value) => props.textures[nameID] = value;
 		public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 		public Texture GetTexture(int nameID) => props.GetTexture(nameID);
 
 		public void EnableKeyword(string keyword) => keywords.Add(keyword);
-		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
 		/// <summary>Copies the values and keywords of another material (the shader stays).</summary>
 		public void CopyPropertiesFromMaterial(Material mat)
@@ -139,43 +126,28 @@ namespace UnityEngine
 	{
 		internal readonly R_PropertyStore props = new R_PropertyStore();
 
-		public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
 		public void SetColor(int nameID, Color value) => props.vectors[nameID] = R_PropertyStore.ToVector(value);
-		public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-		public Color GetColor(int nameID) => R_PropertyStore.ToColor(props.GetVector(nameID));
-		public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
 		public void SetVector(int nameID, Vector4 value) => props.vectors[nameID] = value;
-		public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-		public Vector4 GetVector(int nameID) => props.GetVector(nameID);
 		public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
 		public void SetFloat(int nameID, float value) => props.floats[nameID] = value;
-		public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-		public float GetFloat(int nameID) => props.GetFloat(nameID);
-		public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
+		public float GetFloat(string name) => props.floats.TryGetValue(Shader.PropertyToID(name), out float f) ? f : 0f;
 		public void SetInt(int nameID, int value) => props.floats[nameID] = value;
-		public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-		public int GetInt(int nameID) => (int)props.GetFloat(nameID);
 		public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
 		public void SetTexture(int nameID, Texture value) => props.textures[nameID] = value;
-		public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-		public Texture GetTexture(int nameID) => props.GetTexture(nameID);
 		public void SetFloatArray(int nameID, float[] values) => props.floatArrays[nameID] = (float[])values.Clone();
-		public float[] GetFloatArray(int nameID) => props.floatArrays.TryGetValue(nameID, out var a) ? (float[])a.Clone() : null;
 		public void SetVectorArray(int nameID, Vector4[] values) => props.vectorArrays[nameID] = (Vector4[])values.Clone();
-		public Vector4[] GetVectorArray(int nameID) => props.vectorArrays.TryGetValue(nameID, out var a) ? (Vector4[])a.Clone() : null;
 	}
 
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAHalf = 17, RGBAFloat = 20 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, R8 = 16, DefaultHDR = 9 }
+	public enum TextureFormat { RGBA32 = 4, RGBAHalf = 17 }
+	public enum FilterMode { Point = 0, Bilinear = 1 }
+	public enum TextureWrapMode { Repeat = 0 }
+	public enum RenderTextureFormat { ARGB32 = 0, Default = 7, R8 = 16, DefaultHDR = 9 }
 	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; }
 	}
 

@@ -27,7 +27,6 @@ namespace UnityEngine
 {
 	public class TextAsset : Object
 	{
-		public TextAsset(string text) { this.text = text; }
 		public string text { get; }
 	}
 }

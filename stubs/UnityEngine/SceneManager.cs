@@ -29,8 +29,6 @@ namespace UnityEngine.SceneManagement
 
 		internal SceneData Data => SceneManager.DataFor(m_Handle);
 
-		public int handle => m_Handle;
-
 		public string name => Data?.name;
 
 		public int buildIndex => Data?.buildIndex ?? -1;
@@ -57,8 +55,6 @@ namespace UnityEngine.SceneManagement
 			}
 		}
 
-		public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
-		public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
 		public override bool Equals(object other) => other is Scene s && s.m_Handle == m_Handle;
 		public override int GetHashCode() => m_Handle;
 	}
@@ -119,8 +115,6 @@ namespace UnityEngine.SceneManagement
 		// ---- queries ----
 
 		public static int sceneCount => s_scenes.Count;
-
-		public static Scene GetActiveScene() => new Scene(s_active != null ? s_active.handle : 0);
 
 		public static bool SetActiveScene(Scene scene)
 		{

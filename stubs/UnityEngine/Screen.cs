@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Screen, FullScreenMode, Display, Cursor. Plain: there is no window; the screen keeps the size and mode set on it, and reports one display mode (the desktop's, 1920x1080 at 60 Hz unless the host sets another). Only what src/ calls.
 namespace UnityEngine
 {
-	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
 
 	public static class Screen
 	{
@@ -46,7 +46,7 @@ namespace UnityEngine
 		public bool active => true;
 	}
 
-	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+	public enum CursorLockMode { None = 0, Locked = 1 }
 
 	public static class Cursor
 	{

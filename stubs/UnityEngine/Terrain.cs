@@ -16,17 +16,8 @@ namespace UnityEngine
 		/// <summary>World size of the terrain (x width, y height, z length).</summary>
 		public Vector3 size { get; set; } = new Vector3(1000f, 600f, 1000f);
 
-		/// <summary>Width and height of the splat map; changing it clears the weights.</summary>
-		public int alphamapResolution
-		{
-			get => _alphamapResolution;
-			set { _alphamapResolution = value < 16 ? 16 : value; _alphamaps = null; _textures = null; }
-		}
-
 		public int alphamapWidth => _alphamapResolution;
 		public int alphamapHeight => _alphamapResolution;
-		/// <summary>Number of splat layers: taken from the first weights set (none before that).</summary>
-		public int alphamapLayers => _layers;
 
 		/// <summary>Weights [y, x, layer] of the block at x, y of the given width and height.</summary>
 		public float[,,] GetAlphamaps(int x, int y, int width, int height)
@@ -40,25 +31,6 @@ namespace UnityEngine
 					for (int l = 0; l < _layers; l++)
 						r[j, i, l] = _alphamaps[y + j, x + i, l];
 			return r;
-		}
-
-		/// <summary>Writes weights [y, x, layer] at x, y. The first call fixes the number of layers.</summary>
-		public void SetAlphamaps(int x, int y, float[,,] map)
-		{
-			int h = map.GetLength(0), w = map.GetLength(1), layers = map.GetLength(2);
-			if (_alphamaps == null || _layers == 0)
-			{
-				_layers = layers;
-				_alphamaps = new float[_alphamapResolution, _alphamapResolution, _layers];
-			}
-			if (layers != _layers) throw new System.ArgumentException("TerrainData.SetAlphamaps: layer count does not match");
-			if (x < 0 || y < 0 || x + w > _alphamapResolution || y + h > _alphamapResolution)
-				throw new System.ArgumentException("TerrainData.SetAlphamaps: block outside the alphamap");
-			for (int j = 0; j < h; j++)
-				for (int i = 0; i < w; i++)
-					for (int l = 0; l < layers; l++)
-						_alphamaps[y + j, x + i, l] = map[j, i, l];
-			_textures = null;
 		}
 
 		/// <summary>The control textures: texture k holds layers 4k..4k+3 in r, g, b, a at the splat map's x, y.</summary>
