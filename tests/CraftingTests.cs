@@ -34,11 +34,7 @@ public class CraftingTests
 			}
 			// Opening the station immobilises the player through PlayerTeleport's lists, which the player rig's
 			// PlayerTeleport.Awake makes; make them as it does if no rig has been built.
-			foreach (string list in new[] { "immobilizingObjects", "fullyImmobilizingObjects", "spawnImmobilizingObjects", "cageObjects" })
-			{
-				FieldInfo f = typeof(PlayerTeleport).GetField(list, BindingFlags.Static | BindingFlags.NonPublic);
-				if (f.GetValue(null) == null) f.SetValue(null, new List<object>());
-			}
+			TestKit.EnsureTeleportLists();
 			// Keep the inventory panel itself from opening (it needs the whole player rig); the station still runs.
 			inventoryWasUnlocked = inv.IsUnlocked(PlayerInventory.PlayerUnlocks.INVENTORY);
 			inv.Lock(PlayerInventory.PlayerUnlocks.INVENTORY);

@@ -12,22 +12,6 @@ using Object = UnityEngine.Object;
 // Mends in src/ that had no test yet (each test fails with its mend reverted).
 public class MendTests
 {
-	// The player rig's VRModeManager as far as these jobs read it: gamepad mode and, when given, an active config whose
-	// camera is the player's. Kept inactive so its device detection and Update stay out (as in TimerTests).
-	static VRModeManager MakeVRMode(Camera cam = null)
-	{
-		GameObject go = new GameObject("VRModeManager");
-		go.SetActive(false);
-		VRModeManager mode = go.AddComponent<VRModeManager>();
-		TestKit.Set(mode, "leftHandChildren", new GameObject("LeftHandChildren").transform);
-		TestKit.Set(mode, "rightHandChildren", new GameObject("RightHandChildren").transform);
-		mode.SetControllerMode(VRModeManager.ControllerModes.GAMEPADFPS);
-		if (cam != null)
-			typeof(VRModeManager).GetProperty("ActiveConfig").SetValue(mode, new VRModeManager.VRConfig { camera = cam });
-		VRModeManager._instance = mode;
-		return mode;
-	}
-
 	static void Destroy(params Object[] objects)
 	{
 		foreach (Object o in objects)
@@ -167,7 +151,7 @@ public class MendTests
 		VRModeManager previous = VRModeManager._instance;
 		Camera cam = new GameObject("player camera").AddComponent<Camera>();
 		cam.transform.position = new Vector3(2f, 50f, -3f);
-		VRModeManager mode = MakeVRMode(cam);
+		VRModeManager mode = TestKit.GamepadVRMode(cam);
 		Animator anim = null;
 		AnimEventAudio audio = TestKit.Make<AnimEventAudio>(x =>
 		{
@@ -200,7 +184,7 @@ public class MendTests
 	{
 		OptionsTests.EnsureOptions();
 		VRModeManager previousMode = VRModeManager._instance;
-		VRModeManager mode = MakeVRMode();
+		VRModeManager mode = TestKit.GamepadVRMode();
 		RewiredControlHintManager previousHints = RewiredControlHintManager.instance;
 		GameObject floaterObject = new GameObject("FloatingControlHint");
 		floaterObject.SetActive(false);
@@ -242,27 +226,11 @@ public class MendTests
 		}
 	}
 
-	// PlayerTeleport's static immobilising lists are made by its Awake (the player rig's teleport tool); set here as
-	// that Awake sets them when no rig is built. Returns what was there, for Restore.
-	static readonly string[] TeleportLists = { "immobilizingObjects", "fullyImmobilizingObjects", "spawnImmobilizingObjects", "cageObjects" };
-
-	static object[] EnsureTeleportLists()
-	{
-		var kept = new object[TeleportLists.Length];
-		for (int i = 0; i < TeleportLists.Length; i++)
-		{
-			FieldInfo f = typeof(PlayerTeleport).GetField(TeleportLists[i], BindingFlags.Static | BindingFlags.NonPublic);
-			kept[i] = f.GetValue(null);
-			if (kept[i] == null) f.SetValue(null, new List<object>());
-		}
-		return kept;
-	}
-
 	static void RestoreTeleportLists(object[] kept)
 	{
 		PlayerTeleport.RemoveImmobilizingObject(SpawnPointManager.instance);
-		for (int i = 0; i < TeleportLists.Length; i++)
-			typeof(PlayerTeleport).GetField(TeleportLists[i], BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, kept[i]);
+		for (int i = 0; i < TestKit.TeleportLists.Length; i++)
+			typeof(PlayerTeleport).GetField(TestKit.TeleportLists[i], BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, kept[i]);
 	}
 
 	// A spawn point and the player's PlayerSpawning, as the scene and the rig hold them; kept inactive so the spawn
@@ -288,8 +256,8 @@ public class MendTests
 	public void AFullyImmobilisedSpawnKeepsThePlayerImmobilised()
 	{
 		VRModeManager previous = VRModeManager._instance;
-		VRModeManager mode = MakeVRMode();
-		object[] kept = EnsureTeleportLists();
+		VRModeManager mode = TestKit.GamepadVRMode();
+		object[] kept = TestKit.EnsureTeleportLists();
 		PlayerSpawning player = MakeSpawn(true, out PlayerSpawnPoint fully);
 		PlayerSpawning player2 = MakeSpawn(false, out PlayerSpawnPoint ordinary);
 		try
@@ -318,8 +286,8 @@ public class MendTests
 	{
 		SaveTests.EnsureGameSave(); // installs the player loop that calls PerfWatch
 		VRModeManager previous = VRModeManager._instance;
-		VRModeManager mode = MakeVRMode();
-		object[] kept = EnsureTeleportLists();
+		VRModeManager mode = TestKit.GamepadVRMode();
+		object[] kept = TestKit.EnsureTeleportLists();
 		PlayerSpawning player = MakeSpawn(false, out PlayerSpawnPoint point);
 		ShadowQuality shadows = QualitySettings.shadows;
 		QualitySettings.shadows = ShadowQuality.All;

@@ -51,4 +51,36 @@ public static class TestKit
 		float end = Time.time + seconds;
 		while (Time.time < end) EngineLoop.RunFrame();
 	}
+
+	// PlayerTeleport's static immobilising lists are made by its Awake (the player rig's teleport tool); set here as
+	// that Awake sets them when no rig is built. Returns what was there, for a test that puts it back.
+	public static readonly string[] TeleportLists = { "immobilizingObjects", "fullyImmobilizingObjects", "spawnImmobilizingObjects", "cageObjects" };
+
+	public static object[] EnsureTeleportLists()
+	{
+		var kept = new object[TeleportLists.Length];
+		for (int i = 0; i < TeleportLists.Length; i++)
+		{
+			FieldInfo f = typeof(PlayerTeleport).GetField(TeleportLists[i], BindingFlags.Static | BindingFlags.NonPublic);
+			kept[i] = f.GetValue(null);
+			if (kept[i] == null) f.SetValue(null, new System.Collections.Generic.List<object>());
+		}
+		return kept;
+	}
+
+	// The player rig's VRModeManager as far as these jobs read it: gamepad mode and, when given, an active config whose
+	// camera is the player's. Kept inactive so its device detection and Update stay out.
+	public static VRModeManager GamepadVRMode(Camera cam = null)
+	{
+		GameObject go = new GameObject("VRModeManager");
+		go.SetActive(false);
+		VRModeManager mode = go.AddComponent<VRModeManager>();
+		Set(mode, "leftHandChildren", new GameObject("LeftHandChildren").transform);
+		Set(mode, "rightHandChildren", new GameObject("RightHandChildren").transform);
+		mode.SetControllerMode(VRModeManager.ControllerModes.GAMEPADFPS);
+		if (cam != null)
+			typeof(VRModeManager).GetProperty("ActiveConfig").SetValue(mode, new VRModeManager.VRConfig { camera = cam });
+		VRModeManager._instance = mode;
+		return mode;
+	}
 }

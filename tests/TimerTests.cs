@@ -11,15 +11,8 @@ public class TimerTests
 	[Fact]
 	public void PumpWaterFillAnimatorStopsAfterThreeSecondsOfGameTimeNotBefore()
 	{
-		// Gamepad mode, as VRModeManager sets it by default; kept inactive so its detection and Update stay out.
 		VRModeManager previousMode = VRModeManager._instance;
-		GameObject modeGo = new GameObject("VRModeManager");
-		modeGo.SetActive(false);
-		VRModeManager mode = modeGo.AddComponent<VRModeManager>();
-		TestKit.Set(mode, "leftHandChildren", new GameObject("LeftHandChildren").transform);
-		TestKit.Set(mode, "rightHandChildren", new GameObject("RightHandChildren").transform);
-		mode.SetControllerMode(VRModeManager.ControllerModes.GAMEPADFPS);
-		VRModeManager._instance = mode;
+		VRModeManager mode = TestKit.GamepadVRMode();
 
 		GameObject water = new GameObject("WaterPlane");
 		water.SetActive(false);
@@ -60,7 +53,7 @@ public class TimerTests
 			Object.Destroy(pump.gameObject);
 			Object.Destroy(water);
 			Object.Destroy(handGo);
-			Object.Destroy(modeGo);
+			Object.Destroy(mode.gameObject);
 			EngineLoop.RunFrame();
 		}
 	}
