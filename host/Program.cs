@@ -62,7 +62,7 @@ public static class Program
 			if (word.Length == 0 || word.StartsWith("#")) continue;
 			Log("> " + word);
 			if (!Press(word)) continue;
-			if (word == "new" || word == "exploration" || word == "onstartnormalgame" || word == "onstartexplorationmode")
+			if (word == "new" || word == "exploration")
 			{
 				// Until the menu's reload has loaded the game scene and finished (QuitToMainMenu.quitting goes false).
 				RunUntil(() => SceneManager.GetSceneByName(StartupScene.GameScene).isLoaded && !QuitToMainMenu.instance.quitting, 60f);
@@ -82,22 +82,16 @@ public static class Program
 		switch (word)
 		{
 			case "new":
-			case "onstartnormalgame":
 				return menu != null ? Do(menu.OnStartNormalGame) : NoMenu();
 			case "exploration":
-			case "onstartexplorationmode":
 				return menu != null ? Do(menu.OnStartExplorationMode) : NoMenu();
 			case "delete":
-			case "ondeletenormalgame":
 				return menu != null ? Do(menu.OnDeleteNormalGame) : NoMenu();
 			case "delete-exploration":
-			case "ondeleteexplorationmode":
 				return menu != null ? Do(menu.OnDeleteExplorationMode) : NoMenu();
 			case "options":
-			case "onoptions":
 				return menu != null ? Do(menu.OnOptions) : NoMenu();
 			case "quit":
-			case "onquit":
 				return menu != null ? Do(menu.OnQuit) : NoMenu();
 			case "yes":
 			case "no":

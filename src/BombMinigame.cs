@@ -190,7 +190,6 @@ public class BombMinigame : MinigameBase
             InkManager.instance.SetInkInt(inkStatusString, (int)MinigameStatus.QUIT);
             FinishGame();
         }
-
         else if (targetsHit == targets.Length)
         {
             // Elapsed time is maxTime minus remaining; e.g. maxTime 60, remaining 25 gives 35,

@@ -13,8 +13,7 @@ public class PlayerHandTrigger : MonoBehaviour {
 		PICKUP,
 		TALK,
 		SAVE,
-		NONE,
-		USE
+		NONE
 	}
 
 	[SerializeField] protected bool validInUIPause;

@@ -104,7 +104,7 @@ public class PlayerHandTriggerPump : PlayerHandTrigger, TimerManager.ITimerActio
         {
             // In VR the use hint shows only while the handle waits at the top to be pushed down;
             // gamepad always shows it.
-            return (currentState == PumpState.LAST_AT_TOP || VRModeManager.instance.GamepadMode) ? ControlHintVerbs.USE : ControlHintVerbs.NONE;
+            return (currentState == PumpState.LAST_AT_TOP || VRModeManager.instance.GamepadMode) ? ControlHintVerbs.GENERICINTERACT : ControlHintVerbs.NONE;
         }
     }
 

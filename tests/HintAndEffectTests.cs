@@ -9,8 +9,8 @@ public class HintAndEffectTests
 {
 	// Issue 12, SpawnPrefabOnEnableMulti rule: with spawnOnce a re-enable spawns nothing more; without it a
 	// re-enable runs the sequence again. (The flag was never read, so every re-enable spawned again.)
-	// Fails with the current mend: OnEnable returns early but leaves the component enabled with its timer
-	// set, so Update spawns again (src/SpawnPrefabOnEnableMulti.cs:64-65, 166-171).
+	// It also checks that a re-enable drops the leftover countdown before the spawn-once return, so that Update
+	// spawns nothing more (src/SpawnPrefabOnEnableMulti.cs:64-67, 166-171).
 	[Fact]
 	public void SpawnOnceMultiSpawnsOnlyOnceAcrossReEnables()
 	{
