@@ -149,18 +149,6 @@ public static class FindPathCost
             if (newLocations.Length != 2)
                 return;
 
-            //navmesh query requires(?) a start and end polygon to be in the same navmesh polygon
-            //still need to call 'MapLocations' (with a finite extents value) to correctly project the start and end on the navmesh
-            //We could save the path between polygons if you wanted
-            if (newLocations[0].polygon == newLocations[1].polygon)
-            {
-                //Both points on the same polygon, so get the distance between them
-
-                outputCost[0] = (newLocations[0].position - newLocations[1].position).magnitude;
-                return;
-            }
-
-
             //Catch for if the mapped location from extents call was invalid, nothing we can path to or from
             if (!query.IsValid(newLocations[0]))
             {
@@ -170,6 +158,17 @@ public static class FindPathCost
             if (!query.IsValid(newLocations[1]))
             {
                 outputCost[0] = INVALID_END;
+                return;
+            }
+
+            //navmesh query requires(?) a start and end polygon to be in the same navmesh polygon
+            //still need to call 'MapLocations' (with a finite extents value) to correctly project the start and end on the navmesh
+            //We could save the path between polygons if you wanted
+            if (newLocations[0].polygon == newLocations[1].polygon)
+            {
+                //Both points on the same polygon, so get the distance between them
+
+                outputCost[0] = (newLocations[0].position - newLocations[1].position).magnitude;
                 return;
             }
 

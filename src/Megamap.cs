@@ -94,7 +94,12 @@ public class Megamap : MonoBehaviour, PlayerPickupableObject.IPickup {
 
     protected void Update() {
         if (LandedInteractionLandmark.CurrentLandmark != null) {
-            LandedInteractionLandmark.CurrentLandmark.ActivateLandmark();
+            if (LandedInteractionLandmark.CurrentLandmark != lastLandmark) {
+                lastLandmark = LandedInteractionLandmark.CurrentLandmark;
+                pendingLandmarkIndicator.gameObject.SetActive(true);
+                pendingLandmarkIndicator.transform.localPosition = MegamapCameraController.instance.GetMapPoint(lastLandmark.GetLandmarkPosition());
+                pendingLandmarkIndicator.ResetDrawing();
+            }
         } else {
             pendingLandmarkIndicator.gameObject.SetActive(false);
             lastLandmark = null;

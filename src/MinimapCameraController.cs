@@ -182,7 +182,7 @@ public class MinimapCameraController : MonoBehaviour
 
         // A jump larger than snapDist skips the smoothing and teleports, so a teleport does not
         // show a long slide.
-        if( ( newCameraPos - transform.position ).Flatten().sqrMagnitude > snapDist * snapDist )
+        if( ( newPos + worldOffset - transform.position ).Flatten().sqrMagnitude > snapDist * snapDist )
             transform.SetPositionAndRotation( newPos + worldOffset, targetRot );
         else
             transform.SetPositionAndRotation( newCameraPos, targetRot );

@@ -53,9 +53,12 @@ public class MinimapIcon : MonoBehaviour
 
     private void OnEnable() 
     {
+        if( _showOnRadar )
+            MinimapRadar.AddIcon( this );
     }
 
     private void OnDisable()
     {
+        MinimapRadar.RemoveIcon( this );
     }
 }

@@ -430,7 +430,7 @@ public class PlayerTeleport : PlayerPointingTool
                     invalidStartCostFactor = 0.8f;
                 }
                 else
-                invalidStartCostFactor = Mathf.Min(chargeTime * chargeupCostPerSecond / currentCost, 1f);
+                    invalidStartCostFactor = Mathf.Min(chargeTime * chargeupCostPerSecond / currentCost, 1f);
             }
         }
 

@@ -179,4 +179,109 @@ public class MapObjectiveTests
 
 		Destroy(scaled, fixedSize, map);
 	}
+
+	// Megamap.Update: a landmark the pet lands on waits on the map to be drawn: the pending indicator shows where the
+	// landmark is on the map with its drawing cleared once, and the landmark stays current until drawn.
+	[Fact]
+	public void ALandmarkThePetLandsOnShowsOnTheMapToBeDrawn()
+	{
+		VRModeManager previousMode = VRModeManager._instance;
+		VRModeManager mode = TestKit.GamepadVRMode();
+		PlayerToolHand previousHand = PlayerToolHand.rightHand;
+		GameObject handAnim = new GameObject("hand animator");
+		handAnim.SetActive(false);
+		PlayerToolHand hand = TestKit.Make<PlayerToolHand>(h =>
+		{
+			h.gameObject.AddComponent<NoneHandHandler>();
+			TestKit.Set(h, "handAnim", handAnim.AddComponent<HandAnimator>());
+		}, "RightHand");
+		MegamapCameraController map = MakeMapCamera();
+		Camera mapCamera = TestKit.Get<Camera>(map, "myCamera");
+		mapCamera.orthographic = true; // at the origin, size 40, square
+		mapCamera.targetTexture = new RenderTexture(new RenderTextureDescriptor { width = 256, height = 256 });
+		GameObject cell = new GameObject("drawn cell");
+		PlayerHandTriggerLandmark indicator = TestKit.Make<PlayerHandTriggerLandmark>(t =>
+		{
+			TestKit.Set(t, "drawingIndicator", new GameObject("drawing indicator"));
+			TestKit.Set(t, "mapDisplayElements", new[] { cell });
+		});
+		indicator.gameObject.SetActive(false);
+		Megamap megamap = TestKit.Make<Megamap>(m =>
+		{
+			m.gameObject.AddComponent<PlayerPickupableObject>();
+			TestKit.Set(m, "pendingLandmarkIndicator", indicator);
+		});
+		LandedInteractionLandmark landmark = TestKit.Make<LandedInteractionLandmark>(l =>
+		{
+			var activator = new GlobalReferenceField();
+			TestKit.Set(activator, "guid", NewGuid());
+			TestKit.Set(l, "landmarkActivator", activator);
+			TestKit.Set(l, "playerLandmarkHintTriggers", new GameObject[0]);
+		});
+		landmark.transform.position = new Vector3(20f, -10f, 5f);
+		try
+		{
+			landmark.OnPetLanded(null);
+			EngineLoop.RunFrame();
+			Assert.Same(landmark, LandedInteractionLandmark.CurrentLandmark);
+			Assert.True(indicator.gameObject.activeSelf);
+			Assert.Equal(new Vector3(0.75f, 0.375f, 0f), indicator.transform.localPosition);
+			Assert.False(cell.activeSelf);
+
+			cell.SetActive(true); // drawn since: kept
+			EngineLoop.RunFrame();
+			Assert.True(cell.activeSelf);
+		}
+		finally
+		{
+			landmark.OnPetTakeoff(null);
+			Destroy(megamap, indicator, landmark, hand, handAnim, cell, map, mode);
+			VRModeManager._instance = previousMode;
+			typeof(PlayerToolHand).GetProperty("rightHand").SetValue(null, previousHand);
+		}
+	}
+
+	// MinimapCameraController.LateUpdate: a target that jumps further than snapDist (a teleport) takes the camera
+	// straight there; a shorter move eases at maxTranslateSpeed.
+	[Fact]
+	public void TheMinimapCameraSnapsToATargetThatTeleports()
+	{
+		Transform player = new GameObject("minimap target").transform;
+		Camera cam = new GameObject("minimap camera").AddComponent<Camera>();
+		MinimapCameraController minimap = TestKit.Make<MinimapCameraController>(m =>
+		{
+			TestKit.Set(m, "myCamera", cam);
+			TestKit.Set(m, "cameraTargets", new[] { player });
+			TestKit.Set(m, "worldOffset", new Vector3(0f, 100f, 0f));
+			TestKit.Set(m, "maxSize", 100f);
+			TestKit.Set(m, "maxTranslateSpeed", 10f);
+			TestKit.Set(m, "snapDist", 50f);
+		});
+		try
+		{
+			player.position = new Vector3(290f, 0f, 0f);
+			EngineLoop.RunFrame(0.1f);
+			Assert.Equal(new Vector3(290f, 100f, 0f), minimap.transform.position);
+
+			player.position = new Vector3(300f, 0f, 0f);
+			EngineLoop.RunFrame(0.1f);
+			Assert.Equal(291f, minimap.transform.position.x, 3);
+		}
+		finally
+		{
+			ExpensiveOperationManager.instance.RemoveNotify(minimap);
+			Destroy(minimap, cam, player);
+		}
+	}
+
+	// MinimapIcon.OnEnable/OnDisable: an icon that shows on the radar is in the list the radar draws while enabled.
+	[Fact]
+	public void AnIconThatShowsOnTheRadarIsDrawnByItWhileEnabled()
+	{
+		MinimapIcon icon = TestKit.Make<MinimapIcon>(i => TestKit.Set(i, "_showOnRadar", true));
+		Assert.Contains(icon, MinimapRadar.allIcons);
+		icon.enabled = false;
+		Assert.DoesNotContain(icon, MinimapRadar.allIcons);
+		Destroy(icon);
+	}
 }

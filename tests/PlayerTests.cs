@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The player (issue 10): the visor screen, teleport snap locations and hand triggers.
+// The player (issue 10): the visor screen, the teleport's path cost and hand triggers.
 public class PlayerTests
 {
 	const string HideVisorBool = "hidevisorscreen_bool";
@@ -71,19 +71,16 @@ public class PlayerTests
 		Remove(screen);
 	}
 
-	// PlayerTeleport's snap rule (PlayerTeleport.cs:486) reads UseAngleCheck through PlayerTeleportSnap; its
-	// arc needs a physics hit, which the stand-in never gives, so the rule's read is made here as it makes it.
+	// FindPathCostHelper, as PlayerTeleport reads the path cost: two points off the nav mesh give an invalid start
+	// (which PlayerTeleport turns into invalidStartCost), not their straight distance as a free path.
 	[Fact]
-	public void ASnapLocationsAngleCheckSettingIsWhatTheTeleportRuleReads()
+	public void APathCostBetweenPointsOffTheNavMeshIsAnInvalidStart()
 	{
-		PlayerTeleportSnap free = TestKit.Make<PlayerTeleportSnapLocation>(s => TestKit.Set(s, "useAngleCheck", false));
-		PlayerTeleportSnap facing = TestKit.Make<PlayerTeleportSnapLocation>();
-
-		Assert.False(free.UseAngleCheck);
-		Assert.True(facing.UseAngleCheck);
-
-		Remove(free);
-		Remove(facing);
+		FindPathCostHelper helper = new FindPathCostHelper(0, Vector3.one, 0);
+		helper.StartFindCost(Vector3.zero, new Vector3(30f, 0f, 0f));
+		EngineLoop.RunFrame();
+		Assert.Equal(FindPathCost.INVALID_START, helper.EndFindCost());
+		helper.Dispose();
 	}
 
 	sealed class CountingTrigger : PlayerHandTrigger
