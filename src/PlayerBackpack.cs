@@ -7,7 +7,18 @@ public class PlayerBackpack : MonoBehaviour
 	/// </summary>
 	public static Collider myCollider;
 
-	public static int ItemCount { get; private set; }
+	public static int ItemCount
+	{
+		get
+		{
+			int count = 0;
+			for (int i = 0; i < PlayerInventory.instance.Count; i++)
+			{
+				count += PlayerInventory.instance.GetItemAtIndex(i).itemCount;
+			}
+			return count;
+		}
+	}
 
 	[SerializeField]
 	private Transform magnetizeTarget;

@@ -78,10 +78,11 @@ public class QuestManager : MonoBehaviour, IGlobalReference, IGameSaveMainObject
     }
 
     void IGameSaveReload.Reload () {
-        // Drops runtimes without calling their requirements' Cleanup, so their event handlers stay
-        // attached.
         ClearAll();
         GameSave.Load(guid._GUIDBytes, this, guid.base64cache);
+        foreach (var pair in new List<KeyValuePair<string, QuestRuntime.QuestRuntimePersistence>>(questPersistence)) {
+            if (pair.Value.isLoaded && !pair.Value.isComplete) LoadQuest(pair.Key);
+        }
     }
 
     public void LoadQuest (QuestData quest) {
@@ -152,6 +153,7 @@ public class QuestManager : MonoBehaviour, IGlobalReference, IGameSaveMainObject
     /// </summary>
     public void ClearAll () {
         questPersistence.Clear();
+        foreach (QuestRuntime q in questDict.Values) q.Cleanup();
         questDict.Clear();
     }
 }

@@ -190,6 +190,35 @@ public class QuestTests
 		}
 	}
 
+	// A continue (QuestManager's Reload after the slot is read): a quest that was running when saved runs again, and
+	// only the reloaded runtime completes it: once, and saved as complete.
+	[Fact]
+	public void AQuestRunningWhenSavedRunsOnceAfterAReload()
+	{
+		string previous = FreshSlot("QUEST_RELOAD");
+		QuestData neverDone = Quest("NeverDone", new QuestCompletionRequirementData[0]);
+		QuestData step = Quest("FeedTheFalcon", new[] { QuestsComplete(neverDone) });
+		QuestData goal = Quest("AfterFeeding", new[] { QuestsComplete(step) });
+		QuestManager manager = Manager(neverDone, step, goal);
+		int fired = 0;
+		manager.OnQuestComplete += q => { if (q.QuestData == goal) fired++; };
+		try
+		{
+			manager.LoadQuest(goal);
+			SaveTests.SaveAndWait();
+			((GameSave.IGameSaveReload)manager).Reload();
+
+			manager.CompleteQuest("FeedTheFalcon");
+			Assert.True(manager.IsComplete(goal));
+			Assert.Equal(1, fired);
+		}
+		finally
+		{
+			DestroyAll(manager);
+			GameSave.SetSaveSlot(previous);
+		}
+	}
+
 	static Quests.Quest LegacyQuest(GameObject target, params Quests.Quest.QuestRequirementData[] requirements)
 	{
 		var action = new Quests.QuestAction();
@@ -242,6 +271,37 @@ public class QuestTests
 		finally
 		{
 			DestroyAll(quests, targets[0], targets[1], targets[2]);
+		}
+	}
+
+	// The older Quests' BACKPACKITEMCOUNT counts every item the player carries, whatever its kind, as items come and go.
+	[Fact]
+	public void LegacyBackpackCountFollowsTheInventory()
+	{
+		PlayerInventory inv = InventoryTests.Inventory();
+		inv.ClearAll();
+		InventoryItem feather = InventoryTests.Item("Feather");
+		InventoryItem stone = InventoryTests.Item("Stone");
+		var target = new GameObject("T");
+		Quests quests = TestKit.Make<Quests>(q => TestKit.Set(q, "allQuests", new List<Quests.Quest>
+		{
+			LegacyQuest(target, LegacyRequirement(Quests.Quest.QuestRequirementData.RequirementType.BACKPACKITEMCOUNT, 3))
+		}));
+		try
+		{
+			inv.AddItem(feather, 3);
+			inv.RemoveItem(feather);
+			Quests.CheckCompletion();
+			Assert.True(target.activeSelf);
+
+			inv.AddItem(stone);
+			Quests.CheckCompletion();
+			Assert.False(target.activeSelf);
+		}
+		finally
+		{
+			inv.ClearAll();
+			DestroyAll(quests, target);
 		}
 	}
 }

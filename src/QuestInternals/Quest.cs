@@ -56,10 +56,7 @@ namespace QuestInternals
 			{
 				return;
 			}
-			for (int i = 0; i < requirements.Length; i++)
-			{
-				requirements[i].Cleanup();
-			}
+			Cleanup();
 			for (int j = 0; j < questData.QuestActions.Length; j++)
 			{
 				questData.QuestActions[j].Do();
@@ -67,6 +64,14 @@ namespace QuestInternals
 			isComplete = true;
 			persistentData.isComplete = true;
 			QuestManager.instance.NotifyComplete(this);
+		}
+
+		public void Cleanup()
+		{
+			for (int i = 0; i < requirements.Length; i++)
+			{
+				requirements[i].Cleanup();
+			}
 		}
 
 		public void CheckCompletion()

@@ -100,6 +100,10 @@ namespace QuestInternals {
             /// </summary>
             public override bool IsComplete { get { return FlyingPetBrain.pet.LandedAt != null && target.Get<FlyToTarget>() != null && FlyingPetBrain.pet.LandedAt == target.Get<FlyToTarget>().transform; } }
 
+            public override void Cleanup () {
+                FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
+            }
+
             void OnLandedEvent (Transform landedAt) {
                 if (landedAt != null && target.Get<FlyToTarget>() != null && landedAt == target.Get<FlyToTarget>().transform) {
                     myQuest.CheckCompletion();
@@ -221,9 +225,6 @@ namespace QuestInternals {
             int count;
             QuestRuntime myQuest;
 
-            /// <summary>
-            /// Never unsubscribed; this type has no Cleanup override.
-            /// </summary>
             public ExtraWhistleCountRequirement (QuestCompletionRequirementData data, QuestRuntime runtime) {
                 myQuest = runtime;
                 count = data.intParams[0];
@@ -231,6 +232,10 @@ namespace QuestInternals {
             }
 
             public override bool IsComplete { get { return count <= PlayerWhistle.ExtraWhistleCount; } }
+
+            public override void Cleanup () {
+                PlayerWhistle.OnWhistleBlow -= OnWhistle;
+            }
 
             void OnWhistle () {
                 myQuest.CheckCompletion();
