@@ -1,4 +1,4 @@
-// Stand-in for the MasterAudio library (DarkTonic.MasterAudio): MasterAudio. Plain: plays nothing; PlaySound and its kin answer as a played sound would (a result whose ActingVariation is marked playing until stopped); settings keep the values set on them. Only what src/ calls.
+// Stand-in for the MasterAudio library (DarkTonic.MasterAudio): MasterAudio. Plain: plays nothing; PlaySound and its kin answer as a played sound would (a result whose ActingVariation is marked playing until stopped); settings keep the values set on them; the playlists that the scene holds (musicPlaylists) are the ones PlaylistController plays. Only what src/ calls.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -12,14 +12,16 @@ namespace DarkTonic.MasterAudio
 			SynchronizeClipsAlways
 		}
 
-		/// <summary>A named list of songs, as PlaylistController keeps them.</summary>
+		/// <summary>A named list of songs, as the scene's MasterAudio holds them (musicPlaylists).</summary>
 		public class Playlist
 		{
+			public string playlistName;
 			public List<MusicSetting> MusicSettings = new List<MusicSetting>();
 			public SongFadeInPosition songTransitionType;
 		}
 
 		public float crossFadeTime;
+		public List<Playlist> musicPlaylists = new List<Playlist>();
 		public bool useGaplessPlaylists;
 
 		// Holds the game's own AudioSourceConfig objects (a type of src/, which this assembly can't name).

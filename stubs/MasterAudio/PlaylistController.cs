@@ -1,4 +1,4 @@
-// Stand-in for the MasterAudio library (DarkTonic.MasterAudio): PlaylistController. Plain: plays nothing; the playlist chosen, its songs and the volume keep the values set on them. Only what src/ calls.
+// Stand-in for the MasterAudio library (DarkTonic.MasterAudio): PlaylistController. Plain: plays nothing, but keeps its songs' time: a song asked for starts at the controller's next Update (SongChanged), ends when its clip's length has run (SongEnded), and is followed by the next one when auto-advance is on (from the first again when the playlist loops); a change of playlist or song cross-fades for MasterAudio's crossFadeTime. Only what src/ calls.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,7 +9,6 @@ namespace DarkTonic.MasterAudio
 		public delegate void SongChangedEventHandler(string newSongName);
 		public delegate void SongEndedEventHandler(string songName);
 
-		/// <summary>Never raised: no song plays.</summary>
 		public event SongChangedEventHandler SongChanged;
 		public event SongEndedEventHandler SongEnded;
 
@@ -18,7 +17,12 @@ namespace DarkTonic.MasterAudio
 		public bool isAutoAdvance;
 
 		private float playlistVolume = 1f;
-		private readonly Dictionary<string, MasterAudio.Playlist> playlists = new Dictionary<string, MasterAudio.Playlist>();
+		private MusicSetting song; // the song playing or about to start; null when none
+		private bool starting; // the song starts at the next Update
+		private float songTime; // seconds of the song played (audio keeps real time: unscaled)
+		private bool paused;
+		private bool stopAfterSong;
+		private float crossFadeEnd;
 
 		public float PlaylistVolume
 		{
@@ -28,7 +32,7 @@ namespace DarkTonic.MasterAudio
 
 		public bool IsCrossFading
 		{
-			get { return false; }
+			get { return Time.unscaledTime < crossFadeEnd; }
 		}
 
 		public int CurrentSequentialClipIndex { get; private set; }
@@ -41,21 +45,21 @@ namespace DarkTonic.MasterAudio
 			ChangePlaylist(playlistName);
 		}
 
-		/// <summary>Makes the playlist of that name current (an empty one the first time a name is used).</summary>
+		/// <summary>Plays the first song of the scene's playlist of that name; a name that MasterAudio lacks changes nothing.</summary>
 		public void ChangePlaylist(string playlistName)
 		{
-			MasterAudio.Playlist playlist;
-			string key = playlistName ?? string.Empty;
-			if (!playlists.TryGetValue(key, out playlist))
+			MasterAudio ma = MasterAudio.SafeInstance;
+			MasterAudio.Playlist playlist = ma == null ? null : ma.musicPlaylists.Find(p => p.playlistName == playlistName);
+			if (playlist == null)
 			{
-				playlist = new MasterAudio.Playlist();
-				playlists[key] = playlist;
+				Debug.LogError("No playlist named '" + playlistName + "'");
+				return;
 			}
 			CurrentPlaylist = playlist;
-			CurrentSequentialClipIndex = 0;
+			Play(0);
 		}
 
-		/// <summary>Makes the song with that clip name current; false when the current playlist lacks it.</summary>
+		/// <summary>Plays the song with that clip name; false when the current playlist lacks it.</summary>
 		public bool TriggerPlaylistClip(string clipName)
 		{
 			if (CurrentPlaylist == null)
@@ -67,28 +71,85 @@ namespace DarkTonic.MasterAudio
 			{
 				if (settings[i] != null && settings[i].clip != null && settings[i].clip.name == clipName)
 				{
-					CurrentSequentialClipIndex = i;
+					Play(i);
 					return true;
 				}
 			}
 			return false;
 		}
 
-		/// <summary>Nothing plays, so stopping, pausing and unpausing change nothing.</summary>
+		private void Play(int index)
+		{
+			MasterAudio ma = MasterAudio.SafeInstance;
+			crossFadeEnd = ma != null && ma.crossFadeTime > 0f ? Time.unscaledTime + ma.crossFadeTime : 0f;
+			stopAfterSong = false;
+			Queue(index);
+		}
+
+		private void Queue(int index)
+		{
+			CurrentSequentialClipIndex = index;
+			song = index < CurrentPlaylist.MusicSettings.Count ? CurrentPlaylist.MusicSettings[index] : null;
+			starting = song != null;
+		}
+
+		private void Update()
+		{
+			if (song == null || paused)
+			{
+				return;
+			}
+			if (starting)
+			{
+				starting = false;
+				songTime = 0f;
+				if (SongChanged != null)
+				{
+					SongChanged(song.clip.name);
+				}
+				return;
+			}
+			songTime += Time.unscaledDeltaTime;
+			if (songTime < song.clip.length)
+			{
+				return;
+			}
+			// The next song is queued before SongEnded, so a listener that changes the playlist has the last word.
+			string ended = song.clip.name;
+			int count = CurrentPlaylist.MusicSettings.Count;
+			int next = CurrentSequentialClipIndex + (isShuffle && count > 1 ? Random.Range(1, count) : 1);
+			if (stopAfterSong || !isAutoAdvance || (next >= count && !loopPlaylist))
+			{
+				song = null;
+			}
+			else
+			{
+				Queue(next % count);
+			}
+			if (SongEnded != null)
+			{
+				SongEnded(ended);
+			}
+		}
+
 		public void StopPlaylist()
 		{
+			song = null;
 		}
 
 		public void StopPlaylistAfterCurrentSong()
 		{
+			stopAfterSong = true;
 		}
 
 		public void PausePlaylist()
 		{
+			paused = true;
 		}
 
 		public void UnpausePlaylist()
 		{
+			paused = false;
 		}
 
 		/// <summary>The fade ends at once: the volume takes the target value.</summary>

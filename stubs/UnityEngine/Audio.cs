@@ -12,6 +12,8 @@ namespace UnityEngine
 
 	public class AudioClip : Object
 	{
+		// The clip's length in seconds, as its imported asset holds it; set by the host or a test.
+		public float length { get; set; }
 	}
 
 	public class AudioListener : Behaviour

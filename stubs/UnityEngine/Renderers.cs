@@ -70,7 +70,7 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		Vector3[] _positions = new Vector3[0];
+		Vector3[] _positions = { Vector3.zero, Vector3.forward }; // as Unity: a new line has two points, one unit along z
 
 		public bool useWorldSpace { get; set; } = true;
 		public float startWidth { get; set; } = 1f;
