@@ -52,6 +52,8 @@ namespace Rewired
 	{
 		private readonly Dictionary<TKey, InputValue> values = new Dictionary<TKey, InputValue>();
 
+		public IEnumerable<TKey> Keys { get { return values.Keys; } }
+
 		public InputValue Get(TKey key)
 		{
 			InputValue v;
@@ -98,7 +100,8 @@ namespace Rewired
 
 	public abstract class Controller
 	{
-		private readonly InputValues<int> buttons = new InputValues<int>();
+		internal readonly InputValues<int> buttons = new InputValues<int>();
+		internal readonly InputValues<int> axes = new InputValues<int>();
 
 		protected Controller(ControllerType type, string name)
 		{
@@ -125,13 +128,40 @@ namespace Rewired
 			ReInput.controllers.SetLastActive(this);
 		}
 
+		/// <summary>
+		/// Not in the library (the hardware's part, for the host or a test): sets an axis by index.
+		/// This controller becomes the last active one.
+		/// </summary>
+		public void SetAxis(int index, float value)
+		{
+			axes.Set(index, value);
+			ReInput.controllers.SetLastActive(this);
+		}
+
 		internal bool AnyButtonChanged() { return buttons.AnyChanged(); }
+
+		/// <summary>The element's name as a binding shows it.</summary>
+		internal virtual string ElementName(ControllerElementType type, int index)
+		{
+			return (type == ControllerElementType.Button ? "Button " : "Axis ") + index;
+		}
 	}
 
+	/// <summary>Its buttons are the keys, by Unity KeyCode value as the library's KeyboardKeyCode ('a' = 97).</summary>
 	public sealed class Keyboard : Controller
 	{
 		internal Keyboard() : base(ControllerType.Keyboard, "Keyboard")
 		{
+		}
+
+		/// <summary>Shift, control, alt and command, left and right.</summary>
+		internal static bool IsModifier(int key) { return key >= 303 && key <= 310; }
+
+		internal override string ElementName(ControllerElementType type, int index)
+		{
+			if (index >= 'a' && index <= 'z' || index >= '0' && index <= '9')
+				return char.ToUpperInvariant((char)index).ToString();
+			return index == ' ' ? "Space" : "Key " + index;
 		}
 	}
 
@@ -146,6 +176,12 @@ namespace Rewired
 
 		/// <summary>Settable here (the hardware's part, for the host or a test); zero by default.</summary>
 		public Vector2 screenPositionDelta { get; set; }
+
+		/// <summary>Axis 0 is X, axis 1 is Y.</summary>
+		internal override string ElementName(ControllerElementType type, int index)
+		{
+			return "Mouse " + base.ElementName(type, index);
+		}
 	}
 
 	public sealed class Joystick : Controller

@@ -6,7 +6,8 @@ namespace Rewired
 {
 	public enum InputActionType
 	{
-		Axis
+		Axis,
+		Button
 	}
 
 	public enum AxisRange
@@ -28,9 +29,12 @@ namespace Rewired
 		Button
 	}
 
+	/// <summary>None for a button, Normal for a whole axis, Split for half of one.</summary>
 	public enum AxisType
 	{
-		None
+		None,
+		Normal,
+		Split
 	}
 
 	/// <summary>An action of the input configuration. The setters stand in for the Rewired editor data.</summary>
@@ -81,6 +85,7 @@ namespace Rewired
 
 		internal string categoryName { get; private set; }
 		internal string layoutName { get; private set; }
+		internal IEnumerable<ActionElementMap> ElementMaps { get { return elementMaps; } }
 
 		public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId)
 		{

@@ -95,12 +95,7 @@ namespace Rewired
 
 			public Controller GetController(ControllerType controllerType, int controllerId)
 			{
-				foreach (Controller c in ReInput.controllers.All())
-				{
-					if (c.type == controllerType && c.id == controllerId)
-						return c;
-				}
-				return null;
+				return ReInput.controllers.Find(controllerType, controllerId);
 			}
 
 			public void AddLastActiveControllerChangedDelegate(PlayerActiveControllerChangedDelegate callback)
@@ -127,6 +122,8 @@ namespace Rewired
 			internal MapHelper()
 			{
 			}
+
+			internal IEnumerable<ControllerMap> All { get { return maps; } }
 
 			public ControllerMap GetMap(int mapId)
 			{
@@ -164,6 +161,13 @@ namespace Rewired
 					}
 				}
 				maps.Add(new ControllerMap(controllerType, controllerId, categoryName, layoutName, guid));
+			}
+
+			/// <summary>Puts the map in place of the one with the same controller, category and layout, or adds it.</summary>
+			internal void Replace(ControllerMap map)
+			{
+				maps.Remove(GetMap(map.controllerType, map.controllerId, map.categoryName, map.layoutName));
+				maps.Add(map);
 			}
 
 			/// <summary>Enables or disables every map of the category.</summary>

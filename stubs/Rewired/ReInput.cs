@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using Rewired.Data;
 
 namespace Rewired
@@ -12,6 +13,7 @@ namespace Rewired
 		private static readonly ControllerHelper _controllers = new ControllerHelper();
 		private static readonly MappingHelper _mapping = new MappingHelper();
 		private static readonly UserDataStore _userDataStore = new UserDataStore();
+		private static Action<Player> _defaultMaps;
 
 		public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
 		public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
@@ -22,13 +24,28 @@ namespace Rewired
 		public static UserDataStore userDataStore { get { return _userDataStore; } }
 
 		/// <summary>
-		/// Drops every event subscription and makes new players with empty input state and no maps
-		/// (so references taken before are stale). Actions, categories and controllers are kept.
+		/// Not in the library (its Input Manager's part, for the host or a test): sets the players up
+		/// as the library does when it starts. New players are made (so references taken before are
+		/// stale), each with the maps that defaultMaps adds to it (the editor data's default maps),
+		/// then the maps the user data store saved over them.
+		/// </summary>
+		public static void SetUpPlayers(Action<Player> defaultMaps)
+		{
+			_defaultMaps = defaultMaps;
+			_players = new PlayerHelper();
+		}
+
+		/// <summary>
+		/// Drops every event subscription and sets the players up again with empty input state and
+		/// their default maps. The library's store keeps its maps in PlayerPrefs, which the game wipes
+		/// just before (RewiredBindingUI.OnQuitPressed); this one keeps them in a file, dropped here.
+		/// Actions, categories and controllers are kept.
 		/// </summary>
 		public static void Reset()
 		{
 			ControllerConnectedEvent = null;
 			ControllerDisconnectedEvent = null;
+			_userDataStore.Delete();
 			_players = new PlayerHelper();
 			_controllers.ResetState();
 		}
@@ -47,7 +64,7 @@ namespace Rewired
 		{
 			private readonly Dictionary<int, Player> byId = new Dictionary<int, Player>();
 
-			/// <summary>Players are made on first request.</summary>
+			/// <summary>Players are made on first request, with their default maps and the saved ones.</summary>
 			public Player GetPlayer(int playerId)
 			{
 				Player p;
@@ -55,6 +72,8 @@ namespace Rewired
 				{
 					p = new Player(playerId);
 					byId[playerId] = p;
+					_defaultMaps?.Invoke(p);
+					_userDataStore.Load(p);
 				}
 				return p;
 			}
@@ -110,6 +129,16 @@ namespace Rewired
 				if (lastActive == joystick)
 					lastActive = null;
 				RaiseControllerDisconnected(new ControllerStatusChangedEventArgs());
+			}
+
+			internal Controller Find(ControllerType controllerType, int controllerId)
+			{
+				foreach (Controller c in All())
+				{
+					if (c.type == controllerType && c.id == controllerId)
+						return c;
+				}
+				return null;
 			}
 
 			internal IEnumerable<Controller> All()
@@ -193,11 +222,65 @@ namespace Rewired
 
 namespace Rewired.Data
 {
-	/// <summary>Bindings are kept in memory by the maps, so saving does nothing.</summary>
+	/// <summary>
+	/// Keeps the players' maps in a file under Application.persistentDataPath; a player set up
+	/// later gets them back in place of its default maps of the same controller, category and layout.
+	/// </summary>
 	public class UserDataStore
 	{
+		private static string FilePath { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "RewiredUserData.txt"); } }
+
 		public void Save()
 		{
+			var lines = new List<string>();
+			foreach (Player p in ReInput.players.All)
+			{
+				foreach (ControllerMap m in p.controllers.maps.All)
+				{
+					lines.Add(string.Join("\t", "map", p.id, m.controllerType, m.controllerId, m.categoryName, m.layoutName, m.hardwareGuid));
+					foreach (ActionElementMap a in m.ElementMaps)
+						lines.Add(string.Join("\t", "element", a.actionId, a.elementIdentifierId, a.elementIdentifierName, a.elementType, a.axisType, a.axisContribution, a.invert));
+				}
+			}
+			File.WriteAllLines(FilePath, lines);
+		}
+
+		internal void Load(Player player)
+		{
+			if (!File.Exists(FilePath))
+				return;
+			ControllerMap map = null;
+			foreach (string line in File.ReadAllLines(FilePath))
+			{
+				string[] f = line.Split('\t');
+				if (f[0] == "map")
+				{
+					map = null;
+					if (int.Parse(f[1]) == player.id)
+					{
+						map = new ControllerMap(Enum.Parse<ControllerType>(f[2]), int.Parse(f[3]), f[4], f[5], Guid.Parse(f[6]));
+						player.controllers.maps.Replace(map);
+					}
+				}
+				else if (map != null)
+				{
+					map.AddElementMap(new ActionElementMap
+					{
+						actionId = int.Parse(f[1]),
+						elementIdentifierId = int.Parse(f[2]),
+						elementIdentifierName = f[3],
+						elementType = Enum.Parse<ControllerElementType>(f[4]),
+						axisType = Enum.Parse<AxisType>(f[5]),
+						axisContribution = Enum.Parse<Pole>(f[6]),
+						invert = bool.Parse(f[7])
+					});
+				}
+			}
+		}
+
+		internal void Delete()
+		{
+			File.Delete(FilePath);
 		}
 	}
 }
