@@ -95,7 +95,7 @@ public class LoadingScreen : MonoBehaviour
 
 		if(!ignoreCameraAndTime)
 		{
-			TimeManager.instance.AddMod(this, 0);
+			TimeManager.instance.UpdateMod(this, 0);
 			startFrame = Time.frameCount;
 			// Falls back to the VR config camera when there is no main camera.
 			currentCamera = Camera.main != null ? Camera.main : VRModeManager.instance.ActiveConfig.camera;

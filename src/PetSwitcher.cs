@@ -172,7 +172,8 @@ public class PetSwitcher : MonoBehaviour, IGameSaveMainObjectAuto, IGameSaveRelo
 			needleCount = FlyingPetBrain.pet.damageable.needleCount;
 			// Damage is cleared on the outgoing bird before the new one activates, so it is
 			// carried over, not doubled.
-			FlyingPetBrain.pet.damageable.ClearAll();
+			if (FlyingPetBrain.pet != birds[num])
+				FlyingPetBrain.pet.damageable.ClearAll();
 		}
 		for (int i = 0; i < 2; i++)
 		{

@@ -73,8 +73,8 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 		// Registers the instance so the static SetActive can reach it by guid.
 		GlobalReferences.Set(guid.GUID, this);
 
-		// Snapshot taken after loading. OnSaveAll writes only when the current state differs from
-		// it.
+		// What the save holds, kept after each load, save and reload. OnSaveAll writes only when
+		// the current state differs from it.
 		loadedValue = target.activeSelf;
 		if(savesOnGameSave)
 			GameSave.AddSaveObject(this);
@@ -102,6 +102,7 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 		{
 			target.SetActive(defaultActive);
 		}
+		loadedValue = target.activeSelf;
 	}
 	#endregion
 	//
@@ -121,6 +122,7 @@ public class SaveObjectActivator : MonoBehaviour, IGlobalReference, IGameSaveMai
 			{
 				guidBase64 = GameSave.Save(guidBytes, this, guidBase64);
 			}
+			loadedValue = target.gameObject.activeSelf;
 		}
 		// Always reports success, including when nothing was written.
 		return true;

@@ -65,7 +65,7 @@ public class SavePoint : PlayerHandTrigger, IExec {
         if(GameSave.CanSave) { 
             SpawnPointManager.instance.SetSpawnPoint(linkedSpawnPoint.MyGuid);
             HudConvoMessageManager.instance.AddMessage(LocalizationManager.GetTranslation("SAVEMSG"));
-            GameSave.SaveAll();
+            GameSave.SaveAll(true);
         }
         else {
             HudConvoMessageManager.instance.AddMessage(LocalizationManager.GetTranslation("SAVEFAILMSG"));

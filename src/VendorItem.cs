@@ -52,7 +52,7 @@ public class VendorItem : PlayerPickupableObject
     public override bool IsValidInteraction(HandInteraction handInteraction)
     {
         // Can be grabbed only while the player is in the vendor area, and not by the hand already
-        // holding it. myVendor must be set before any interaction.
+        // holding it.
         return myVendor.HasPlayer && (holder == null || handInteraction.ToolHand != holder.myHand);
     }
 
@@ -60,6 +60,7 @@ public class VendorItem : PlayerPickupableObject
     {
         noWhip = true;
         base.Awake();
+        myVendor = GetComponentInParent<Vendor>();
         shopLine.enabled = false;
         shopLine.positionCount = 2;
         // The shelf pose is captured once. The return glide always ends here, and the line's first

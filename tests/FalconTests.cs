@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 // The falcon (issue 8): wearing equipment, the perch animation that waits for the bird to face its default point, and
-// the meat pouch the player feeds it from.
+// the meat pouch the player feeds it from; switching between the adult and the baby bird (issue 18).
 public class FalconTests
 {
 	// The falcon's equipment job (issue 8, BirdEquipment.cs:216): the bird pecks a hat and wears it in its head socket
@@ -138,6 +138,33 @@ public class FalconTests
 		finally
 		{
 			Remove(glow, highlight.gameObject, pouch.gameObject, handObject);
+			EngineLoop.RunFrame();
+		}
+	}
+
+	// Pet switching (issue 18, PetSwitcher.SwitchBirdType): switching to the bird that is already out keeps its damage.
+	[Fact]
+	public void SwitchingToTheBirdAlreadyOutKeepsItsDamage()
+	{
+		FlyingPetBrain previousPet = FlyingPetBrain.pet;
+		PetSwitcher previousSwitcher = PetSwitcher.instance;
+		FlyingPetBrain baby = MakePet();
+		baby.gameObject.SetActive(false);
+		FlyingPetBrain adult = MakePet();
+		PetSwitcher switcher = TestKit.Make<PetSwitcher>(s => TestKit.Set(s, "birds", new[] { adult, baby }));
+		switcher.enabled = false; // its Start would register it with the save system
+		try
+		{
+			adult.damageable.TakeDamage(0.4f);
+			switcher.SwitchBirdType(PetSwitcher.BirdType.ADULT, adult.transform);
+			Assert.Same(adult, FlyingPetBrain.pet);
+			Assert.Equal(0.4f, adult.damageable.damageTaken);
+		}
+		finally
+		{
+			Remove(switcher.gameObject, adult.gameObject, baby.gameObject);
+			typeof(PetSwitcher).GetProperty("instance").GetSetMethod(true).Invoke(null, new object[] { previousSwitcher });
+			FlyingPetBrain.pet = previousPet;
 			EngineLoop.RunFrame();
 		}
 	}

@@ -1,10 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 // The start and the main menu, as the host runs them: in a process of their own, so that the game's singletons
-// start fresh and the shared test world is left alone.
+// start fresh and the shared test world is left alone; the loading screen between them and the game, in process.
 public class MenuTests
 {
 	static (int code, string output, string errors) RunHost(string input)
@@ -45,5 +46,45 @@ public class MenuTests
 		Assert.Equal(0, code);
 		Assert.Contains("Application.Quit: the run ends", output);
 		Assert.DoesNotContain("scenes: startup, game", output);
+	}
+
+	// The loading screen between the menu and the game (issue 18, LoadingScreen.ShowInternal), in the shared world: shown
+	// again while it hides (a new game chosen a few frames after the menu came back from a quit) and hidden, it gives
+	// game time back.
+	[Fact]
+	public void GameTimeRunsAgainAfterTheLoadingScreenIsShownAgainWhileItHides()
+	{
+		Camera cam = TestKit.Make<Camera>(c => c.gameObject.tag = "MainCamera");
+		VRModeManager previousMode = VRModeManager._instance;
+		VRModeManager mode = TestKit.GamepadVRMode();
+		LoadingScreen kept = LoadingScreen.instance;
+		LoadingScreen screen = TestKit.Make<LoadingScreen>(l =>
+		{
+			TestKit.Set(l, "loadingScreenUI", new GameObject("loading ui"));
+			TestKit.Set(l, "positionTransform", l.transform);
+		});
+		object quit = new object(), newGame = new object();
+		try
+		{
+			LoadingScreen.ShowLoadingScreen(quit);
+			LoadingScreen.HideLoadingScreen(quit);
+			EngineLoop.RunFrames(3);
+			LoadingScreen.ShowLoadingScreen(newGame);
+			Assert.Equal(0f, TimeManager.instance.timeScale);
+			LoadingScreen.HideLoadingScreen(newGame);
+			EngineLoop.RunFrames(40);
+			Assert.Equal(1f, TimeManager.instance.timeScale);
+		}
+		finally
+		{
+			TimeManager.instance.RemoveMod(screen);
+			TimeManager.instance.RemoveMod(screen); // both, should a failed run have left two
+			UnityEngine.Object.Destroy(screen.gameObject);
+			UnityEngine.Object.Destroy(cam.gameObject);
+			UnityEngine.Object.Destroy(mode.gameObject);
+			VRModeManager._instance = previousMode;
+			EngineLoop.RunFrame();
+			if (kept != null) typeof(LoadingScreen).GetProperty("instance").SetValue(null, kept);
+		}
 	}
 }

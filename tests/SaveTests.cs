@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -113,6 +114,96 @@ public class SaveTests
 			GameSave.RemoveSaveObject(probe);
 			GameSave.SetSaveSlot(previous);
 		}
+	}
+
+	// Job (issue 18, SavePoint.AutoSave): a save point's save reaches the slot file, as the pump's does.
+	[Fact]
+	public void ASavePointWritesTheSaveToTheSlotFile()
+	{
+		const string slot = "SAVE_POINT";
+		string previous = GameSave.GetSaveSlot();
+		EnsureGameSave();
+		GameSave.SetSaveSlot(slot);
+		GameSave.DeleteSaveSlot(slot);
+		HudConvoMessageManager hud = MakeHud();
+		SavePoint point = TestKit.Make<SavePoint>();
+		try
+		{
+			point.AutoSave();
+			for (int i = 0; i < 200 && !GameSave.CanSave; i++) EngineLoop.RunFrame();
+			Assert.True(File.Exists(SlotFile(slot)));
+		}
+		finally
+		{
+			UnityEngine.Object.Destroy(point.gameObject);
+			UnityEngine.Object.Destroy(hud.gameObject);
+			EngineLoop.RunFrame();
+			GameSave.SetSaveSlot(previous);
+		}
+	}
+
+	// The HUD's message line, where the save point tells the player it saved.
+	static HudConvoMessageManager MakeHud() => TestKit.Make<HudConvoMessageManager>(h =>
+	{
+		GameObject text = new GameObject("HudText");
+		text.transform.SetParent(h.transform, false);
+		TestKit.Set(h, "textMesh", text.AddComponent<TextMeshPro>());
+		TestKit.Set(h, "textAnim", text.AddComponent<ConversationTextAnimation>());
+		GameObject hidden = new GameObject("HudHandTriggerAndIcon");
+		hidden.transform.SetParent(h.transform, false);
+		TestKit.Set(h, "handTrigger", hidden);
+		TestKit.Set(h, "iconParent", hidden);
+		TestKit.Set(h, "iconMesh", h.gameObject.AddComponent<MeshRenderer>());
+	});
+
+	// Job (issue 18, SaveObjectActivator): a switch turned on, saved, then turned off and saved is off in the save; so
+	// is one that a reload turned on from the save, turned off and saved.
+	[Fact]
+	public void ASaveObjectActivatorTurnedOffAfterASaveIsOffInTheSave()
+	{
+		const string slot = "SAVE_ACTIVATOR";
+		string previous = GameSave.GetSaveSlot();
+		GameSave.SetSaveSlot(slot);
+		GameSave.DeleteSaveSlot(slot);
+		var guid = new UnityGuidWrapper();
+		guid.SetGuid(Guid.NewGuid().ToByteArray());
+		GameObject lamp = new GameObject("Lamp");
+		SaveObjectActivator activator = TestKit.Make<SaveObjectActivator>(a =>
+		{
+			TestKit.Set(a, "guid", guid);
+			TestKit.Set(a, "target", lamp);
+			TestKit.Set(a, "savesOnGameSave", true);
+		});
+		try
+		{
+			Assert.False(lamp.activeSelf); // nothing saved: the default
+			lamp.SetActive(true);
+			SaveAndWait();
+			lamp.SetActive(false);
+			SaveAndWait();
+			RereadSlot(slot);
+			Assert.False(SavedActive(guid));
+
+			activator.SetActiveSaveDataOnly(true);
+			((GameSave.IGameSaveReload)activator).Reload();
+			Assert.True(lamp.activeSelf);
+			lamp.SetActive(false);
+			SaveAndWait();
+			Assert.False(SavedActive(guid));
+		}
+		finally
+		{
+			UnityEngine.Object.Destroy(activator.gameObject);
+			UnityEngine.Object.Destroy(lamp);
+			EngineLoop.RunFrame();
+			GameSave.SetSaveSlot(previous);
+		}
+	}
+
+	static bool SavedActive(UnityGuidWrapper guid)
+	{
+		GameSave.LoadField(guid._GUIDBytes, null, "TargetActive", typeof(bool), out object active, false);
+		return (bool)active;
 	}
 
 	// GuidBuffer: the object's guid goes into the file as its sixteen bytes and is read back exactly, so objects whose

@@ -55,6 +55,7 @@ public class VendorTests
 			InventoryItem seeds = InventoryTests.Item("Seeds");
 			InventoryItem trowel = InventoryTests.Item("Trowel");
 			Transform shelf = new GameObject("shelf").transform;
+			shelf.SetParent(vendor.transform, false); // the good finds its vendor among its parents
 			CostElement label = TestKit.Make<CostElement>(c => TestKit.Set(c, "textMesh", c.gameObject.AddComponent<TextMeshPro>()), parent: shelf);
 			VendorItem good = TestKit.Make<VendorItem>(g =>
 			{
@@ -66,7 +67,6 @@ public class VendorTests
 				TestKit.Set(g, "inventoryItemPrefab", seeds);
 				TestKit.Set(g, "additionalItems", Pairs((trowel, 0)));
 			}, parent: shelf);
-			good.myVendor = vendor;
 			Assert.Equal("13", TestKit.Get<TextMeshPro>(label, "textMesh").text); // 0.9 x 15, rounded down
 
 			SetCurrency(inv, 12);
@@ -88,7 +88,7 @@ public class VendorTests
 
 			inv.RemoveItem(seeds, 3);
 			inv.RemoveItem(trowel);
-			InventoryTests.Dispose(vendor, area, player, shelf, sign);
+			InventoryTests.Dispose(vendor, area, player, sign);
 		}
 		finally
 		{

@@ -35,6 +35,17 @@ namespace UnityEngine
 
 		public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>();
 
+		// This object or its nearest parent that holds a T, active ones only.
+		public T GetComponentInParent<T>()
+		{
+			for (Transform t = transform; t != null; t = t.m_parent)
+			{
+				T found = t.gameObject.activeInHierarchy ? t.gameObject.GetComponent<T>() : default;
+				if (found != null) return found;
+			}
+			return default;
+		}
+
 		public void SendMessage(string methodName) => m_gameObject.SendMessage(methodName);
 
 		public void SendMessage(string methodName, object value) => m_gameObject.SendMessage(methodName, value);
