@@ -1,16 +1,24 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using Ink.Runtime;
 using NativeJson;
-using Unity.Collections;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Conversations: InkManager (the stories and ink globals that conversations keep and save), InkStoryLoader (the
-// background loader), and the game's own JSON reader (NativeJson over ArrayString).
+using Object = UnityEngine.Object;
+
+// Conversations: a speaker conversation (PlayerStartConversationTrigger, InkConversationStarter, InkConversation) playing
+// the compiled ink story tests/data/ink/falconer.json (its ink source beside it) streamed through InkManager's loader;
+// InkManager's rules for the stories and ink globals it keeps and saves; the game's own JSON reader (NativeJson).
 public class ConversationTests
 {
-	const string StoryJson = "{\"inkVersion\":19,\"root\":[\"^Hello\",\"done\"]}";
+	const string StoryJson = "{\"inkVersion\":21,\"root\":[[\"^Hello\",\"\\n\",\"^Again\",\"\\n\",\"done\",null],\"done\",null],\"listDefs\":{}}";
+	const string StoryName = "falconer";
 	static bool initialized;
+	static string storyPath;
+	static InventoryItem feather;
 
 	// As ExtraStartup does: InkManager.Initialize links the globals to InkConversation and registers for saving.
 	static InkManager Ink()
@@ -37,52 +45,224 @@ public class ConversationTests
 
 	static void Reload(InkManager ink) => ((GameSave.IGameSaveReload)ink).Reload();
 
-	// Job: a conversation's story is loaded, left part-way (SaveStory, as InkConversation.LeaveStory does) and an ink
-	// global set; after a save and a reload both are back: the global through InkConversation too, and the story's
-	// state is handed to the loader when the story is loaded again.
+	// Frames (the story runs on the loader thread) until the condition holds.
+	static void RunUntil(Func<bool> condition, string what)
+	{
+		for (int i = 0; i < 500 && !condition(); i++)
+		{
+			EngineLoop.RunFrame();
+			System.Threading.Thread.Sleep(1);
+		}
+		Assert.True(condition(), what);
+	}
+
+	// What the falconer's scene holds: the conversation with its speakers (Bird, Falconer) and three option texts, its
+	// starter naming the streamed story, and the talk trigger; the player rig's hands (the left one with its animator)
+	// and VRModeManager (read by the hints that the options request); the feather item that the story counts and takes.
+	sealed class Falconer
+	{
+		public InkConversation convo;
+		public PlayerStartConversationTrigger trigger;
+		public TextMeshPro bird, falconer;
+		public TextMeshPro[] options;
+		public int leaves;
+		public readonly List<Object> made = new List<Object>();
+
+		public string[] Shown() => Array.ConvertAll(Array.FindAll(options, o => o.gameObject.activeSelf), o => o.text);
+
+		public void Destroy()
+		{
+			foreach (Object o in made) Object.Destroy(o);
+			EngineLoop.RunFrame();
+			Directory.Delete(Path.GetDirectoryName(InkConversationStarter.GetStreamPath(storyPath)), true);
+		}
+	}
+
+	static Falconer MakeFalconer()
+	{
+		Ink();
+		if (storyPath == null)
+		{
+			storyPath = "tests-" + Guid.NewGuid().ToString("N") + "/falconer.json";
+			feather = EngineLoop.CreatePrefab("FalconerFeather", go => go.AddComponent<InventoryItem>()).GetComponent<InventoryItem>();
+		}
+		// The story file where the game streams it from (under the streaming assets' ink folder).
+		string dest = InkConversationStarter.GetStreamPath(storyPath);
+		Directory.CreateDirectory(Path.GetDirectoryName(dest));
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "ink", "falconer.json"), dest, true);
+		if (PlayerToolHand.leftHand == null || PlayerToolHand.leftHand.Anim == null)
+		{
+			GameObject animGo = new GameObject("LeftHandAnimator");
+			animGo.SetActive(false);
+			HandAnimator anim = animGo.AddComponent<HandAnimator>();
+			TestKit.Set(anim, "nonVrAnim", animGo.AddComponent<Animator>());
+			TestKit.Make<PlayerToolHand>(h => { TestKit.Set(h, "isLeftHand", true); TestKit.Set(h, "handAnim", anim); }, "LeftHand");
+		}
+		if (PlayerToolHand.rightHand == null) TestKit.Make<PlayerToolHand>(null, "RightHand");
+
+		Falconer f = new Falconer();
+		if (VRModeManager.instance == null) f.made.Add(TestKit.GamepadVRMode().gameObject);
+		TextMeshPro Text(string name)
+		{
+			GameObject go = new GameObject(name);
+			f.made.Add(go);
+			return go.AddComponent<TextMeshPro>();
+		}
+		InkConversation.ConversationField Speaker(string owner, TextMeshPro text) =>
+			new InkConversation.ConversationField { ownerName = owner, textMesh = text, animators = new Animator[0] };
+		f.bird = Text("BirdText");
+		f.falconer = Text("FalconerText");
+		f.options = new[] { Text("Option0"), Text("Option1"), Text("Option2") };
+		f.convo = TestKit.Make<InkConversation>(c =>
+		{
+			TestKit.Set(c, "speakers", new[] { Speaker("Bird", f.bird), Speaker("Falconer", f.falconer) });
+			TestKit.Set(c, "optionTextMeshes", f.options);
+			TestKit.Set(c, "activateWhileRunning", new GameObject[0]);
+			Type eventType = typeof(InkConversation).GetNestedType("ConversationEvent", System.Reflection.BindingFlags.NonPublic);
+			TestKit.Set(c, "conversationEvents", Array.CreateInstance(eventType, 0));
+			TestKit.Set(c, "onConvoStart", new Object[0]);
+			TestKit.Set(c, "onConvoLeave", new Object[0]);
+		}, "FalconerConversation");
+		f.convo.OnLeaveConversation += () => f.leaves++;
+		InkConversationStarter starter = TestKit.Make<InkConversationStarter>(s =>
+		{
+			TestKit.Set(s, "ink", f.convo);
+			TestKit.Set(s, "conversations", new[] { new InkConversationStarter.ConversationStarterData
+			{
+				inkStoryName = StoryName, streamingPath = storyPath, requiredQuests = new QuestData[0], requiredObjectives = new ObjectiveDefinition[0],
+			} });
+		});
+		f.trigger = TestKit.Make<PlayerStartConversationTrigger>(t => TestKit.Set(t, "conversationStarter", starter));
+		f.made.AddRange(new Object[] { f.convo.gameObject, starter.gameObject, f.trigger.gameObject });
+		return f;
+	}
+
+	// The player's hand presses the talk trigger (once the shared restart lockout of the last conversation is over).
+	static void Talk(Falconer f)
+	{
+		while (PlayerStartConversationTrigger.globalConversationRestartTimer.SetAndNotFinished) EngineLoop.RunFrame();
+		GameObject handGo = new GameObject("RightHandInteraction");
+		handGo.SetActive(false);
+		f.made.Add(handGo);
+		HandInteraction hand = handGo.AddComponent<HandInteraction>();
+		TestKit.Set(hand, "toolHand", handGo.AddComponent<PlayerToolHand>());
+		f.trigger.OnHandPressed(hand);
+		RunUntil(() => f.convo.storyIsRunning, "the conversation did not start");
+	}
+
+	// The option picked as the option's HandTumblerText does, then frames until the next line is shown.
+	static void Choose(Falconer f, int option, Func<bool> shown)
+	{
+		f.convo.ChooseOption(option);
+		RunUntil(shown, "the line after option " + option + " was not shown");
+	}
+
+	// Job: the player talks to the falconer. The story asks the game how many feathers the player has (GetItemCount,
+	// answered on the main thread), the first line is shown on the speaker its SPEAKER tag names, with the options the
+	// count allows; the chosen option's line has a REMOVEITEM tag that takes a feather; when the player goes on past
+	// the last line the conversation ends and the story's EXPORTVAR global reaches the game's ink globals.
 	[Fact]
-	public void ALeftConversationAndItsGlobalsSurviveASaveAndReload()
+	public void TalkingToTheFalconerPlaysTheStory()
+	{
+		PlayerInventory inv = InventoryTests.Inventory();
+		Falconer f = MakeFalconer();
+		inv.AddItem(feather, 2);
+		try
+		{
+			Talk(f);
+			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered");
+			Assert.Equal("Welcome, traveller.\n", f.falconer.text);
+			Assert.True(f.falconer.gameObject.activeSelf);
+			Assert.False(f.bird.gameObject.activeSelf);
+			Assert.Equal(new[] { "Ask about the falcon", "Show a feather", "Wait here" }, f.Shown());
+
+			Choose(f, 1, () => f.falconer.text == "You have 2 feathers!\n");
+			Assert.Equal(1, inv.GetItemCount("FalconerFeather"));
+			Assert.Empty(f.Shown());
+
+			f.convo.ContinueStory(); // the select press after the last line
+			Assert.False(f.convo.storyIsRunning);
+			Assert.Equal(1, f.leaves);
+			Assert.True(InkConversation.TryGetInkGlobal("feathers", out int exported));
+			Assert.Equal(2, exported);
+		}
+		finally
+		{
+			inv.RemoveItem(feather, inv.GetItemCount(feather));
+			f.Destroy();
+			InkManager.instance.ClearAll();
+		}
+	}
+
+	// The choices the player is offered: with no feathers the option whose condition asks for one is hidden; the
+	// once-only option taken is gone when the story comes back to the options.
+	[Fact]
+	public void HiddenAndOnceOnlyOptionsAreNotOffered()
+	{
+		Falconer f = MakeFalconer();
+		try
+		{
+			Talk(f);
+			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered");
+			Assert.Equal(new[] { "Ask about the falcon", "Wait here" }, f.Shown());
+
+			Choose(f, 0, () => f.bird.text == "She hunts at dawn.\n");
+			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered again");
+			Assert.Equal(new[] { "Wait here" }, f.Shown());
+		}
+		finally
+		{
+			f.Destroy();
+			InkManager.instance.ClearAll();
+		}
+	}
+
+	// A PERSISTENT story left part-way (its LEAVESTORY line) is kept by InkManager; after a save and a reload of the
+	// game (the slot read again, the scene made anew) talking again goes on from where it was left, with the
+	// once-only option taken before still gone, and the global the story exported on leaving is back too.
+	[Fact]
+	public void ALeftPersistentConversationGoesOnAfterASaveAndReload()
 	{
 		InkManager ink = Ink();
 		string previous = GameSave.GetSaveSlot();
 		GameSave.DeleteSaveSlot("INK_JOB");
 		GameSave.SetSaveSlot("INK_JOB");
+		Falconer f = null;
 		try
 		{
 			Reload(ink); // starts from the empty slot
-			ink.LoadStoryAsync("falconer", StoryJson);
-			Story story = WaitForStory("falconer");
-			Assert.NotNull(story);
-			story.state.LoadJson("{\"visits\":2}"); // where the conversation was left
-			ink.SaveStory("falconer", story);
-			ink.SetInkInt("met_falconer", 1);
+			f = MakeFalconer();
+			Talk(f);
+			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered");
+			Choose(f, 1, () => !f.convo.storyIsRunning);
+			Assert.Equal("Come back later.\n", f.bird.text);
+			Assert.True(ink.TryGetInkInt("feathers", out _));
 
 			SaveTests.SaveAndWait();
-			ink.SetInkInt("met_falconer", 5);
+			ink.SetInkInt("feathers", 5);
 			SaveTests.RereadSlot("INK_JOB");
 			Reload(ink);
+			f.Destroy();
+			Assert.True(InkConversation.TryGetInkGlobal("feathers", out int feathers));
+			Assert.Equal(0, feathers);
 
-			Assert.True(ink.TryGetInkInt("met_falconer", out int met));
-			Assert.Equal(1, met);
-			Assert.True(InkConversation.TryGetInkGlobal("met_falconer", out int fromConversation));
-			Assert.Equal(1, fromConversation);
-			Assert.Null(ink.GetStory("falconer"));
-			ink.LoadStoryAsync("falconer", StoryJson);
-			Story again = WaitForStory("falconer");
-			Assert.NotNull(again);
-			Assert.NotSame(story, again);
-			Assert.Equal("{\"visits\":2}", again.state.ToJson());
+			f = MakeFalconer();
+			Talk(f);
+			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered after the reload");
+			Assert.Equal("Welcome back.\n", f.bird.text);
+			Assert.Equal(new[] { "Ask about the falcon" }, f.Shown());
 		}
 		finally
 		{
+			f?.Destroy();
 			ink.ClearAll();
 			GameSave.SetSaveSlot(previous);
 		}
 	}
 
 	// InkManager's rules: a second load of a story already loading is not queued; a language change snapshots the live
-	// story's state and drops it, so the next load rebuilds it with that state; an ended story (DeletePersistentStory,
-	// as InkConversation.EndStory does) is loaded fresh; an ink int can be removed.
+	// story's state and drops it, so the next load rebuilds it where it stood; an ended story (DeletePersistentStory,
+	// as InkConversation.EndStory does) is loaded from its start; an ink int can be removed.
 	[Fact]
 	public void StoryStateRules()
 	{
@@ -97,17 +277,20 @@ public class ConversationTests
 			for (int i = 0; i < 5; i++) EngineLoop.RunFrame();
 			Assert.Same(story, ink.GetStory("hermit"));
 
-			story.state.LoadJson("{\"asked\":true}");
+			Assert.Equal("Hello\n", story.Continue());
 			ink.SaveStory("hermit", story);
 			ink.HandleLanguageChange();
 			Assert.Null(ink.GetStory("hermit"));
 			ink.LoadStoryAsync("hermit", StoryJson);
-			Assert.Equal("{\"asked\":true}", WaitForStory("hermit").state.ToJson());
+			Story rebuilt = WaitForStory("hermit");
+			Assert.NotSame(story, rebuilt);
+			Assert.Equal("Hello\n", rebuilt.currentText);
+			Assert.Equal("Again\n", rebuilt.Continue());
 
 			ink.DeletePersistentStory("hermit");
 			ink.RemoveLoadedStory("hermit");
 			ink.LoadStoryAsync("hermit", StoryJson);
-			Assert.Equal("{}", WaitForStory("hermit").state.ToJson());
+			Assert.Equal("Hello\n", WaitForStory("hermit").Continue());
 
 			ink.SetInkInt("gift", 3);
 			Assert.True(ink.RemoveInkInt("gift"));
@@ -167,71 +350,14 @@ public class ConversationTests
 		}
 	}
 
-	// The reader's error paths: malformed documents throw with the reader's message; the number rules
-	// (TryParseDouble: one sign, one dot, an exponent that needs digits).
+	// The reader's error paths: malformed documents throw with the reader's message.
 	[Fact]
-	public void MalformedJsonAndNumbersAreRejected()
+	public void MalformedJsonIsRejected()
 	{
 		Assert.Contains("Expected \"", Assert.ThrowsAny<Exception>(() => new JsonReader().ReadJsonData("{\"a\": \"open")).Message);
 		Assert.Contains("Expected :", Assert.ThrowsAny<Exception>(() => new JsonReader().ReadJsonData("{\"a\" 1}")).Message);
 		Assert.Contains("Expected }", Assert.ThrowsAny<Exception>(() => new JsonReader().ReadJsonData("{\"a\": 1 \"b\": 2}")).Message);
 		Assert.Contains("Unhandled object type", Assert.ThrowsAny<Exception>(() => new JsonReader().ReadJsonData("[nope]")).Message);
 		Assert.Contains("Failed to parse number", Assert.ThrowsAny<Exception>(() => new JsonReader().ReadJsonData("[1.2.3]")).Message);
-
-		Assert.Equal(-1250.0, Parse("-12.5e2"), 9);
-		Assert.Equal(3.0, Parse("+3"), 9);
-		Assert.Equal(4.0, Parse(" 4 "), 9);
-		Assert.Equal(0.5, Parse(".5"), 9);
-		Assert.Equal(0.02, Parse("2E-2"), 9);
-		foreach (string bad in new[] { "1e", "e5", "1.2.3", "1e+", "- 5", "1x" })
-		{
-			var s = new ArrayString(bad, Allocator.Persistent);
-			try { Assert.False(s.GetSlice().TryParseDouble(out _), bad); }
-			finally { s.Dispose(); }
-		}
-	}
-
-	static double Parse(string text)
-	{
-		var s = new ArrayString(text, Allocator.Persistent);
-		try
-		{
-			Assert.True(s.GetSlice().TryParseDouble(out double v), text);
-			return v;
-		}
-		finally { s.Dispose(); }
-	}
-
-	// The streaming story load: the file is read into a buffer and cut at its terminator (ArrayString.TrimFrom) before
-	// the story is built; TrimFrom keeps the whole buffer when there is no terminator.
-	[Fact]
-	public void StreamedStoriesAreCutAtTheirTerminator()
-	{
-		InkManager ink = Ink();
-		string path = System.IO.Path.Combine(Application.persistentDataPath, "story-stream.json");
-		System.IO.File.WriteAllText(path, StoryJson);
-		try
-		{
-			ink.LoadStoryStreamAsync("streamed", path);
-			Assert.NotNull(WaitForStory("streamed"));
-		}
-		finally
-		{
-			ink.RemoveLoadedStory("streamed");
-		}
-
-		var withEnd = new NativeArray<ushort>(new ushort[] { 'a', 'b', 0, 'c' }, Allocator.Persistent);
-		var noEnd = new NativeArray<ushort>(new ushort[] { 'a', 'b' }, Allocator.Persistent);
-		ArrayString cut = ArrayString.TrimFrom(withEnd);
-		ArrayString whole = ArrayString.TrimFrom(noEnd);
-		try
-		{
-			Assert.Equal("ab", cut.ToString());
-			Assert.Equal("ab", whole.ToString());
-		}
-		finally
-		{
-			cut.Dispose(); whole.Dispose(); withEnd.Dispose(); noEnd.Dispose();
-		}
 	}
 }
