@@ -55,11 +55,12 @@ namespace Ink.Runtime
 		public string countPath;
 	}
 
-	/// <summary>"VAR=" sets a global, "temp=" a temporary of the current call.</summary>
+	/// <summary>"VAR=" sets a global, "temp=" a temporary of the current call; "re" marks a reassignment.</summary>
 	internal sealed class Assignment
 	{
 		public string name;
 		public bool global;
+		public bool reassign;
 	}
 
 	internal sealed class Tag
@@ -207,13 +208,9 @@ namespace Ink.Runtime
 					{
 						return new VariableRead { countPath = Absolute(v.GetString(), c) };
 					}
-					if (e.TryGetProperty("VAR=", out v))
+					if (e.TryGetProperty("VAR=", out v) || e.TryGetProperty("temp=", out v))
 					{
-						return new Assignment { name = v.GetString(), global = true };
-					}
-					if (e.TryGetProperty("temp=", out v))
-					{
-						return new Assignment { name = v.GetString() };
+						return new Assignment { name = v.GetString(), global = e.TryGetProperty("VAR=", out _), reassign = e.TryGetProperty("re", out _) };
 					}
 					if (e.TryGetProperty("#", out v))
 					{

@@ -68,7 +68,7 @@ namespace Ink.Runtime
 			get { return state.CurrentTags(); }
 		}
 
-		/// <summary>The tags before the story's first content.</summary>
+		/// <summary>The tags before the story's first content (null if none).</summary>
 		public List<string> globalTags { get; private set; }
 
 		/// <summary>The choices offered, without invisible defaults.</summary>
@@ -77,14 +77,14 @@ namespace Ink.Runtime
 			get { return state.choices.FindAll(c => !c.invisible); }
 		}
 
-		/// <summary>Runs to the end of the next line; observers hear of the globals changed on the way.</summary>
+		/// <summary>Runs to the end of the next line; observers hear of the globals set on the way.</summary>
 		public string Continue()
 		{
 			if (!canContinue)
 			{
 				throw new InvalidOperationException("ink: can't continue (check canContinue first)");
 			}
-			Dictionary<string, object> before = new Dictionary<string, object>(state.globals);
+			state.changed.Clear();
 			state.output.Clear();
 			atNewline = null;
 			externalAfterNewline = false;
@@ -124,9 +124,9 @@ namespace Ink.Runtime
 					atNewline = canContinue ? atNewline ?? state.Copy() : null;
 				}
 			}
-			foreach (KeyValuePair<string, VariableObserver> o in new List<KeyValuePair<string, VariableObserver>>(observers))
+			foreach (string name in state.changed)
 			{
-				Notify(o.Key, before.TryGetValue(o.Key, out object was) ? was : null);
+				Notify(name);
 			}
 			return currentText;
 		}
@@ -141,12 +141,17 @@ namespace Ink.Runtime
 			Choose(choices[choiceIdx]);
 		}
 
-		/// <summary>Back to the start with the first values of the globals; bindings and observers stay.</summary>
+		/// <summary>Back to the start with the first values of the globals (the observers hear of them); bindings and
+		/// observers stay.</summary>
 		public void ResetState()
 		{
 			state = new StoryState(this);
 			state.frames.Add(new Frame { container = root });
 			state.globals = new Dictionary<string, object>(defaultGlobals);
+			foreach (string name in defaultGlobals.Keys)
+			{
+				Notify(name);
+			}
 		}
 
 		public void ObserveVariable(string variableName, VariableObserver observer)
@@ -195,19 +200,16 @@ namespace Ink.Runtime
 			{
 				throw new ArgumentException("ink: no global variable " + name);
 			}
-			object was = state.globals[name];
 			state.globals[name] = value is double d ? (float)d : value;
-			Notify(name, was);
+			Notify(name);
 		}
 
-		private void Notify(string name, object was)
+		private void Notify(string name)
 		{
 			VariableObserver observer;
-			object now;
-			state.globals.TryGetValue(name, out now);
-			if (!Equals(was, now) && observers.TryGetValue(name, out observer))
+			if (observers.TryGetValue(name, out observer))
 			{
-				observer(name, now);
+				observer(name, state.globals[name]);
 			}
 		}
 
@@ -244,7 +246,7 @@ namespace Ink.Runtime
 					break;
 				}
 			}
-			return tags;
+			return tags.Count > 0 ? tags : null;
 		}
 
 		// ---- Running ----
@@ -285,7 +287,7 @@ namespace Ink.Runtime
 					f.container = null;
 					if (f.kind == FrameKind.Function)
 					{
-						state.frames.RemoveAt(state.frames.Count - 1);
+						state.PopFrame();
 						if (state.Top.inEval)
 						{
 							state.evalStack.Add(VoidValue.Instance);
@@ -327,9 +329,11 @@ namespace Ink.Runtime
 					state.evalStack.Add(r.countPath != null ? state.VisitCount(ContainerAt(r.countPath)) : Variable(r.name));
 					return false;
 				case Assignment a:
-					if (a.global)
+					// A new declaration says where it goes; a reassignment goes to the global if there is one.
+					if (a.reassign ? state.globals.ContainsKey(a.name) : a.global)
 					{
 						state.globals[a.name] = Pop();
+						state.changed.Add(a.name);
 					}
 					else
 					{
@@ -393,10 +397,13 @@ namespace Ink.Runtime
 					break;
 				case "/#":
 					// A tag inside a choice's text belongs to the choice, which the game doesn't read.
-					string tag = StoryState.Clean(state.EndSection("#"));
-					if (!state.InString)
+					if (state.InString)
 					{
-						state.output.Add(new Tag { text = tag });
+						state.EndSection("#");
+					}
+					else
+					{
+						state.output.Add(c);
 					}
 					break;
 				case "visit":
@@ -420,7 +427,7 @@ namespace Ink.Runtime
 					{
 						throw new InvalidOperationException("ink: " + c.name + " outside a function or tunnel");
 					}
-					state.frames.RemoveAt(state.frames.Count - 1);
+					state.PopFrame();
 					if (onwards != null)
 					{
 						DivertTo(onwards.path);
@@ -477,7 +484,7 @@ namespace Ink.Runtime
 			{
 				Frame top = state.Top;
 				FrameKind kind = d.kind == DivertKind.Function ? FrameKind.Function : FrameKind.Tunnel;
-				state.frames.Add(new Frame { container = top.container, index = top.index, kind = kind });
+				state.frames.Add(new Frame { container = top.container, index = top.index, kind = kind, functionStart = state.output.Count });
 			}
 			DivertTo(path);
 			return true;

@@ -10,19 +10,20 @@ namespace Ink.Runtime
 {
 	internal enum FrameKind { Base, Function, Tunnel }
 
-	/// <summary>One call stack element: where it stands (container null: nowhere), its temporaries, and whether it is
-	/// evaluating an expression.</summary>
+	/// <summary>One call stack element: where it stands (container null: nowhere), its temporaries, whether it is
+	/// evaluating an expression, and for a function the output length at its call until it writes text.</summary>
 	internal sealed class Frame
 	{
 		public Container container;
 		public int index;
 		public FrameKind kind;
 		public bool inEval;
+		public int functionStart = -1;
 		public Dictionary<string, object> temps = new Dictionary<string, object>();
 
 		public Frame Copy()
 		{
-			return new Frame { container = container, index = index, kind = kind, inEval = inEval, temps = new Dictionary<string, object>(temps) };
+			return new Frame { container = container, index = index, kind = kind, inEval = inEval, functionStart = functionStart, temps = new Dictionary<string, object>(temps) };
 		}
 
 		public static List<Frame> CopyAll(List<Frame> frames)
@@ -41,6 +42,8 @@ namespace Ink.Runtime
 		internal List<Choice> choices = new List<Choice>();
 		internal Dictionary<string, object> globals = new Dictionary<string, object>();
 		internal Dictionary<Container, int> visits = new Dictionary<Container, int>();
+		/// <summary>The globals set during this Continue, for the observers.</summary>
+		internal HashSet<string> changed = new HashSet<string>();
 		/// <summary>The container of the content last run, for the visit counts of a divert.</summary>
 		internal Container previous;
 
@@ -63,6 +66,7 @@ namespace Ink.Runtime
 			s.choices = new List<Choice>(choices);
 			s.globals = new Dictionary<string, object>(globals);
 			s.visits = new Dictionary<Container, int>(visits);
+			s.changed = new HashSet<string>(changed);
 			s.previous = previous;
 			return s;
 		}
@@ -81,19 +85,26 @@ namespace Ink.Runtime
 			return o is Command c && c.name == name;
 		}
 
-		private static bool IsInlineWhitespace(string s)
+		/// <summary>A command other than glue ("str", "#", "/#").</summary>
+		private static bool IsControl(object o)
 		{
-			return s.Trim(' ', '\t').Length == 0;
+			return o is Command c && c.name != "<>";
+		}
+
+		private static bool IsText(object o)
+		{
+			return o is string s && s != "\n" && s.Trim(' ', '\t').Length > 0;
 		}
 
 		/// <summary>Glue takes away the newlines before it; a newline after glue, at the start, or after another is
-		/// dropped; text after glue takes the glue away.</summary>
+		/// dropped; text after glue takes the glue away. A function's output starts (and ends, see PopFrame) without
+		/// newlines.</summary>
 		internal void Push(object value)
 		{
 			if (IsCommand(value, "<>"))
 			{
 				int from = -1;
-				for (int i = output.Count - 1; i >= 0 && !(output[i] is Command) && !(output[i] is string s && s != "\n" && !IsInlineWhitespace(s)); i--)
+				for (int i = output.Count - 1; i >= 0 && !IsControl(output[i]) && !IsText(output[i]); i--)
 				{
 					if ("\n".Equals(output[i]))
 					{
@@ -119,16 +130,28 @@ namespace Ink.Runtime
 				return;
 			}
 			string text = Story.Text(value);
-			int glue = output.FindLastIndex(o => IsCommand(o, "<>") || IsCommand(o, "str"));
-			if (glue >= 0 && IsCommand(output[glue], "<>"))
+			int at = output.FindLastIndex(o => IsCommand(o, "<>") || IsCommand(o, "str"));
+			bool glue = at >= 0 && IsCommand(output[at], "<>");
+			int start = Top.kind == FrameKind.Function && (glue || at < Top.functionStart) ? Top.functionStart : -1;
+			if (glue || start >= 0)
 			{
 				if (text == "\n")
 				{
 					return;
 				}
-				if (!IsInlineWhitespace(text))
+				if (IsText(text))
 				{
-					output.RemoveAll(o => IsCommand(o, "<>"));
+					for (int i = output.Count - 1; glue && i >= 0 && !IsControl(output[i]); i--)
+					{
+						if (IsCommand(output[i], "<>"))
+						{
+							output.RemoveAt(i);
+						}
+					}
+					for (int i = frames.Count - 1; start >= 0 && frames[i].kind == FrameKind.Function; i--)
+					{
+						frames[i].functionStart = -1;
+					}
 				}
 			}
 			else if (text == "\n" && (EndsInNewline() || !output.Exists(o => o is string)))
@@ -142,23 +165,29 @@ namespace Ink.Runtime
 		{
 			for (int i = output.Count - 1; i >= 0; i--)
 			{
-				if (output[i] is Command c && c.name != "<>")
+				if ("\n".Equals(output[i]))
+				{
+					return true;
+				}
+				if (IsControl(output[i]) || IsText(output[i]))
 				{
 					break;
 				}
-				if (output[i] is string s)
-				{
-					if (s == "\n")
-					{
-						return true;
-					}
-					if (!IsInlineWhitespace(s))
-					{
-						break;
-					}
-				}
 			}
 			return false;
+		}
+
+		/// <summary>Leaves the top call; a function's output loses the newlines and spaces at its end.</summary>
+		internal void PopFrame()
+		{
+			for (int i = output.Count - 1; Top.kind == FrameKind.Function && i >= 0 && i >= Top.functionStart && !IsText(output[i]); i--)
+			{
+				if (output[i] is string)
+				{
+					output.RemoveAt(i);
+				}
+			}
+			frames.RemoveAt(frames.Count - 1);
 		}
 
 		internal bool InString
@@ -182,16 +211,30 @@ namespace Ink.Runtime
 			return sb.ToString();
 		}
 
-		internal string CurrentText()
+		/// <summary>The line's text outside tags; tags gets the line's tags: the text between "#" and "/#" (or the
+		/// output's end) and the older tag objects.</summary>
+		internal string CurrentText(List<string> tags = null)
 		{
 			StringBuilder sb = new StringBuilder();
-			bool inTag = false;
-			foreach (object o in output)
+			StringBuilder tag = null;
+			for (int i = 0; i <= output.Count; i++)
 			{
-				inTag |= IsCommand(o, "#");
-				if (o is string s && !inTag)
+				object o = i < output.Count ? output[i] : null;
+				if (o == null || IsCommand(o, "#") || IsCommand(o, "/#"))
 				{
-					sb.Append(s);
+					if (tag != null && tag.Length > 0)
+					{
+						tags?.Add(Clean(tag.ToString()));
+					}
+					tag = IsCommand(o, "#") ? new StringBuilder() : null;
+				}
+				else if (o is string s)
+				{
+					(tag ?? sb).Append(s);
+				}
+				else if (o is Tag t && tag == null)
+				{
+					tags?.Add(t.text);
 				}
 			}
 			return Clean(sb.ToString());
@@ -200,13 +243,7 @@ namespace Ink.Runtime
 		internal List<string> CurrentTags()
 		{
 			List<string> tags = new List<string>();
-			foreach (object o in output)
-			{
-				if (o is Tag t)
-				{
-					tags.Add(t.text);
-				}
-			}
+			CurrentText(tags);
 			return tags;
 		}
 
