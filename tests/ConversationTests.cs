@@ -109,7 +109,7 @@ public class ConversationTests
 			return go.AddComponent<TextMeshPro>();
 		}
 		InkConversation.ConversationField Speaker(string owner, TextMeshPro text) =>
-			new InkConversation.ConversationField { ownerName = owner, textMesh = text, animators = new Animator[0] };
+			new InkConversation.ConversationField { ownerName = owner, textMesh = text, animators = new[] { text.gameObject.AddComponent<Animator>() } };
 		f.bird = Text("BirdText");
 		f.falconer = Text("FalconerText");
 		f.options = new[] { Text("Option0"), Text("Option1"), Text("Option2") };
@@ -209,6 +209,30 @@ public class ConversationTests
 			Choose(f, 0, () => f.bird.text == "She hunts at dawn.\n");
 			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered again");
 			Assert.Equal(new[] { "Wait here" }, f.Shown());
+		}
+		finally
+		{
+			f.Destroy();
+			InkManager.instance.ClearAll();
+		}
+	}
+
+	// The pose the story sets (its "pose" global, observed) plays on the speakers' animators after the line, each time
+	// the story sets it, the same pose again too.
+	[Fact]
+	public void APoseIsPlayedEachTimeTheStorySetsIt()
+	{
+		Falconer f = MakeFalconer();
+		try
+		{
+			Talk(f);
+			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered");
+			Animator anim = f.falconer.GetComponent<Animator>();
+			Assert.True(anim.GetBool("Bow"));
+			anim.ResetTrigger("Bow");
+
+			Choose(f, 0, () => f.bird.text == "She hunts at dawn.\n");
+			Assert.True(anim.GetBool("Bow"));
 		}
 		finally
 		{
