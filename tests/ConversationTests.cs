@@ -248,9 +248,7 @@ public class ConversationTests
 	public void ALeftPersistentConversationGoesOnAfterASaveAndReload()
 	{
 		InkManager ink = Ink();
-		string previous = GameSave.GetSaveSlot();
-		GameSave.DeleteSaveSlot("INK_JOB");
-		GameSave.SetSaveSlot("INK_JOB");
+		string previous = SaveTests.FreshSlot("INK_JOB");
 		Falconer f = null;
 		try
 		{

@@ -66,20 +66,12 @@ public class QuestTests
 		EngineLoop.RunFrame();
 	}
 
-	static string FreshSlot(string slot)
-	{
-		string previous = GameSave.GetSaveSlot();
-		GameSave.DeleteSaveSlot(slot);
-		GameSave.SetSaveSlot(slot);
-		return previous;
-	}
-
 	// Job: two quests loaded by the scene's QuestLoader; completing the first (QuestCompleter) completes the second,
 	// which needs it: its action runs and the scene's QuestWatch fires.
 	[Fact]
 	public void AQuestCompletesWhenTheQuestItNeedsIsDone()
 	{
-		string previous = FreshSlot("QUEST_JOB");
+		string previous = SaveTests.FreshSlot("QUEST_JOB");
 		QuestData neverDone = Quest("NeverDone", new QuestCompletionRequirementData[0]);
 		QuestData find = Quest("FindTheFalcon", new[] { QuestsComplete(neverDone) });
 		QuestData back = Quest("ReturnToCamp", new[] { QuestsComplete(find) }, Deactivate(out GameObject gate));
@@ -121,7 +113,7 @@ public class QuestTests
 	[Fact]
 	public void CompletedQuestsSurviveASaveAndDontRunAgain()
 	{
-		string previous = FreshSlot("QUEST_SAVE");
+		string previous = SaveTests.FreshSlot("QUEST_SAVE");
 		QuestData neverDone = Quest("NeverDone", new QuestCompletionRequirementData[0]);
 		QuestData beacon = Quest("LightTheBeacon", new[] { QuestsComplete(neverDone) }, Deactivate(out GameObject gate));
 		QuestData open = Quest("Unfinished", new[] { QuestsComplete(neverDone) });
@@ -156,7 +148,7 @@ public class QuestTests
 	[Fact]
 	public void CompletionRules()
 	{
-		string previous = FreshSlot("QUEST_RULES");
+		string previous = SaveTests.FreshSlot("QUEST_RULES");
 		QuestData neverDone = Quest("NeverDone", new QuestCompletionRequirementData[0]);
 		QuestData first = Quest("First", new[] { QuestsComplete(neverDone) }, Deactivate(out GameObject gate));
 		QuestData empty = Quest("NoRequirements", new QuestCompletionRequirementData[0]);
@@ -195,7 +187,7 @@ public class QuestTests
 	[Fact]
 	public void AQuestRunningWhenSavedRunsOnceAfterAReload()
 	{
-		string previous = FreshSlot("QUEST_RELOAD");
+		string previous = SaveTests.FreshSlot("QUEST_RELOAD");
 		QuestData neverDone = Quest("NeverDone", new QuestCompletionRequirementData[0]);
 		QuestData step = Quest("FeedTheFalcon", new[] { QuestsComplete(neverDone) });
 		QuestData goal = Quest("AfterFeeding", new[] { QuestsComplete(step) });

@@ -38,6 +38,16 @@ public class SaveTests
 		Assert.True(GameSave.CanSave, "the save did not finish");
 	}
 
+	// Makes the slot current with nothing saved in it (its file and its data in memory gone); returns the slot that was
+	// current, for the test to put back.
+	internal static string FreshSlot(string slot)
+	{
+		string previous = GameSave.GetSaveSlot();
+		GameSave.DeleteSaveSlot(slot);
+		GameSave.SetSaveSlot(slot);
+		return previous;
+	}
+
 	// Drops the slot's data in memory and reads it again from its file (another slot, then this one).
 	internal static void RereadSlot(string slot)
 	{
@@ -121,10 +131,8 @@ public class SaveTests
 	public void ASavePointWritesTheSaveToTheSlotFile()
 	{
 		const string slot = "SAVE_POINT";
-		string previous = GameSave.GetSaveSlot();
 		EnsureGameSave();
-		GameSave.SetSaveSlot(slot);
-		GameSave.DeleteSaveSlot(slot);
+		string previous = FreshSlot(slot);
 		HudConvoMessageManager hud = MakeHud();
 		SavePoint point = TestKit.Make<SavePoint>();
 		try
@@ -162,9 +170,7 @@ public class SaveTests
 	public void ASaveObjectActivatorTurnedOffAfterASaveIsOffInTheSave()
 	{
 		const string slot = "SAVE_ACTIVATOR";
-		string previous = GameSave.GetSaveSlot();
-		GameSave.SetSaveSlot(slot);
-		GameSave.DeleteSaveSlot(slot);
+		string previous = FreshSlot(slot);
 		var guid = new UnityGuidWrapper();
 		guid.SetGuid(Guid.NewGuid().ToByteArray());
 		GameObject lamp = new GameObject("Lamp");
@@ -212,9 +218,7 @@ public class SaveTests
 	public void ObjectGuidsRoundTripThroughTheFile()
 	{
 		const string slot = "SAVE_GUID";
-		string previous = GameSave.GetSaveSlot();
-		GameSave.SetSaveSlot(slot);
-		GameSave.DeleteSaveSlot(slot);
+		string previous = FreshSlot(slot);
 		var a = new Probe("00000000-0000-0000-0000-000000000001");
 		var b = new Probe("00000000-0000-0000-0000-000000000002");
 		var c = new Probe("00000001-0000-0000-0000-000000000001");
