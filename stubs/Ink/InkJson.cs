@@ -72,16 +72,6 @@ namespace Ink.Runtime
 	internal sealed class DivertTarget
 	{
 		public string path;
-
-		public override bool Equals(object obj)
-		{
-			return obj is DivertTarget other && other.path == path;
-		}
-
-		public override int GetHashCode()
-		{
-			return path.GetHashCode();
-		}
 	}
 
 	internal sealed class VoidValue

@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 
 namespace Ink.Runtime
 {
@@ -40,10 +39,6 @@ namespace Ink.Runtime
 			ResetState();
 		}
 
-		public Story(string jsonString, bool flag) : this(jsonString)
-		{
-		}
-
 		/// <summary>The story from the game's own character buffer type (read through its ToString); the story takes the buffer.</summary>
 		public Story(object jsonSource, bool flag) : this(jsonSource.ToString())
 		{
@@ -71,10 +66,10 @@ namespace Ink.Runtime
 		/// <summary>The tags before the story's first content (null if none).</summary>
 		public List<string> globalTags { get; private set; }
 
-		/// <summary>The choices offered, without invisible defaults.</summary>
+		/// <summary>The choices offered, without invisible defaults: none while the story can go on.</summary>
 		public List<Choice> currentChoices
 		{
-			get { return state.choices.FindAll(c => !c.invisible); }
+			get { return canContinue ? new List<Choice>() : state.choices.FindAll(c => !c.invisible); }
 		}
 
 		/// <summary>Runs to the end of the next line; observers hear of the globals set on the way.</summary>
@@ -221,25 +216,21 @@ namespace Ink.Runtime
 			{
 				c = first;
 			}
-			StringBuilder tag = null;
+			// Each text inside a tag is a tag, as written.
+			bool inTag = false;
 			foreach (object o in c.content)
 			{
 				if (o is Tag t)
 				{
 					tags.Add(t.text);
 				}
-				else if (o is Command begin && begin.name == "#")
+				else if (o is Command cmd && (cmd.name == "#" || cmd.name == "/#"))
 				{
-					tag = new StringBuilder();
+					inTag = cmd.name == "#";
 				}
-				else if (o is Command end && end.name == "/#" && tag != null)
+				else if (o is string s && inTag)
 				{
-					tags.Add(StoryState.Clean(tag.ToString()));
-					tag = null;
-				}
-				else if (o is string s && tag != null)
-				{
-					tag.Append(s);
+					tags.Add(s);
 				}
 				else
 				{
@@ -321,7 +312,7 @@ namespace Ink.Runtime
 						state.choices.Add(new Choice
 						{
 							text = (start + choiceOnly).Trim(' ', '\t'), target = target, invisible = (cp.flags & 8) != 0,
-							frames = Frame.CopyAll(state.frames),
+							frames = Frame.CopyAll(state.frames), previous = state.previous,
 						});
 					}
 					return false;
@@ -409,6 +400,9 @@ namespace Ink.Runtime
 				case "visit":
 					state.evalStack.Add(state.VisitCount(f.container) - 1);
 					break;
+				case "readc":
+					state.evalStack.Add(state.VisitCount(ContainerAt(((DivertTarget)Pop()).path)));
+					break;
 				case "choiceCnt":
 					state.evalStack.Add(state.choices.Count);
 					break;
@@ -493,6 +487,7 @@ namespace Ink.Runtime
 		private void Choose(Choice choice)
 		{
 			state.frames = Frame.CopyAll(choice.frames);
+			state.previous = choice.previous;
 			state.choices.Clear();
 			DivertTo(choice.target, 0);
 		}
@@ -693,8 +688,9 @@ namespace Ink.Runtime
 		public string text { get; internal set; }
 		internal Container target;
 		internal bool invisible;
-		/// <summary>The call stack where the choice was offered; choosing it goes on from there.</summary>
+		/// <summary>The call stack and the content last run where the choice was offered; choosing it goes on from there.</summary>
 		internal List<Frame> frames;
+		internal Container previous;
 	}
 
 	/// <summary>The story's global variables by name (null for an unknown one; setting an unknown one throws).</summary>

@@ -294,6 +294,7 @@ namespace Ink.Runtime
 					w.WriteBoolean("invisible", c.invisible);
 					w.WritePropertyName("frames");
 					WriteFrames(w, c.frames);
+					w.WriteString("previous", c.previous == null ? null : c.previous.path);
 					w.WriteEndObject();
 				}
 				w.WriteEndArray();
@@ -328,7 +329,7 @@ namespace Ink.Runtime
 						text = c.GetProperty("text").GetString(),
 						target = story.containers[c.GetProperty("target").GetString()],
 						invisible = c.GetProperty("invisible").GetBoolean(),
-						frames = ReadFrames(c.GetProperty("frames")),
+						frames = ReadFrames(c.GetProperty("frames")), previous = ContainerAt(c.GetProperty("previous")),
 					});
 				}
 				globals = new Dictionary<string, object>(story.defaultGlobals);
@@ -338,9 +339,13 @@ namespace Ink.Runtime
 				{
 					visits[story.containers[v.Name]] = v.Value.GetInt32();
 				}
-				string prev = top.GetProperty("previous").GetString();
-				previous = prev == null ? null : story.containers[prev];
+				previous = ContainerAt(top.GetProperty("previous"));
 			}
+		}
+
+		private Container ContainerAt(JsonElement path)
+		{
+			return path.GetString() == null ? null : story.containers[path.GetString()];
 		}
 
 		private static void WriteList(Utf8JsonWriter w, List<object> items)
@@ -404,10 +409,9 @@ namespace Ink.Runtime
 			List<Frame> list = new List<Frame>();
 			foreach (JsonElement f in e.EnumerateArray())
 			{
-				string path = f.GetProperty("container").GetString();
 				Frame frame = new Frame
 				{
-					container = path == null ? null : story.containers[path],
+					container = ContainerAt(f.GetProperty("container")),
 					index = f.GetProperty("index").GetInt32(),
 					kind = (FrameKind)f.GetProperty("kind").GetInt32(),
 					inEval = f.GetProperty("eval").GetBoolean(),
