@@ -35,11 +35,7 @@ public class ConversationTests
 	// Frames until the loader thread has built the story and InkManager's update has collected it.
 	static Story WaitForStory(string name)
 	{
-		for (int i = 0; i < 300 && InkManager.instance.GetStory(name) == null; i++)
-		{
-			EngineLoop.RunFrame();
-			System.Threading.Thread.Sleep(1);
-		}
+		RunUntil(() => InkManager.instance.GetStory(name) != null, "no story " + name);
 		return InkManager.instance.GetStory(name);
 	}
 
@@ -195,7 +191,9 @@ public class ConversationTests
 	}
 
 	// The choices the player is offered: with no feathers the option whose condition asks for one is hidden; the
-	// once-only option taken is gone when the story comes back to the options.
+	// once-only option taken is gone when the story comes back to the options. The pose the story sets (its "pose"
+	// global, observed) plays on the speakers' animators after the line, each time the story sets it, the same pose
+	// again too.
 	[Fact]
 	public void HiddenAndOnceOnlyOptionsAreNotOffered()
 	{
@@ -205,34 +203,14 @@ public class ConversationTests
 			Talk(f);
 			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered");
 			Assert.Equal(new[] { "Ask about the falcon", "Wait here" }, f.Shown());
-
-			Choose(f, 0, () => f.bird.text == "She hunts at dawn.\n");
-			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered again");
-			Assert.Equal(new[] { "Wait here" }, f.Shown());
-		}
-		finally
-		{
-			f.Destroy();
-			InkManager.instance.ClearAll();
-		}
-	}
-
-	// The pose the story sets (its "pose" global, observed) plays on the speakers' animators after the line, each time
-	// the story sets it, the same pose again too.
-	[Fact]
-	public void APoseIsPlayedEachTimeTheStorySetsIt()
-	{
-		Falconer f = MakeFalconer();
-		try
-		{
-			Talk(f);
-			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered");
 			Animator anim = f.falconer.GetComponent<Animator>();
 			Assert.True(anim.GetBool("Bow"));
 			anim.ResetTrigger("Bow");
 
 			Choose(f, 0, () => f.bird.text == "She hunts at dawn.\n");
 			Assert.True(anim.GetBool("Bow"));
+			RunUntil(() => f.options[0].gameObject.activeSelf, "no options were offered again");
+			Assert.Equal(new[] { "Wait here" }, f.Shown());
 		}
 		finally
 		{

@@ -59,7 +59,7 @@ public class EnemyTests
 				go.SetActive(false);
 				UnityEngine.Object.Destroy(go);
 			}
-			typeof(PrefabPools).GetProperty("instance").GetSetMethod(true).Invoke(null, new object[] { previousPools });
+			TestKit.SetStatic(typeof(PrefabPools), "instance", previousPools);
 			EngineLoop.RunFrame();
 		}
 	}

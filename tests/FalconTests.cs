@@ -57,7 +57,7 @@ public class FalconTests
 		{
 			Remove(item, pet.gameObject);
 			if (madePools != null) Remove(madePools.gameObject);
-			typeof(PrefabPools).GetProperty("instance").GetSetMethod(true).Invoke(null, new object[] { previousPools });
+			TestKit.SetStatic(typeof(PrefabPools), "instance", previousPools);
 			FlyingPetBrain.pet = previousPet;
 			EngineLoop.RunFrame();
 		}
@@ -163,7 +163,7 @@ public class FalconTests
 		finally
 		{
 			Remove(switcher.gameObject, adult.gameObject, baby.gameObject);
-			typeof(PetSwitcher).GetProperty("instance").GetSetMethod(true).Invoke(null, new object[] { previousSwitcher });
+			TestKit.SetStatic(typeof(PetSwitcher), "instance", previousSwitcher);
 			FlyingPetBrain.pet = previousPet;
 			EngineLoop.RunFrame();
 		}

@@ -120,14 +120,10 @@ public class MapObjectiveTests
 		// A source asks for the loading screen before the screen's own Awake (as quitting to the menu can). A startup
 		// screen another test keeps is set aside meanwhile (it would take the request and freeze time for good).
 		LoadingScreen kept = LoadingScreen.instance;
-		SetLoadingScreenInstance(null);
+		TestKit.SetStatic(typeof(LoadingScreen), "instance", null);
 		object quitting = new object();
 		LoadingScreen.ShowLoadingScreen(quitting);
-		LoadingScreen screen = TestKit.Make<LoadingScreen>(l =>
-		{
-			TestKit.Set(l, "loadingScreenUI", new GameObject("loading ui"));
-			TestKit.Set(l, "positionTransform", l.transform);
-		});
+		LoadingScreen screen = TestKit.MakeLoadingScreen();
 		try
 		{
 			Assert.True(screen.IsShowing);
@@ -143,11 +139,9 @@ public class MapObjectiveTests
 			TimeManager.instance.RemoveMod(screen);
 			scenes.UnloadScene(sceneName);
 			Destroy(screen, cam);
-			if (kept != null) SetLoadingScreenInstance(kept);
+			if (kept != null) TestKit.SetStatic(typeof(LoadingScreen), "instance", kept);
 		}
 	}
-
-	static void SetLoadingScreenInstance(LoadingScreen s) => typeof(LoadingScreen).GetProperty("instance").SetValue(null, s);
 
 	static MegamapIcon MakeIcon(bool scaling)
 	{
@@ -237,7 +231,7 @@ public class MapObjectiveTests
 			landmark.OnPetTakeoff(null);
 			Destroy(megamap, indicator, landmark, hand, handAnim, cell, map, mode);
 			VRModeManager._instance = previousMode;
-			typeof(PlayerToolHand).GetProperty("rightHand").SetValue(null, previousHand);
+			TestKit.SetStatic(typeof(PlayerToolHand), "rightHand", previousHand);
 		}
 	}
 

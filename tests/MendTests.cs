@@ -220,7 +220,7 @@ public class MendTests
 		{
 			if (!hadBaton) PlayerInventory.instance.Lock(PlayerInventory.PlayerUnlocks.BATON);
 			HintManager.instance.ResetHint(HintManager.Hints.HITSTUFF);
-			typeof(RewiredControlHintManager).GetProperty("instance").SetValue(null, previousHints);
+			TestKit.SetStatic(typeof(RewiredControlHintManager), "instance", previousHints);
 			VRModeManager._instance = previousMode;
 			Destroy(hints, hintManager, floaterObject, mode);
 		}

@@ -58,11 +58,7 @@ public class MenuTests
 		VRModeManager previousMode = VRModeManager._instance;
 		VRModeManager mode = TestKit.GamepadVRMode();
 		LoadingScreen kept = LoadingScreen.instance;
-		LoadingScreen screen = TestKit.Make<LoadingScreen>(l =>
-		{
-			TestKit.Set(l, "loadingScreenUI", new GameObject("loading ui"));
-			TestKit.Set(l, "positionTransform", l.transform);
-		});
+		LoadingScreen screen = TestKit.MakeLoadingScreen();
 		object quit = new object(), newGame = new object();
 		try
 		{
@@ -84,7 +80,7 @@ public class MenuTests
 			UnityEngine.Object.Destroy(mode.gameObject);
 			VRModeManager._instance = previousMode;
 			EngineLoop.RunFrame();
-			if (kept != null) typeof(LoadingScreen).GetProperty("instance").SetValue(null, kept);
+			if (kept != null) TestKit.SetStatic(typeof(LoadingScreen), "instance", kept);
 		}
 	}
 }

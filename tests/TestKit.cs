@@ -83,4 +83,14 @@ public static class TestKit
 		VRModeManager._instance = mode;
 		return mode;
 	}
+
+	// The loading screen as the startup scene holds it: its UI and the transform it places.
+	public static LoadingScreen MakeLoadingScreen() => Make<LoadingScreen>(l =>
+	{
+		Set(l, "loadingScreenUI", new GameObject("loading ui"));
+		Set(l, "positionTransform", l.transform);
+	});
+
+	// Puts back a static property, such as a singleton's instance, whose setter may be private.
+	public static void SetStatic(Type type, string property, object value) => type.GetProperty(property).SetValue(null, value);
 }

@@ -154,9 +154,6 @@ namespace Rewired
 		{
 		}
 
-		/// <summary>Shift, control, alt and command, left and right.</summary>
-		internal static bool IsModifier(int key) { return key >= 303 && key <= 310; }
-
 		internal override string ElementName(ControllerElementType type, int index)
 		{
 			if (index >= 'a' && index <= 'z' || index >= '0' && index <= '9')

@@ -74,9 +74,6 @@ namespace Rewired
 			{
 				if (!controller.buttons.Down(index) || fullAxis && !options.allowButtonsOnFullAxisAssignment)
 					continue;
-				// When keys may take modifiers, a modifier key waits for the key it modifies (no modifiers are kept: src reads none).
-				if (options.allowKeyboardKeysWithModifiers && controller is Keyboard && Keyboard.IsModifier(index))
-					continue;
 				Map(controller, ControllerElementType.Button, index, AxisType.None, pole);
 				return;
 			}
