@@ -211,16 +211,17 @@ public static class Options {
       } else {
         return 1;
       }
+    // Under Custom the player's values live in the _CUSTOM slots; under a preset, the plain slots hold the preset's.
     case AllOptions.VEGETATION_DISTANCE:
-      return optionValues[(int)AllOptions.VEGETATION_DISTANCE_CUSTOM];
+      return optionValues[(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? AllOptions.VEGETATION_DISTANCE_CUSTOM : option)];
     case AllOptions.VEGETATION_ENABLE:
-      return optionValues[(int)AllOptions.VEGETATION_ENABLE_CUSTOM];
+      return optionValues[(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? AllOptions.VEGETATION_ENABLE_CUSTOM : option)];
     case AllOptions.AMBIENT_OCCLUSION:
-      return optionValues[(int)AllOptions.AMBIENT_OCCLUSION_CUSTOM];
+      return optionValues[(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? AllOptions.AMBIENT_OCCLUSION_CUSTOM : option)];
     case AllOptions.FULLSCREEN_MODE:
       return Screen.fullScreen ? 1 : 0;
     case AllOptions.FX_QUALITY:
-      int val = optionValues [(int)AllOptions.FX_QUALITY_CUSTOM];
+      int val = optionValues [(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? AllOptions.FX_QUALITY_CUSTOM : option)];
       // With shadows disabled, effects quality is capped at 1, so a stored 2 reads back as 1.
       if (QualitySettings.shadows == ShadowQuality.Disable) {
         val = Mathf.Min (1, val);

@@ -98,6 +98,45 @@ public class OptionsTests
 		Assert.Equal(0, Options.GetOption(Options.AllOptions.QUALITY_PRESET)); // a quality change selects Custom
 	}
 
+	// Issue 25: a quality preset's vegetation, occlusion and effects values are what GetOption reads, at the menu and
+	// at the next start; a quality change from a preset keeps them under Custom, and Custom brings back the player's.
+	[Fact]
+	public void QualityPresetValuesAreReadBack()
+	{
+		EnsureOptions();
+		string[] names = QualitySettings.names;
+		QualitySettings.names = new[] { "Custom", "VR - Low", "VR - Good", "NonVR - Fantastic" };
+		Options.Init(); // as at start, with the project's quality levels
+		int[] Extras() => new[] { Options.GetOption(Options.AllOptions.VEGETATION_DISTANCE), Options.GetOption(Options.AllOptions.VEGETATION_ENABLE), Options.GetOption(Options.AllOptions.AMBIENT_OCCLUSION), Options.GetOption(Options.AllOptions.FX_QUALITY) };
+		try
+		{
+			Options.SetOption(Options.AllOptions.QUALITY_PRESET, 3);
+			Assert.Equal(new[] { 20, 1, 1, 2 }, Extras());
+			Options.SetOption(Options.AllOptions.SHADOW_DIST, 40); // selects Custom, starting from the preset's values
+			Assert.Equal(0, Options.GetOption(Options.AllOptions.QUALITY_PRESET));
+			Assert.Equal(new[] { 20, 1, 1, 2 }, Extras());
+			Options.SetOption(Options.AllOptions.VEGETATION_DISTANCE, 8);
+			Assert.Equal(8, Options.GetOption(Options.AllOptions.VEGETATION_DISTANCE));
+
+			Options.SetOption(Options.AllOptions.QUALITY_PRESET, 2);
+			Options.SaveOptions();
+			OptionDefinitions asset = Asset(); // a new run reads the saved preset
+			typeof(Options).GetField("_definitions", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			Options.definitions = asset;
+			Assert.Equal(new[] { 14, 1, 1, 1 }, Extras());
+
+			Options.SetOption(Options.AllOptions.QUALITY_PRESET, 0);
+			Assert.Equal(8, Options.GetOption(Options.AllOptions.VEGETATION_DISTANCE));
+		}
+		finally
+		{
+			Options.SetOption(Options.AllOptions.QUALITY_PRESET, 0);
+			Options.SaveOptions();
+			QualitySettings.names = names;
+			Options.Init();
+		}
+	}
+
 	// Job + issue 7: the options menu's volume slider dragged to half reaches the mixer as about -6 dB.
 	[Fact]
 	public void VolumeSliderAtHalfReachesTheMixerAsMinusSixDecibels()
