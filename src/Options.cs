@@ -211,17 +211,16 @@ public static class Options {
       } else {
         return 1;
       }
-    // Under Custom the player's values live in the _CUSTOM slots; under a preset, the plain slots hold the preset's.
     case AllOptions.VEGETATION_DISTANCE:
-      return optionValues[(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? AllOptions.VEGETATION_DISTANCE_CUSTOM : option)];
+      return QualityValue (option, AllOptions.VEGETATION_DISTANCE_CUSTOM);
     case AllOptions.VEGETATION_ENABLE:
-      return optionValues[(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? AllOptions.VEGETATION_ENABLE_CUSTOM : option)];
+      return QualityValue (option, AllOptions.VEGETATION_ENABLE_CUSTOM);
     case AllOptions.AMBIENT_OCCLUSION:
-      return optionValues[(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? AllOptions.AMBIENT_OCCLUSION_CUSTOM : option)];
+      return QualityValue (option, AllOptions.AMBIENT_OCCLUSION_CUSTOM);
     case AllOptions.FULLSCREEN_MODE:
       return Screen.fullScreen ? 1 : 0;
     case AllOptions.FX_QUALITY:
-      int val = optionValues [(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? AllOptions.FX_QUALITY_CUSTOM : option)];
+      int val = QualityValue (option, AllOptions.FX_QUALITY_CUSTOM);
       // With shadows disabled, effects quality is capped at 1, so a stored 2 reads back as 1.
       if (QualitySettings.shadows == ShadowQuality.Disable) {
         val = Mathf.Min (1, val);
@@ -251,6 +250,11 @@ public static class Options {
     }
   }
   
+  // Under Custom the player's values live in the _CUSTOM slots; under a preset, the plain slots hold the preset's.
+  private static int QualityValue (AllOptions option, AllOptions custom) {
+    return optionValues [(int)(optionValues [(int)AllOptions.QUALITY_PRESET] == 0 ? custom : option)];
+  }
+
   private static int TermIndexInArray (I2.Loc.LocalizedString[] locStr, string searchTerm) {
     for (int i = 0; i < locStr.Length; i++) {
       if (locStr[i].mTerm == searchTerm) {

@@ -46,6 +46,14 @@ public class OptionsTests
 
 	static OptionDefinitions Asset() => (OptionDefinitions)typeof(Options).GetField("_definitions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
+	// A new run: Options starts without its asset, and the asset set again loads the saved values.
+	static void NewRun()
+	{
+		OptionDefinitions asset = Asset();
+		typeof(Options).GetField("_definitions", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Options.definitions = asset;
+	}
+
 	static OptionDefinitions.OptionDefinition Entry(Options.AllOptions o)
 	{
 		var d = new OptionDefinitions.OptionDefinition
@@ -120,9 +128,7 @@ public class OptionsTests
 
 			Options.SetOption(Options.AllOptions.QUALITY_PRESET, 2);
 			Options.SaveOptions();
-			OptionDefinitions asset = Asset(); // a new run reads the saved preset
-			typeof(Options).GetField("_definitions", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			Options.definitions = asset;
+			NewRun(); // reads the saved preset
 			Assert.Equal(new[] { 14, 1, 1, 1 }, Extras());
 
 			Options.SetOption(Options.AllOptions.QUALITY_PRESET, 0);
@@ -225,9 +231,7 @@ public class OptionsTests
 		Options.SetOption(Options.AllOptions.MUSIC_VOLUME, 8); // changed but not saved
 		Assert.Equal(4 * (int)Options.AllOptions.COUNT, new System.IO.FileInfo(System.IO.Path.Combine(Application.persistentDataPath, "OPTIONS.opt")).Length);
 
-		// A new run: Options starts without its asset.
-		typeof(Options).GetField("_definitions", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		Options.definitions = asset;
+		NewRun();
 		try
 		{
 			Assert.Equal(3, Options.GetOption(Options.AllOptions.MUSIC_VOLUME));
