@@ -243,9 +243,9 @@ public class AntiBirdTurret : MonoBehaviour, IExplosionTarget, GlobalReference.I
 				emissiveAnimator.Play("Alarm");
 			}
 			Combatant = true;
-			// The ray length is the scaled distance and direction is vector/num2, so it only tests
-			// unit length when stealth is 1.
-			if (num < maxUpAngle && !Physics.Raycast(aimPoint.position, vector / num2, num2, layerMask, QueryTriggerInteraction.Ignore))
+			// The ray runs the true distance along the unit direction, so stealth does not shorten
+			// the occlusion test.
+			if (num < maxUpAngle && !Physics.Raycast(aimPoint.position, vector / magnitude, magnitude, layerMask, QueryTriggerInteraction.Ignore))
 			{
 				flag = true;
 			}
