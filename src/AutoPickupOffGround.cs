@@ -79,6 +79,10 @@ public class AutoPickupOffGround : MonoBehaviour
 	{
 		if (!base.enabled)
 		{
+			if (onGround)
+			{
+				AutoPickupOffGroundManager.instance.Remove(this);
+			}
 			StartAutoPickup();
 		}
 	}
