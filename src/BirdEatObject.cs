@@ -80,12 +80,13 @@ public class BirdEatObject : PeckTarget {
     #region Event Response
     public override void OnPeck(bool instant) {
         base.OnPeck(instant);
-        // These are dereferenced without null checks, so both colliders and pickupObject must be
-        // assigned.
+        // The colliders are dereferenced without null checks, so both must be assigned.
         triggerToDisable.enabled = false;
         colliderToDisable.enabled = false;
-        pickupObject.Body.isKinematic = true;
-        pickupObject.LetGo();
+        if (pickupObject != null) {
+            pickupObject.Body.isKinematic = true;
+            pickupObject.LetGo();
+        }
         gettingPecked = true;
         FlyingPetBrain.pet.OnEat(this);
         this.enabled = true;
@@ -120,6 +121,12 @@ public class BirdEatObject : PeckTarget {
 
     protected void OnTakeFromPool() {
         minPeckTimer.Set(minPeckTime);
+        this.enabled = false;
+        triggerToDisable.enabled = true;
+        colliderToDisable.enabled = true;
+        if (pickupObject != null) {
+            pickupObject.CanPickup = true;
+        }
         FlyingPetBrain.pet.AddInterestObject(this);
     }
 
