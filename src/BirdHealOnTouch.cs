@@ -24,6 +24,11 @@ public class BirdHealOnTouch : MonoBehaviour
 	protected void Update()
 	{
 		var pos = transform.position;
+		if ( Time.deltaTime <= 0f )
+		{
+			lastPos = pos;
+			return;
+		}
 		var delta = (lastPos - transform.position);
 		// The hand's speed sets the heal rate through the curve. For example, 0.1 units in 0.02 s
 		// reads the curve at 5.
