@@ -46,6 +46,7 @@ public class CircularBuffer<T>
 
     public void Replace(int offset, T val)
     {
+        offset += nextIndex;
         offset %= buffer.Length;
         // C# % keeps the dividend's sign: -1 with length 4 gives -1, which is shifted to 3.
         if (offset < 0) offset += buffer.Length;
