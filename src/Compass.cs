@@ -105,15 +105,17 @@ public class Compass : MonoBehaviour
 
                 // Only the first indicator whose radius contains the player becomes the active
                 // objective.
-                if (pos2D.sqrMagnitude < ind.radius * ind.radius && activeIndex < 0)
+                if (pos2D.sqrMagnitude < ind.radius * ind.radius && activeColor.a == 0)
                 {
                     activeColor = col;
-                    activeIndex = index;
 
                     // Its icon is listed only while the objective glow is not fully in; once faded
                     // in, the glow replaces the icon.
                     if (_objColor.a < 1)
+                    {
+                        activeIndex = index;
                         AddIcon(ref index, pos2D, col);
+                    }
                 }
                 else
                 {
