@@ -37,7 +37,7 @@ public class ContactEffects : MonoBehaviour
 				}
 			}
 			// An empty incomingTag matches every collider.
-			if (otherCollider.tag == soundGroup.incomingTag || soundGroup.incomingTag == string.Empty || soundGroup.incomingPhysicMaterial == otherCollider.material)
+			if (otherCollider.tag == soundGroup.incomingTag || soundGroup.incomingTag == string.Empty || (soundGroup.incomingPhysicMaterial != null && soundGroup.incomingPhysicMaterial == otherCollider.sharedMaterial))
 			{
 				float volume = 1f;
 				Rigidbody otherBody = otherCollider.GetComponent<Rigidbody>();
@@ -104,7 +104,7 @@ public class ContactEffects : MonoBehaviour
 			}
 			else if (base.GetComponent<Rigidbody>() != null)
 			{
-				if (c.collider.tag == soundGroup.incomingTag || soundGroup.incomingTag == string.Empty || soundGroup.incomingPhysicMaterial == c.collider.material)
+				if (c.collider.tag == soundGroup.incomingTag || soundGroup.incomingTag == string.Empty || (soundGroup.incomingPhysicMaterial != null && soundGroup.incomingPhysicMaterial == c.collider.sharedMaterial))
 				{
 					float volume = 1f;
 					if (soundGroup.velocityScale > 0f)

@@ -48,6 +48,7 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public PhysicMaterial material { get; set; }
+		public PhysicMaterial sharedMaterial { get; set; }
 
 		// The body on this object or the nearest one above it.
 		public Rigidbody attachedRigidbody
