@@ -19,6 +19,14 @@ public class ControllerModeGameobjectToggle : MonoBehaviour
 
     }
 
+    protected void OnDestroy()
+    {
+        if (VRModeManager.instance != null)
+        {
+            VRModeManager.instance.OnControllerModeChanged -= OnControllerModeChanged;
+        }
+    }
+
     private void OnControllerModeChanged(VRModeManager.ControllerModes obj)
     {
         bool enabled = (enableFlags & obj) != 0;
