@@ -111,6 +111,8 @@ public class ConversationCamera : MonoBehaviour
 			active = false;
 			enabled = false;
 			StopFade();
+			if (isActive)
+				SwitchToMainCamera();
 			if (_camera != null)
 			{
 				_camera.enabled = false;
@@ -132,14 +134,15 @@ public class ConversationCamera : MonoBehaviour
 
 	protected void OnDestroy()
 	{
-		if (active)
+		if (active || isActive)
 		{
 			active = false;
-			SwitchToMainCamera();
+			if (isActive)
+				SwitchToMainCamera();
 			StopFade();
-			if (VRModeManager.instance != null)
-				VRModeManager.instance.OnActiveConfigChanged -= OnVRConfigChange;
 		}
+		if (VRModeManager.instance != null)
+			VRModeManager.instance.OnActiveConfigChanged -= OnVRConfigChange;
 	}
 
 	private void OnVRConfigChange(VRModeManager.VRConfig oldConfig, VRModeManager.VRConfig newConfig)
@@ -282,7 +285,7 @@ public class ConversationCamera : MonoBehaviour
 				fadeMode = FadeMode.FromBlack;
 				if (active)
 					SwitchToConvoCamera();
-				else
+				else if (isActive)
 					SwitchToMainCamera();
 			}
 		}
