@@ -294,7 +294,7 @@ public class CraftingTriggerArea : MonoBehaviour, IPetTarget
 
     private void NotifyBirdStartCook()
     {
-        if(cookingRecipe && string.IsNullOrEmpty(cookingRecipe.BirdStartCookAnim) == false && FlyingPetBrain.pet.LandedAt == birdLandingTarget.transform)
+        if(cookingRecipe && string.IsNullOrEmpty(cookingRecipe.BirdStartCookAnim) == false && birdLandingTarget && FlyingPetBrain.pet.LandedAt == birdLandingTarget.transform)
         {
             FlyingPetBrain.pet.Anim.SetTrigger(cookingRecipe.BirdStartCookAnim);
         }
@@ -302,7 +302,7 @@ public class CraftingTriggerArea : MonoBehaviour, IPetTarget
 
     private void NotifyBirdFinishCook()
     {
-        if (cookingRecipe && string.IsNullOrEmpty(cookingRecipe.BirdFinishCookAnim) == false && FlyingPetBrain.pet.LandedAt == birdLandingTarget.transform)
+        if (cookingRecipe && string.IsNullOrEmpty(cookingRecipe.BirdFinishCookAnim) == false && birdLandingTarget && FlyingPetBrain.pet.LandedAt == birdLandingTarget.transform)
         {
             FlyingPetBrain.pet.Anim.SetTrigger(cookingRecipe.BirdFinishCookAnim);
         }
