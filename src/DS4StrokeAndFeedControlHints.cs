@@ -75,6 +75,7 @@ public class DS4StrokeAndFeedControlHints : DS4ControlHintsBase, HintManager.IHi
 		if ((bool)ftt && ((object)ftt is FlyToTargetHand || (bool)ftt.GetComponent<HandPrelandTarget>()))
 		{
 			ShowControlHint(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else
@@ -87,8 +88,6 @@ public class DS4StrokeAndFeedControlHints : DS4ControlHintsBase, HintManager.IHi
 	private void OnLandedEvent(Transform target)
 	{
 		FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
-		// Unlike the needle hint, there is no IsValid guard here, so a second landing report would
-		// add a second update.
 		updateHandle = Updater.instance.AddUpdate(UpdateStrokeOrFoodState);
 		UpdateStrokeOrFoodState();
 	}
