@@ -66,6 +66,7 @@ public class DS4WhipControlHints : DS4ControlHintsBase, HintManager.IHintDisplay
 
 	private void WaitForWhip()
 	{
+		PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
 		PlayerToolWhip.OnWhipConnected += onWhipConnectedAction;
 		ShowControlHint(aimAndWhip);
 	}
@@ -78,8 +79,8 @@ public class DS4WhipControlHints : DS4ControlHintsBase, HintManager.IHintDisplay
 		if (_wiffCount > 2)
 		{
 			ShowControlHint(whipRange);
-			// WaitForWhip subscribes to OnWhipConnected again, and adding the same delegate twice
-			// makes it run twice.
+			// WaitForWhip subscribes to OnWhipConnected again, removing any earlier subscription
+			// first so the handler runs once.
 			TimerManager.AddTimer(2f, waitForWhipAction);
 			_wiffCount = -2;
 		}
@@ -90,6 +91,7 @@ public class DS4WhipControlHints : DS4ControlHintsBase, HintManager.IHintDisplay
 		// Each stage unsubscribes its own event and subscribes the next, so only the current
 		// step's events fire.
 		PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
+		TimerManager.RemoveTimer(waitForWhipAction);
 		PlayerToolWhip.OnWhipReleased += onWhipReleasedAction;
 		PlayerToolWhip.OnWhipPull += onWhipPullAction;
 		ShowControlHint(whipPull);
@@ -98,6 +100,7 @@ public class DS4WhipControlHints : DS4ControlHintsBase, HintManager.IHintDisplay
 	private void OnWhipReleased()
 	{
 		PlayerToolWhip.OnWhipReleased -= onWhipReleasedAction;
+		PlayerToolWhip.OnWhipPull -= onWhipPullAction;
 		WaitForWhip();
 	}
 
