@@ -38,7 +38,8 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 				MasterAudio.PlaySound3DAtTransformAndForget("drone_lose_target", myBehavior.transform);
 			}
 			// Disabling this component stops Update and the state ticks while the patrol component
-			// takes over; detection calls re-enable it through the other states.
+			// takes over; detection calls re-enable it through the other states, or directly while
+			// blinded so that the end of the blindness is checked.
 			myBehavior.enabled = false;
 			myBehavior.patrol.enabled = true;
 			myBehavior.UnsetAlarm();
@@ -141,7 +142,10 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 			{
 				// After one alarm is activated, the drone moves straight on to the next free one;
 				// when none remain, SetAlarmTarget leaves this state.
-				myBehavior.anim.SetTrigger("summonspiders");
+				if (myBehavior.anim != null)
+				{
+					myBehavior.anim.SetTrigger("summonspiders");
+				}
 				currentTarget.ActivateAlarm();
 				SetAlarmTarget();
 			}
@@ -847,6 +851,10 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 				{
 					SetAlarm();
 					stateMachine.SetState(AlarmDroneStates.ACTIVATEALARM);
+				}
+				else if (blindTimer.SetAndNotFinished && !damageable.stunned && !damageable.defeated)
+				{
+					enabled = true;
 				}
 			}
 		}
