@@ -139,14 +139,14 @@ public class DroneManeuverBase : MonoBehaviour
             }
         }
 
-        // Converts the per-step change into a rate, so that VelocityChange applied over one fixed
+        // Converts the per-step change into a rate, so that Acceleration applied over one fixed
         // step yields it.
         angle /= Time.fixedDeltaTime;
 
         angle = Mathf.Min(angle, maxAccel);
 
         if (angle != 0)
-            body.AddTorque(axis * angle, ForceMode.VelocityChange);
+            body.AddTorque(axis * angle, ForceMode.Acceleration);
 
         Vector3 angVel = estimatedAngVel + axis * angle * Time.fixedDeltaTime;
         return angVel;
@@ -260,7 +260,7 @@ public class DroneManeuverBase : MonoBehaviour
                 reorientVelocity = Vector3.zero;
             }
             else
-                body.AddTorque(body.angularVelocity * -damping, ForceMode.VelocityChange);
+                body.AddTorque(body.angularVelocity * -damping, ForceMode.Acceleration);
             reorientVelocity = Reorient(desiredOrientation, transform.rotation, damageable.stunned ? maxStunnedAngularAccelMag : maxAngularAccelMag, maxDesiredAngSpeed, Vector3.zero, reorientVelocity, true);
         }
 
@@ -381,7 +381,7 @@ public class DroneManeuverBase : MonoBehaviour
         Vector3 horizAccel = desiredAccel.Flatten();
         float yAccel = desiredAccel.y;
 
-        float horizMag = horizAccel.magnitude / Time.fixedDeltaTime;
+        float horizMag = horizAccel.magnitude;
         if (horizMag > maxHorizontalAccelMag)
         {
             horizAccel = desiredAccel.normalized * maxHorizontalAccelMag;
@@ -393,7 +393,7 @@ public class DroneManeuverBase : MonoBehaviour
 
         // Subtracting gravity cancels the gravity step the physics engine adds, so the drone holds
         // altitude without thrust.
-        body.AddForce(desiredAccel - Physics.gravity, ForceMode.VelocityChange);
+        body.AddForce(desiredAccel - Physics.gravity, ForceMode.Acceleration);
     }
 
     public virtual void SetFacingGoal(Vector3 newFacingGoal)
