@@ -33,8 +33,8 @@ public class EnemyHitFragment :MonoBehaviour, TimerManager.ITimerAction
         transform.SetParent(null, true);
 
         body.isKinematic = false;
-        // Acceleration applies hitVelocity times the fixed step, independent of mass.
-        body.AddForce(hitVelocity, ForceMode.Acceleration);
+        // VelocityChange applies hitVelocity as an instant change in velocity, independent of mass.
+        body.AddForce(hitVelocity, ForceMode.VelocityChange);
         coll.enabled = true;
         TimerManager.AddTimer(lifetime, this, this);
         hit = true;
