@@ -42,6 +42,8 @@ public class ExploderBase : MonoBehaviour, IExec
     [SerializeField]
     protected ObjectDestroyer destroyer;
 
+    bool exploding;
+
     [SerializeField]
     [InterfaceReference(typeof(IOnExplode))]
     protected UnityEngine.Object[] onExplode;
@@ -56,6 +58,10 @@ public class ExploderBase : MonoBehaviour, IExec
 
     public void Explode()
     {
+        if (exploding)
+            return;
+        exploding = true;
+
         if(explosionEffectPrefab != null)
         {
             var effect = PrefabPools.instance.GetInstance(explosionEffectPrefab);
@@ -68,9 +74,11 @@ public class ExploderBase : MonoBehaviour, IExec
         // Uses the shared preallocated buffer, so hits beyond its length are dropped. Trigger
         // colliders are included.
         var slen = Physics.OverlapSphereNonAlloc(transform.position, collisionRadius, Preallocations.colliderArray, layers, QueryTriggerInteraction.Collide);
+        var hits = new Collider[slen];
+        Array.Copy(Preallocations.colliderArray, hits, slen);
         for (int gameObjIter = 0; gameObjIter < slen; gameObjIter++)
         {
-            var col = Preallocations.colliderArray[gameObjIter];
+            var col = hits[gameObjIter];
             var targ = col.GetComponent<IExplosionTarget>();
             if (targ != null)
                 targ.OnExplosionHit(this);
@@ -122,6 +130,8 @@ public class ExploderBase : MonoBehaviour, IExec
                 TimerManager.AddTimer(destroyOnExplodeTime, new Action(DestroyNow), this);
             }
         }
+
+        exploding = false;
     }
 
     void DestroyNow()
