@@ -31,9 +31,9 @@ namespace ExtensionMethods
             Vector3 v2_norm = v2.normalized;
 
             Vector3 v2_norm_rotated = Vector3.Cross(v1_norm, v2_norm);
-			// Near-parallel or zero-length vectors return 0, which also maps opposite vectors (180
-			// degrees) to 0.
-			if (v2_norm_rotated.sqrMagnitude < 0.0001f) return 0f;
+			// Near-parallel or zero-length vectors return 0, while near-opposite vectors return
+			// 180 degrees.
+			if (v2_norm_rotated.sqrMagnitude < 0.0001f) return Vector3.Dot(v1_norm, v2_norm) < 0f ? 180f : 0f;
 			v2_norm_rotated.Normalize();
 			// The axis is the cross itself, so the first Dot is never negative and the result
 			// stays in 0 to 180; for example (1,0,0) and (0,0,1) give 90.
