@@ -123,8 +123,8 @@ public class FlyToDropTarget : FlyToTarget
     }
 
     /// <summary>
-    /// Solves yDist = yvel*t + g*t^2/2 for t, taking the positive root and yvel as positive
-    /// downward. A start below the target counts as zero drop, and no positive root gives 0.
+    /// Solves yDist = -yvel*t + g*t^2/2 for t, taking the positive root and yvel as positive
+    /// upward. A start below the target counts as zero drop, and no positive root gives 0.
     /// </summary>
     private float GetTimeToTargetY(Vector3 objectPos, Vector3 targetPos, float yvel)
     {
@@ -138,8 +138,8 @@ public class FlyToDropTarget : FlyToTarget
         float gravity = Mathf.Abs(Physics.gravity.y); //assuming this is always a positive number
         float root = Mathf.Sqrt((yvel * yvel) + (2 * gravity * yDist));
 
-        float time1 = (-yvel + root) / (gravity);
-        float time2 = (-yvel - root) / (gravity);
+        float time1 = (yvel + root) / (gravity);
+        float time2 = (yvel - root) / (gravity);
 
         float time = 0;
 
