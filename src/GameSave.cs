@@ -818,7 +818,7 @@ public static partial class GameSave {
                 Write(fieldName, list);
             } else {
                 GameSaveClassData.ClassTypeData classType = GameSaveClassData.GetClassData(type);
-                if (classType != null) {
+                if (classType != null && val != null) {
                     // Assume anything not yet typed is a class
                     WriteClass(val, fieldName + "*");
                 }
