@@ -73,7 +73,7 @@ public class GetPooledPrefabBase : MonoBehaviour, IExec
 		}
 		// On-disable modes need this component alive to return the instance later, so only other
 		// modes may remove it right after spawning.
-		if (this.despawnMode != GetPooledPrefabBase.DespawnMode.ONDISABLE && this.despawnMode != GetPooledPrefabBase.DespawnMode.ONDISABLEWITHINACTIVECHECK && this.spawnOnce)
+		if (this.despawnMode != GetPooledPrefabBase.DespawnMode.ONDISABLE && this.despawnMode != GetPooledPrefabBase.DespawnMode.ONDISABLEWITHINACTIVECHECK && this.despawnMode != GetPooledPrefabBase.DespawnMode.TIMEDONDISABLE && this.spawnOnce)
 		{
 			UnityEngine.Object.Destroy(this);
 		}
