@@ -94,7 +94,8 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 			get
 			{
 				// Integer division; e.g. 70 spawners over a pool of 32 gives 2 full sets, and the
-				// 6 extra share the last slice. A pool size of zero would divide by zero.
+				// 6 extra form a third, partial set that OnTimer also serves. A pool size of zero
+				// would divide by zero.
 				return this.list.Count / this.totalInstances;
 			}
 		}
@@ -123,8 +124,8 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 			}
 			else
 			{
-				// Moves to the next set and rearms the timer, wrapping after the last full set.
-				this.currentSetIndex = (this.currentSetIndex + 1) % this.sets;
+				// Moves to the next set and rearms the timer, wrapping after the last set, full or partial.
+				this.currentSetIndex = (this.currentSetIndex + 1) % ((this.list.Count + this.totalInstances - 1) / this.totalInstances);
 				TimerManager.AddTimer(this.interval, this.OnTimerAction, null);
 			}
 			int num = this.currentSetIndex * this.totalInstances;
