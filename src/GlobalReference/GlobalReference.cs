@@ -111,6 +111,10 @@ namespace GlobalReference
         GlobalReferences.RemoveListener(guid.GUID, OnCreated);
         GlobalReferences.AddListener(newGuid.GUID, OnCreated);
       }
+      if(guid.GUID != newGuid.GUID)
+      {
+        referencedObject = null;
+      }
       guid = newGuid;
     }
 
