@@ -387,8 +387,9 @@ public class GroundEnemyHeavySentry : GroundEnemySentry {
             myBehavior.spiderSpawner.StopFiring();
 
             // Switching to NONE runs the current sub-state's exit, which turns off the lasers and
-            // charge effects and disables the whip hands.
+            // charge effects. The whip hands are disabled here as well.
             subStateMachine.SetState(DeploySubStates.NONE);
+            myBehavior.AllowWhipHands(false);
 
             myBehavior.LookForward();
         }
@@ -711,7 +712,7 @@ public class GroundEnemyHeavySentry : GroundEnemySentry {
                     return;
                 }
 
-                if ((Camera.main.transform.position - (new Vector3(0, 0.5f, 0) + myBehavior.transform.position)).sqrMagnitude < myBehavior.meleePlayerRange * myBehavior.meleePlayerRange) {
+                if (!GameSave.IsExploreSave && (Camera.main.transform.position - (new Vector3(0, 0.5f, 0) + myBehavior.transform.position)).sqrMagnitude < myBehavior.meleePlayerRange * myBehavior.meleePlayerRange) {
                     // Damage is applied per frame, scaled by deltaTime, so meleeDPS is health lost
                     // per second while the player is in range.
                     PlayerDamageable.instance.ReduceHealth(myBehavior.meleeDPS * Time.deltaTime, false);
