@@ -92,7 +92,14 @@ public class GroundEnemySpider : GroundEnemyBase, IExplosionTarget, IWhipTarget,
                 myBehavior.gameObject.layer = worldItemLayer;
             }
 
-            myBehavior.finishExplodeTimer.Clear();
+            if (myBehavior.damageable.defeated)
+            {
+                myBehavior.finishExplodeTimer.Set(myBehavior.finishExplodeTime);
+            }
+            else
+            {
+                myBehavior.finishExplodeTimer.Clear();
+            }
         }
     }
     #endregion private
