@@ -901,9 +901,9 @@ public class HandAnimator : MonoBehaviour
 
         birdHandStance = FlyingPetBrain.pet.BirdHandStance;
 
-        // Knuckles is cleared whenever the VR Animator's object is active. A later Knuckles=true
+        // Knuckles is cleared whenever the VR Animator's object is inactive. A later Knuckles=true
         // then goes through its setter again.
-        if(_knuckles && anim.gameObject.activeInHierarchy)
+        if(_knuckles && !anim.gameObject.activeInHierarchy)
         {
             _knuckles = false;
         }
