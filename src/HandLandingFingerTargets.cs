@@ -23,6 +23,11 @@ public class HandLandingFingerTargets : MonoBehaviour
         enabled = false;
     }
 
+    protected void OnDestroy()
+    {
+        FlyingPetBrain.onFlyTargetChanged -= OnFlyTargetChanged;
+    }
+
     public bool UpdateTarget(bool landed = true)
     {
         var targetChanged = false;
@@ -52,12 +57,12 @@ public class HandLandingFingerTargets : MonoBehaviour
 
     protected void Update()
     {
-        // Stops tracking once landed or outside motion mode. Clearing hand keeps a later frame
-        // from moving a stale target.
+        // Stops tracking once landed or outside motion mode. Clearing hand when not landed keeps a
+        // later frame from moving a stale target; a landed hand is kept for a later target switch.
         if (FlyingPetBrain.pet.LandedOnHand || !VRModeManager.instance.MotionMode)
         {
             enabled = false;
-            hand = null;
+            if (!FlyingPetBrain.pet.LandedOnHand) hand = null;
             return;
         }
         //If the target is changed, force the hand to the new current transform
