@@ -178,8 +178,8 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 
 	private void AbortNone()
 	{
-		// Clearing this lets the next fist restart a bump, so it is reset only on abort, not on
-		// ClearCurrentMode.
+		// Clearing this lets the next fist restart a bump; it is reset on abort or when the fist is
+		// released, not on ClearCurrentMode.
 		fistBumpNeedsExit = false;
 		startFistbumpTimer.Clear();
 		startHandshakeTimer.Clear();
@@ -232,6 +232,10 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 		}
 		else
 		{
+			if (!PlayerToolHand.rightHand.handHandler.IsFist)
+			{
+				fistBumpNeedsExit = false;
+			}
 			startFistbumpTimer.Clear();
 		}
 		// Once the handshake timer is set it keeps running even if the pose slips, until abort or
