@@ -171,8 +171,8 @@ public class HudConvoMessageManager : MonoBehaviour
         // A message with responses keeps its slot until a choice is made or the response timer
         // runs out, whatever its interruptible flag says.
         MessageInfo currentMessage =
-            new MessageInfo(message, interruptible, nextMessageID, responses,
-                responseHandler, noHandTrigger, icon);
+            new MessageInfo(message, interruptible && responses == null,
+                nextMessageID, responses, responseHandler, noHandTrigger, icon);
         nextMessageID++;
 
         // Queue behind the current message; otherwise show it at once so no frame passes with an
@@ -383,7 +383,14 @@ public class HudConvoMessageManager : MonoBehaviour
         }
         if (interrupt)
         {
-            PlayMessage(currentMessage);
+            if (showingResponses)
+            {
+                HideResponses();
+            }
+            MessageInfo next = currentMessage;
+            // The outgoing arrays were pooled above; keep PlayMessage from pooling the new one.
+            currentMessage.responses = null;
+            PlayMessage(next);
         }
 
         // The order of steps after the animation: set a wait or response timer, then end the
@@ -422,6 +429,10 @@ public class HudConvoMessageManager : MonoBehaviour
             // Fades the text out instead of hiding it at once.
             textAnim.StartFade(1.0f, 0.0f, 0.0f);
             enabled = false;
+            if (iconParent != null)
+            {
+                iconParent.SetActive(false);
+            }
             handTrigger.SetActive(false);
         }
         else
@@ -445,7 +456,8 @@ public class HudConvoMessageManager : MonoBehaviour
         // If the player chose an option, but there are less responses than
         // the hand tumbler can tumble to (e.g. player chose the third option
         // when there are only two available responses), choose the first option.
-        if (option >= currentMessage.responses.Length || option < 0)
+        if (option >= currentMessage.responses.Length || option < 0 ||
+            System.Array.IndexOf(currentMessage.responses, null, 0, option + 1) >= 0)
         {
             option = 0;
         }
