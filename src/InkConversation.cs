@@ -7,6 +7,7 @@ using TMPro;
 using Valve.Newtonsoft.Json.Linq;
 using DarkTonic.MasterAudio;
 using System;
+using System.Globalization;
 
 public class InkConversation : MonoBehaviour {
 	[Serializable]
@@ -231,6 +232,7 @@ public class InkConversation : MonoBehaviour {
 	}
 
 	protected void OnDestroy() {
+		Options.OnOptionChanged -= OnOptionChanged;
 		if (currentConversation == this) {
 			currentConversation = null;
 		}
@@ -1109,7 +1111,7 @@ public class InkConversation : MonoBehaviour {
 				} else if (currentTags[a].StartsWith("PAUSETIMER:")) {
 					string pauseTimeStr = currentTags[a].Substring(11);
 					float pauseTime;
-					if (float.TryParse(pauseTimeStr, out pauseTime)) {
+					if (float.TryParse(pauseTimeStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out pauseTime)) {
 						pauseTimer.Set(pauseTime);
 					}
 				} else if (currentTags[a].StartsWith("FIREEVENT:")) {
