@@ -541,6 +541,11 @@ public class InkStoryLoader
     {
         if (!working || done)
         {
+            if (runningJobID > completedJobID)
+            {
+                CheckCompletion();
+                return;
+            }
             // The save blocker taken for a CONTINUE job is released once the thread is free again.
             if (runningJobInfo.actionType == ActionType.CONTINUE)
             {
@@ -609,6 +614,8 @@ public class InkStoryLoader
             resetEvent.WaitOne();
             resetEvent.Reset();
             //We were signalled to do work
+            try
+            {
             if (runningJobInfo.actionType == ActionType.LOAD)
             {
                 //Loading Job
@@ -687,6 +694,11 @@ public class InkStoryLoader
             {
                 (runningJobInfo.otherParam as PlayableDirector).RebuildGraph();
                 currentJobOutput = new JobOutput(runningJobID, null, null);
+            }
+            }
+            catch (Exception e)
+            {
+                currentJobOutput = new JobOutput(runningJobID, null, runningJobInfo.param1, e);
             }
 
             //Set signal after finished working
