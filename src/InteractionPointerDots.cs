@@ -40,9 +40,12 @@ public class InteractionPointerDots : MonoBehaviour
 	{
 		// The validity check stops a second registration when the mode changes while already in
 		// motion mode.
-		if (VRModeManager.instance.MotionMode && !updateHandle.IsValid)
+		if (VRModeManager.instance.MotionMode)
 		{
-			updateHandle = Updater.instance.AddLateUpdate(OnLateUpdate);
+			if (!updateHandle.IsValid)
+			{
+				updateHandle = Updater.instance.AddLateUpdate(OnLateUpdate);
+			}
 		}
 		else
 		{
