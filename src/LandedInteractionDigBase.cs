@@ -20,6 +20,7 @@ public class LandedInteractionDigBase : LandedInteraction
     public override void OnPetLanded(LandedInteractionMessenger lim)
     {
         FlyingPetBrain.pet.StartDig();
+        this.finishedDig = false;
         // The delegate is cached so RemoveTimer gets the same instance AddTimer was given.
         if (FinishDigAction == null)
             FinishDigAction = this.FinishDig;
