@@ -19,16 +19,17 @@ public class LandedInteractionMessenger : MonoBehaviour
     }
     protected void OnPetTakeoffMessage()
     {
-        for (int i = 0; i < this.interactions.Count; i++)
+        List<LandedInteraction> current = new List<LandedInteraction>(this.interactions);
+        for (int i = 0; i < current.Count; i++)
         {
-            if (this.interactions[i] != null)
-                this.interactions[i].OnPetTakeoff(this);
+            if (current[i] != null)
+                current[i].OnPetTakeoff(this);
         }
     }
 
     /// <summary>
-    /// Called by interactions during the loop above, which shifts later entries. The entry right
-    /// after a removed one is skipped for that message.
+    /// Called by interactions during the loops above, which shifts later entries. During landing,
+    /// the entry right after a removed one is skipped for that message.
     /// </summary>
     public void RemoveInteraction(LandedInteraction interaction)
     {
