@@ -30,6 +30,8 @@ public class LegContactManager : IDisposable
 	private NativeArray<FinishContactCalcs.Angles> angles;
 
 	private int commandCount;
+	// Number of animators, from the front of the list, that got raycast slots.
+	private int slotCount;
 	private JobHandle jobHandle;
 	private bool jobInProgress;
 
@@ -123,10 +125,12 @@ public class LegContactManager : IDisposable
 			}
 			dirty = false;
 			commandCount = 0;
-			// Animators past the cap get no slot and are reset each frame. The check runs before
-			// adding, so the total can exceed MaxContacts by a few.
-			for (int i = 0; i < legContactAnimators.Count && commandCount < MaxContacts; ++i)
+			slotCount = 0;
+			// Animators past the cap get no slot and are reset each frame. The check includes the
+			// next animator's feet, so the total stays within MaxContacts.
+			for (int i = 0; i < legContactAnimators.Count && commandCount + legContactAnimators[i].transforms.Length <= MaxContacts; ++i)
 			{
+				slotCount = i + 1;
 				legContactAnimators[i].CurrentRaycastIndex = commandCount;
 				int tfmLength = legContactAnimators[i].transforms.Length;
 				lcaLengths[i] = tfmLength;
@@ -138,7 +142,7 @@ public class LegContactManager : IDisposable
 		if (commandCount > 0)
 		{
 			int setupIndex = 0;
-			for (int i = 0; i < legContactAnimators.Count; ++i)
+			for (int i = 0; i < slotCount; ++i)
 			{
 				// Skipped slots keep their old commands, so the layout still lines up with
 				// lcaLengths.
@@ -152,9 +156,8 @@ public class LegContactManager : IDisposable
 
 			// Batches of at most 10 raycasts per job.
 			jobHandle = RaycastCommand.ScheduleBatch(commands, hits, Mathf.Min(commandCount, 10));
-			// This count includes animators that got no slot, so those read past the used
-			// lcaLengths entries.
-			FinishContactCalcs job = new FinishContactCalcs(hits, lcaLengths, angles, legContactAnimators.Count);
+			// This count covers only animators that got a slot.
+			FinishContactCalcs job = new FinishContactCalcs(hits, lcaLengths, angles, slotCount);
 			jobHandle = job.Schedule(jobHandle);
 			jobInProgress = true;
 			JobHandle.ScheduleBatchedJobs();
