@@ -88,6 +88,10 @@ public class LoadingScreen : MonoBehaviour
 		{
 			Updater.instance.RemoveUpdate(finishHideHandle);
 			finishHideHandle.Invalidate();
+			if(!ignoreCameraAndTime && currentCamera != null)
+			{
+				currentCamera.cullingMask = prevCullingMask;
+			}
 		}
 
 		transform.SetPositionAndRotation(positionTransform.position, positionTransform.rotation);
@@ -106,9 +110,12 @@ public class LoadingScreen : MonoBehaviour
 				overrideManager.AddPostProcessOverride(new PostProcessOverrideManager.PostProcessOverrideData(this, PostProcessOverrideManager.PostProcessOverride.OFF));
 			}
 
-			prevCullingMask = currentCamera.cullingMask;
-			// The previous mask is restored in FinishHide.
-			currentCamera.cullingMask = (int)cullingMask;
+			if(currentCamera != null)
+			{
+				prevCullingMask = currentCamera.cullingMask;
+				// The previous mask is restored in FinishHide.
+				currentCamera.cullingMask = (int)cullingMask;
+			}
 		}
 		else
 		{
