@@ -74,7 +74,7 @@ public class MegamapCameraController : MonoBehaviour {
         if (totalExpense < 0.5f && disabledDueToExpensiveOp) {
             disabledDueToExpensiveOp = false;
             CheckEnable();
-        } else if (!disabledDueToExpensiveOp) {
+        } else if (totalExpense >= 0.5f && !disabledDueToExpensiveOp) {
             disabledDueToExpensiveOp = true;
             CheckEnable();
         }
