@@ -35,8 +35,9 @@ public class MegamapIconManager {
 
     public void RemoveIcon(MegamapIcon icon) {
         // Swap-removal moves the last icon into the gap, so the rescan resumes from there to still
-        // rescale it; the order change is not marked dirty.
+        // rescale it; the order change is marked dirty so the list is sorted again.
         int at = allIcons.RemoveSwap(icon);
+        dirtyList = true;
         if (at >= 0 && at < lastIndex) {
             lastIndex = at;
         }
