@@ -262,7 +262,7 @@ public class MoveBirdBombControlHints : MoveControlHintsBase, HintManager.IHintD
 		if (emptyHand && !bombHand)
 		{
 			// The _showingItem flags keep the prompt from being re-shown every frame.
-			if (emptyHandLeft && !_showingItemLeft)
+			if (emptyHandLeft && (!_showingItemLeft || _bombDropState != bombDropStateEnum.HOLDINGOBJECT))
 			{
 				_showingItemLeft = true;
 				ShowControlHintLeft(putAwayItemLeft);
@@ -273,7 +273,7 @@ public class MoveBirdBombControlHints : MoveControlHintsBase, HintManager.IHintD
 				moveHintManagerLeft.HideControlHint();
 			}
 
-			if (emptyHandRight && !_showingItemRight)
+			if (emptyHandRight && (!_showingItemRight || _bombDropState != bombDropStateEnum.HOLDINGOBJECT))
 			{
 				_showingItemRight = true;
 				ShowControlHintRight(putAwayItemRight);
