@@ -88,9 +88,9 @@ public class MoveMeleeControlHints : MoveControlHintsBase, HintManager.IHintDisp
         else
             ShowControlHintRight(batonSwing);
 
-        // OnMeleeEquipped can run more than once while the hint is up. Shutdown removes this
-        // handler once; the melee class decides whether duplicate subscriptions are removed as
-        // well.
+        // OnMeleeEquipped can run more than once while the hint is up, so any earlier
+        // subscription is removed first and Shutdown only has one handler to remove.
+        PlayerToolMelee.OnMeleeSwing -= OnMeleeSwing;
         PlayerToolMelee.OnMeleeSwing += OnMeleeSwing;
     }
 
