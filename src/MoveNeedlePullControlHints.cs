@@ -49,6 +49,7 @@ public class MoveNeedlePullControlHints : MoveControlHintsBase, HintManager.IHin
 		}
 		// Set before any branch so Shutdown does its cleanup whichever hint is shown first.
 		_initialized = true;
+		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		FlyToTarget target = FlyingPetBrain.pet.GetComponent<FlyTo>().target;
 		// Picks up the bird's current state so the first hint matches it, instead of waiting for
 		// the next event.
@@ -64,7 +65,6 @@ public class MoveNeedlePullControlHints : MoveControlHintsBase, HintManager.IHin
 		{
 			ShowControlHintLeft(birdIsHurtWhistle);
 		}
-		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		return true;
 	}
 
@@ -79,6 +79,7 @@ public class MoveNeedlePullControlHints : MoveControlHintsBase, HintManager.IHin
 		if (ftt != null && (ftt as FlyToTargetHand != null || ftt.GetComponent<HandPrelandTarget>() != null))
 		{
 			ShowControlHintLeft(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else
@@ -128,6 +129,7 @@ public class MoveNeedlePullControlHints : MoveControlHintsBase, HintManager.IHin
 			// first, then food 5 seconds later.
 			if (FlyingPetBrain.pet.damageable.damageTaken <= 0.51f)
 			{
+				hintManager.ClearHint(((HintManager.IHintDisplay)this).hint);
 				FoodHint();
 			}
 			else
@@ -172,6 +174,8 @@ public class MoveNeedlePullControlHints : MoveControlHintsBase, HintManager.IHin
 			ClearUpdater();
 			FlyingPetBrain.onFlyTargetChanged -= OnFlyTargetChanged;
 			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
+			TimerManager.RemoveTimer(FoodHint);
+			TimerManager.RemoveTimer(Shutdown);
 		}
 	}
 }
