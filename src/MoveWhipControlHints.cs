@@ -105,6 +105,11 @@ public class MoveWhipControlHints : MoveControlHintsBase, HintManager.IHintDispl
 		// Swaps which tool event is watched so equipping and unequipping can repeat.
 		melee.OnStartTool += onStartToolAction;
 		melee.OnStopTool -= onStopToolAction;
+		PlayerToolWhip.OnWhipEnabled -= onWhipEnabledAction;
+		PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
+		PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
+		PlayerToolWhip.OnWhipReleased -= onWhipReleasedAction;
+		PlayerToolWhip.OnWhipPull -= onWhipPullAction;
 		OnMeleeUnequipped();
 	}
 
@@ -130,6 +135,7 @@ public class MoveWhipControlHints : MoveControlHintsBase, HintManager.IHintDispl
 	private void OnWhipDisabled()
 	{
 		PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
+		PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
 		// Disabling the whip goes back to the enable hint.
 		OnMeleeEquipped();
 	}
@@ -145,6 +151,8 @@ public class MoveWhipControlHints : MoveControlHintsBase, HintManager.IHintDispl
 	private void OnWhipReleased()
 	{
 		PlayerToolWhip.OnWhipReleased -= onWhipReleasedAction;
+		PlayerToolWhip.OnWhipPull -= onWhipPullAction;
+		PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
 		// After a release the player is back to swinging, so the connect hint and subscriptions
 		// are set again.
 		OnWhipEnabled();
