@@ -251,14 +251,27 @@ namespace NativeJson
                 {
                     readIndex++;
                     c = jsonStringData[readIndex];
-                    // \n becomes a newline and \r is dropped. Any other escaped character is kept
-                    // as is, so \" yields a quote and \\ a backslash.
+                    // \n, \t, \b and \f become their control characters, \r is dropped and \uXXXX
+                    // becomes one UTF-16 code unit. Any other escaped character is kept as is, so
+                    // \" yields a quote and \\ a backslash.
                     switch (c)
                     {
                         case 'n':
                             jsonStringOutput.Add('\n');
                             break;
                         case 'r':
+                            break;
+                        case 't':
+                            jsonStringOutput.Add('\t');
+                            break;
+                        case 'b':
+                            jsonStringOutput.Add('\b');
+                            break;
+                        case 'f':
+                            jsonStringOutput.Add('\f');
+                            break;
+                        case 'u':
+                            jsonStringOutput.Add(ReadUnicodeEscape());
                             break;
                         default:
                             jsonStringOutput.Add(c);
@@ -283,6 +296,24 @@ namespace NativeJson
             obj.startRefId = beginRefId;
             obj.numRefs = refLength;
             return obj;
+        }
+
+        private ushort ReadUnicodeEscape()
+        {
+            // Reads the four hex digits after \u, leaving readIndex on the last one.
+            int code = 0;
+            for (int i = 0; i < 4; i++)
+            {
+                readIndex++;
+                char h = jsonStringData[readIndex];
+                int d = (h >= '0' && h <= '9') ? h - '0'
+                    : (h >= 'a' && h <= 'f') ? h - 'a' + 10
+                    : (h >= 'A' && h <= 'F') ? h - 'A' + 10
+                    : -1;
+                Expect(d >= 0, "hex digit");
+                code = code * 16 + d;
+            }
+            return (ushort)code;
         }
 
         private void Expect(string expectedStr)
