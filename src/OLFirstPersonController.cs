@@ -91,8 +91,12 @@ public class OLFirstPersonController : FPSMovementBase
         {
             navMeshQuery.Dispose();
         }
-        // OnDidRespawn stays subscribed after destruction, unlike OnTeleport.
         PlayerSpawning.OnTeleport -= OnTeleport;
+        PlayerSpawning.OnDidRespawn -= OnDidRespawn;
+        if(VRModeManager.instance != null)
+        {
+            VRModeManager.instance.OnAnyCameraReset -= OnAnyCameraReset;
+        }
     }
 
     void OnTeleport(Vector3 arg1, Quaternion arg2)
