@@ -16,9 +16,14 @@ public class OLOculusCameraRig : MonoBehaviour
 
     protected void Awake()
     {
-        // Subscribed with no matching unsubscribe, so the event keeps a reference to this
+        // Subscribed here and removed in OnDestroy, so the event holds no reference to this
         // component after it is destroyed.
         GameSave.AsyncSaveUpdates += OnAsyncSaveUpdate;
+    }
+
+    protected void OnDestroy()
+    {
+        GameSave.AsyncSaveUpdates -= OnAsyncSaveUpdate;
     }
 
     // Update is called once per frame
