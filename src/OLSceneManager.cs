@@ -401,7 +401,7 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 			childSceneDict.Add(parentScene, value);
 		}
 		value.Add(childScene.SceneName);
-		LoadUniqueSceneAdditiveAsync(childScene.SceneName, setActiveScene: false);
+		LoadUniqueSceneAdditiveAsync(childScene.SceneName, setActiveScene: false, isMainScene: false);
 	}
 
 	public void SetDesiredActiveScene(string sceneName)
