@@ -82,7 +82,7 @@ public class ObjectActivationTrigger : MonoBehaviour, IAwakenStep, ISimpleComple
 		if(timerSubscribed)
 		{
 			timerSubscribed = false;
-			if(insideTrigger && !usingAwakener)
+			if(!usingAwakener)
 			{
 				// Keeps polling every 0.1 seconds while scenes are loading.
 				if(!wasLoadsComplete && requireLoadsComplete && OLSceneManager.instance.IsTryingToLoadAnything)
