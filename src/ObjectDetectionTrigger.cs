@@ -83,6 +83,11 @@ public class ObjectDetectionTrigger : MonoBehaviour
         }
         if(doTrigger)
         {
+            if(updateHandle.IsValid)
+            {
+                Updater.instance.RemoveUpdate(updateHandle);
+                updateHandle.Invalidate();
+            }
             Trigger();
         }
         else
