@@ -120,6 +120,8 @@ public class OculusBirdBombControlHints : OculusControlHintsBase, HintManager.IH
 		_holdingBombUp = false;
 		_flyingToBomb = false;
 		_grabbedBombInFlyby = false;
+		_showingItemLeft = false;
+		_showingItemRight = false;
 		delayedNoBombShutdown.Clear();
 
 		FlyingPetBrain.onFlyTargetChanged += onFlyTargetChangedAction;
@@ -325,6 +327,9 @@ public class OculusBirdBombControlHints : OculusControlHintsBase, HintManager.IH
 			_bombDropState = bombDropStateEnum.HOLDINGOBJECT;
 			return;
 		}
+
+		_showingItemLeft = false;
+		_showingItemRight = false;
 
 		if (!hasBomb)
 		{
