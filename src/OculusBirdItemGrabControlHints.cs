@@ -162,7 +162,8 @@ public class OculusBirdItemGrabControlHints : OculusControlHintsBase, HintManage
     {
         PlayerGrabObject pgo = null;
 
-        if (PlayerToolHand.rightHand.CurrentTool != null && PlayerToolHand.rightHand.CurrentTool is PlayerGrabObject)
+        if (PlayerToolHand.rightHand.CurrentTool != null && PlayerToolHand.rightHand.CurrentTool is PlayerGrabObject
+            && (PlayerToolHand.rightHand.CurrentTool as PlayerGrabObject).HeldObject != null)
         {
             pgo = PlayerToolHand.rightHand.CurrentTool as PlayerGrabObject;
         }
