@@ -111,8 +111,8 @@ public class OculusMeleeControlHints : OculusControlHintsBase, HintManager.IHint
             ShowControlHintRight(batonSwing);
         }
 
-        // Re-equipping can add this handler again while an earlier subscription is still present.
-        // Shutdown's single -= may then leave one subscription behind.
+        // Any earlier subscription is removed first so re-equipping keeps a single one.
+        PlayerToolMelee.OnMeleeSwing -= OnMeleeSwing;
         PlayerToolMelee.OnMeleeSwing += OnMeleeSwing;
     }
 
