@@ -53,6 +53,7 @@ public class OculusStrokeAndFeedControlHints : OculusControlHintsBase, HintManag
 			return false;
 		}
 		_initialized = true;
+		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		// Chooses the starting step from where the pet is now, the same way the needle hints do.
 		FlyToTarget target = FlyingPetBrain.pet.GetComponent<FlyTo>().target;
 		if (FlyingPetBrain.pet.LandedOnHand)
@@ -67,7 +68,6 @@ public class OculusStrokeAndFeedControlHints : OculusControlHintsBase, HintManag
 		{
 			ShowControlHintLeft(blowWhistleToCall);
 		}
-		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		return true;
 	}
 
@@ -80,6 +80,7 @@ public class OculusStrokeAndFeedControlHints : OculusControlHintsBase, HintManag
 		if (ftt != null && (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>() != null))
 		{
 			ShowControlHintLeft(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else
@@ -93,8 +94,6 @@ public class OculusStrokeAndFeedControlHints : OculusControlHintsBase, HintManag
 	{
 		FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 		controlHintManagerLeft.HideControlHint();
-		// Unlike the needle hints this does not check for an existing handle, so each landing adds
-		// an update.
 		updateHandle = Updater.instance.AddUpdate(UpdateStrokeOrFoodState);
 		UpdateStrokeOrFoodState();
 	}
