@@ -104,6 +104,11 @@ public class OculusWhipControlHints : OculusControlHintsBase, HintManager.IHintD
 	{
 		melee.OnStartTool += onStartToolAction;
 		melee.OnStopTool -= onStopToolAction;
+		PlayerToolWhip.OnWhipEnabled -= onWhipEnabledAction;
+		PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
+		PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
+		PlayerToolWhip.OnWhipReleased -= onWhipReleasedAction;
+		PlayerToolWhip.OnWhipPull -= onWhipPullAction;
 		OnMeleeUnequipped();
 	}
 
@@ -130,6 +135,7 @@ public class OculusWhipControlHints : OculusControlHintsBase, HintManager.IHintD
 	private void OnWhipDisabled()
 	{
 		PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
+		PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
 		OnMeleeEquipped();
 	}
 
@@ -144,6 +150,8 @@ public class OculusWhipControlHints : OculusControlHintsBase, HintManager.IHintD
 	private void OnWhipReleased()
 	{
 		PlayerToolWhip.OnWhipReleased -= onWhipReleasedAction;
+		PlayerToolWhip.OnWhipPull -= onWhipPullAction;
+		PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
 		// Releasing without a pull returns to the swing step and resubscribes its listeners.
 		OnWhipEnabled();
 	}
