@@ -53,6 +53,7 @@ public class OculusWhistleControlHints : OculusControlHintsBase, HintManager.IHi
             ShowControlHintLeft(holdHandOut);
             // The landing listener exists only while the bird is headed to the hand; other targets
             // drop it, so a landing elsewhere does not finish the hint.
+            FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
             FlyingPetBrain.OnLandedEvent += OnLandedEvent;
         }
         else
