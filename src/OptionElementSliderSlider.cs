@@ -57,6 +57,7 @@ public class OptionElementSliderSlider : PlayerHandTrigger {
 		}
 		wasPressed = true;
 		hand = pth;
+		wasMouse = false;
 		if(pth.handHandler.IsMouseControls) {
 			wasMouse = true;
 		}
