@@ -17,7 +17,7 @@ public class OptionsUIPanel : PanelUIRoot.PanelUIBase, TimerManager.ITimerAction
         public OptionScreens(OptionLayoutGroup group)
         {
             layoutGroup = group;
-
+            allElements = new OptionElementBase[group.layout.Length];
         }
         public int allOptionCount
         {
