@@ -154,6 +154,13 @@ public class PanelUIRoot : MonoBehaviour, IExecInt {
         if(open && TimeManager.instance != null) {
             TimeManager.instance.RemoveMod(this);
         }
+        if(isInitialized) {
+            if(VRModeManager.instance != null) {
+                VRModeManager.instance.OnActiveConfigChanged -= OnActiveConfigChanged;
+                VRModeManager.instance.OnControllerModeChanged -= OnControllerModeChange;
+            }
+            Options.OnOptionChanged -= OnOptionChanged;
+        }
     }
 
     /// <summary>
