@@ -113,10 +113,11 @@ public class PlayerDamageable : GameSave.IGameSaveMainObjectAuto, GameSave.IGame
 	void GameSave.IGameSaveReload.Reload() {
 		if (!GameSave.Load(guid, this, guidbase64))
 		{
-			// With no save data, the containers go back to zero. The resistance multiplier is not
-			// recomputed here.
+			// With no save data, the containers go back to zero. The resistance multiplier is
+			// recomputed afterwards.
 			numHealthContainers = 0;
 		}
+		UpdateResistance();
 	}
 
 	private bool flinch;
