@@ -312,6 +312,7 @@ public class PlayerGrabObject : PlayerHandTool
                 HeldObject.LetGo();
 
             grabObjectTimer.Clear();
+            grabbingObject = null;
             releaseObjectTimer.Clear();
             myHand.Anim.HandOverHead = false;
             return;
