@@ -194,6 +194,10 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 		base.OnDestroy();
 		PlayerInventory.instance.OnNewItem -= OnNewItem;
 		PlayerInventory.instance.OnEmptiedItem -= OnEmptiedItem;
+		PlayerInventory.instance.OnAddItem -= OnItemChange;
+		PlayerInventory.instance.OnRemoveItem -= OnItemChange;
+		panelRoot.OnRootClosed -= OnRootClosed;
+		BirdEquipmentManager.OnEquipmentChange -= OnEquipmentChange;
 	}
 
 	/// <summary>
