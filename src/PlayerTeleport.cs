@@ -200,7 +200,7 @@ public class PlayerTeleport : PlayerPointingTool
 
     /// <summary>
     /// Removal is safe for objects that were never added. The glow slot is only recycled when the
-    /// cage index is below the number of glows; a cage object past that count stays in cageObjects.
+    /// cage index is below the number of glows; a cage object past that count is still removed from cageObjects.
     /// </summary>
     public static void RemoveImmobilizingObject(object obj)
     {
@@ -209,9 +209,12 @@ public class PlayerTeleport : PlayerPointingTool
         spawnImmobilizingObjects.Remove(obj);
 
         int index = cageObjects.IndexOf(obj);
-        if (index > -1 && index < immobilizingGlowIndex.Length)
+        if (index > -1)
         {
             cageObjects.RemoveAt(index);
+        }
+        if (index > -1 && index < immobilizingGlowIndex.Length)
+        {
             int t = immobilizingGlowIndex[index];
             // Shifts later slots down by one and puts the removed slot's glow last, so the
             // remaining cage objects keep their glows and the array stays a permutation.
