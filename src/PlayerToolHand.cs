@@ -221,8 +221,12 @@ public partial class PlayerToolHand : MonoBehaviour
 		}
 		int startIndex;
 		// When the current tool is not in tools (for example a defaultTool outside the array), the
-		// index starts at -1.
+		// search starts from the last index so that every tool is checked once.
 		int index = (startIndex = FindToolIndex(CurrentTool.GetType()));
+		if (startIndex < 0)
+		{
+			index = (startIndex = tools.Length - 1);
+		}
 		do
 		{
 			index = (index + 1) % tools.Length;
@@ -240,6 +244,10 @@ public partial class PlayerToolHand : MonoBehaviour
 		}
 		int startIndex;
 		int index = (startIndex = FindToolIndex(CurrentTool.GetType()));
+		if (startIndex < 0)
+		{
+			index = (startIndex = 0);
+		}
 		do
 		{
 			// Wraps below zero by hand because % keeps negative signs in C#.
