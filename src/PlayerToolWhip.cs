@@ -735,6 +735,7 @@ public class PlayerToolWhip : PlayerHandTool {
         currentTarget = ChooseTarget(trackedPos.position);
         ClearValidTargets();
 
+        impactWaitTimer.Clear();
         doWhip = true;
         doWhipProj = true;
 
