@@ -293,7 +293,7 @@ public class PlayerWhistle : PlayerPointingTool, IPetTarget
 
 	protected void Update()
 	{
-		var isLandedOnHand = FlyingPetBrain.pet.LandedOnHand;
+		var isLandedOnHand = FlyingPetBrain.pet != null && FlyingPetBrain.pet.LandedOnHand;
 
 		if( isLandedOnHand && activeHand.handHandler.LaunchBirdDown && Camera.main != null && TimeManager.instance.timeScale != 0 && PlayerInventoryUI.instance.IsRootOpen == false )
 		{
