@@ -24,8 +24,14 @@ public class PostInitialSpawnEvents : MonoBehaviour
 		}
 	}
 
+	private void OnDestroy()
+	{
+		PlayerSpawning.OnDidRespawn -= PostSpawn;
+	}
+
 	protected void PostSpawn()
 	{
+		PlayerSpawning.OnDidRespawn -= PostSpawn;
 		// After 0.2 s, Update starts polling until nothing is loading or awaiting awake, then sets
 		// PostSpawnComplete.
 		TimerManager.AddTimer(0.2f, CheckLoad, this);
