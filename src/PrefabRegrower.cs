@@ -259,6 +259,11 @@ public class PrefabRegrower : MonoBehaviour, GameSave.IGameSaveMainObjectAuto, T
 
         if(!timerIsSet || timerIsRecheckEmpty)
         {
+            if(timerIsRecheckEmpty && !noTimer)
+            {
+                TimerManager.RemoveTimer(this);
+                timerIsSet = false;
+            }
             StartRespawnTimer();
         }
 
