@@ -9,14 +9,15 @@ public partial class Quests : MonoBehaviour {
 
         public BirdDefeatedEnemyRequirement(List<UnityEngine.Object> param, Quest myQuest) {
             this.myQuest = myQuest;
-            // PetAttackTarget entries are added even without a Damageable, so a null entry makes
-            // IsComplete throw.
+            // Entries without a Damageable are skipped, so IsComplete never sees a null entry.
             enemies = new List<Damageable>(param.Count);
             for (int i = 0; i < param.Count; i ++) {
                 Damageable dam = null;
                 if(param[i] is PetAttackTarget) {
                     dam = (param[i] as PetAttackTarget).GetComponent<Damageable>();
-                    enemies.Add(dam);
+                    if (dam) {
+                        enemies.Add(dam);
+                    }
                 } else if(param[i] is GameObject) {
                     GameObject go = param[i] as GameObject;
                     dam = go.GetComponent<Damageable>();
