@@ -270,9 +270,9 @@ public class RewiredBirdBombControlHints : RewiredControlHintsBase, HintManager.
 
             bool handUp = handHasBomb && PlayerToolHand.rightHand.handHandler.BirdInteract;
 
-            // From NEEDHANDUP the state moves on only once the hand is raised; in any other state
-            // a lowered hand goes back to NEEDHANDUP.
-            if (_bombDropState == bombDropStateEnum.NEEDHANDUP)
+            // A raised hand moves the state on to the whistle or wait prompt; a lowered hand goes
+            // back to NEEDHANDUP.
+            if (handUp)
             {
                 if (handUp)
                 {
