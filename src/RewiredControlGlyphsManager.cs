@@ -136,7 +136,8 @@ public class RewiredControlGlyphsManager : MonoBehaviour
 				aem = p.controllers.maps.GetFirstElementMapWithAction(p.controllers.Keyboard, action, true);
 			else if (activeController.type == ControllerType.Keyboard && p.controllers.hasMouse)
 				aem = p.controllers.maps.GetFirstElementMapWithAction(p.controllers.Mouse, action, true);
-			else
+
+			if (aem == null)
 				aem = p.controllers.maps.GetFirstElementMapWithAction(action, true);
 
 			if (aem == null)
