@@ -61,7 +61,7 @@ public class RewiredControlHintManager : MonoBehaviour
         HideControlHint();
 
         player = ReInput.players.GetPlayer(0);
-        // This delegate is never removed in the code shown, and OnRewiredReset registers it again.
+        // Removed again in OnDisable; OnRewiredReset registers it on the refetched player.
         player.controllers.AddLastActiveControllerChangedDelegate(OnActiveControllerChanged);
 
         onRewiredResetAction = new Action(OnRewiredReset);
@@ -71,6 +71,13 @@ public class RewiredControlHintManager : MonoBehaviour
         if (controller.type == ControllerType.Mouse && player.controllers.hasKeyboard)
             controller = player.controllers.Keyboard; //ignore mouse for hint display really
         lastGuid = controller.hardwareTypeGuid;
+    }
+
+    private void OnDisable()
+    {
+        RewiredBindingUI.OnRewiredReset -= onRewiredResetAction;
+        if (player != null)
+            player.controllers.RemoveLastActiveControllerChangedDelegate(OnActiveControllerChanged);
     }
 
     public void HideControlHint()
@@ -117,7 +124,7 @@ public class RewiredControlHintManager : MonoBehaviour
     private void OnActiveControllerChanged(Player player, Controller controller)
     {
         //if the feature isn't enabled just exit early
-        if (!enabled || !lastHintValid)
+        if (!enabled)
             return;
 
         if (controller == null)
@@ -135,7 +142,8 @@ public class RewiredControlHintManager : MonoBehaviour
         {
             //new controller type so update the hint text
             lastGuid = controller.hardwareTypeGuid;
-            ShowControlHint(lastHint);
+            if (lastHintValid)
+                ShowControlHint(lastHint);
         }
     }
 }
