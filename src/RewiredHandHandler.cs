@@ -237,7 +237,8 @@ public class RewiredHandHandler : HandHandlerBase
         get
         {
             // This is true whenever the most recently used controller is a gamepad or joystick.
-            return ReInput.controllers.GetLastActiveController().type == ControllerType.Joystick;
+            Controller lastActive = ReInput.controllers.GetLastActiveController();
+            return lastActive != null && lastActive.type == ControllerType.Joystick;
         }
     }
     public override bool EnableMouseMode
