@@ -25,6 +25,7 @@ public class RewiredNeedlePullControlHints : RewiredControlHintsBase, HintManage
 			return false;
 		}
 		_initialized = true;
+		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		_showingNeedleHint = false;
 		// Unlike the item-grab hint, pet is not null-checked here.
 		FlyToTarget target = FlyingPetBrain.pet.GetComponent<FlyTo>().target;
@@ -40,7 +41,6 @@ public class RewiredNeedlePullControlHints : RewiredControlHintsBase, HintManage
 		{
 			ShowControlHint(birdIsHurtWhistle);
 		}
-		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		return true;
 	}
 
@@ -51,6 +51,7 @@ public class RewiredNeedlePullControlHints : RewiredControlHintsBase, HintManage
 		if ((ftt != null) && ((ftt is FlyToTargetHand) || (ftt.GetComponent<HandPrelandTarget>() != null)))
 		{
 			ShowControlHint(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else
@@ -97,6 +98,7 @@ public class RewiredNeedlePullControlHints : RewiredControlHintsBase, HintManage
 		// stroke for 5 s, then food for 5 s, then shutdown.
 		if (FlyingPetBrain.pet.damageable.damageTaken <= 0.51f)
 		{
+			hintManager.ClearHint(((HintManager.IHintDisplay)this).hint);
 			FoodHint();
 		}
 		else
