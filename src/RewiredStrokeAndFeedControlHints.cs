@@ -59,6 +59,7 @@ public class RewiredStrokeAndFeedControlHints : RewiredControlHintsBase, HintMan
 		if (ftt != null && (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>() != null))
 		{
 			ShowControlHint(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else
@@ -73,6 +74,7 @@ public class RewiredStrokeAndFeedControlHints : RewiredControlHintsBase, HintMan
 		FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 		// Polled every frame because stroke time builds up from Time.deltaTime and no event marks
 		// feeding or holding food.
+		ClearUpdater();
 		updateHandle = Updater.instance.AddUpdate(() => UpdateStrokeOrFoodState());
 		UpdateStrokeOrFoodState();
 	}
