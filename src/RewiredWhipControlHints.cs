@@ -56,6 +56,7 @@ public class RewiredWhipControlHints : RewiredControlHintsBase, HintManager.IHin
 
 	void WaitForWhip()
 	{
+		PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
 		PlayerToolWhip.OnWhipConnected += onWhipConnectedAction;
 		ShowControlHint(aimAndWhip);
 	}
@@ -77,6 +78,7 @@ public class RewiredWhipControlHints : RewiredControlHintsBase, HintManager.IHin
 	void OnWhipConnected()
 	{
 		PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
+		TimerManager.RemoveTimer(waitForWhipAction);
 		// Once connected, the player either releases, which returns to the aim step, or pulls,
 		// which completes the sequence.
 		PlayerToolWhip.OnWhipReleased += onWhipReleasedAction;
@@ -87,6 +89,7 @@ public class RewiredWhipControlHints : RewiredControlHintsBase, HintManager.IHin
 	void OnWhipReleased()
 	{
 		PlayerToolWhip.OnWhipReleased -= onWhipReleasedAction;
+		PlayerToolWhip.OnWhipPull -= onWhipPullAction;
 		WaitForWhip();
 	}
 
