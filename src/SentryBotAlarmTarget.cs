@@ -81,6 +81,7 @@ public class SentryBotAlarmTarget : AlarmTargetBase
 		}
 
 		Activated = true;
+		activated = true;
 
 		// Request the activation of the alarm if a source is already listed
 		if ( sources.Count > 0 )
