@@ -45,6 +45,7 @@ public class SoundPlayer : MonoBehaviour, IOnDefeat
 
     void OnDisable()
     {
+        isFading = false;
         if (ignoreOnDisable) return;
 
         Stop();
