@@ -89,6 +89,8 @@ public class SteamVRBirdItemDropControlHints : SteamVRControlHintsBase, HintMana
         }
 
         _flyingToDropOff = false;
+        _showingItemLeft = false;
+        _showingItemRight = false;
         _itemDropState = itemDropStateEnum.NONE;
         // This is an unconditional 10 s shutdown. Flying to a drop target cancels it, and leaving
         // that flight restarts it.
@@ -137,6 +139,8 @@ public class SteamVRBirdItemDropControlHints : SteamVRControlHintsBase, HintMana
             {
                 TimerManager.RemoveTimer(shutdownAction);
                 _flyingToDropOff = true;
+                _showingItemLeft = false;
+                _showingItemRight = false;
                 ClearUpdater();
                 controlHintManagerLeft.HideControlHint();
                 ShowControlHintRight(holdUpHand);
@@ -144,6 +148,8 @@ public class SteamVRBirdItemDropControlHints : SteamVRControlHintsBase, HintMana
             }
             else if (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>() != null)
             {
+                _showingItemLeft = false;
+                _showingItemRight = false;
                 controlHintManagerLeft.HideControlHint();
                 ShowControlHintRight(birdHoldingItemHoldUpHand);
                 FlyingPetBrain.OnLandedEvent += onLandedEventAction;
@@ -217,6 +223,8 @@ public class SteamVRBirdItemDropControlHints : SteamVRControlHintsBase, HintMana
         }
         else
         {
+            _showingItemLeft = false;
+            _showingItemRight = false;
             // inRadius needs a grab tool on the right hand. The position tested is
             // DropTargetHand's, not the tool's.
             bool inRadius = pgoRight != null && BirdPickupObjectArea.instance.InArea(DropTargetHand.instance.transform.position);
