@@ -38,6 +38,7 @@ public class SteamVRNeedlePullControlHints : SteamVRControlHintsBase, IHintDispl
         // Set before the branches below, because they may run UpdateNeedleState, and Shutdown only
         // cleans up while this is true.
         _initialized = true;
+        FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
         FlyToTarget ftt = FlyingPetBrain.pet.GetComponent<FlyTo>().target;
         // Match the current bird state right away, since the change events only fire on later
         // transitions.
@@ -53,7 +54,6 @@ public class SteamVRNeedlePullControlHints : SteamVRControlHintsBase, IHintDispl
         {
             ShowControlHintLeft(birdIsHurtWhistle);
         }
-        FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
         return true;
     }
 
@@ -73,6 +73,7 @@ public class SteamVRNeedlePullControlHints : SteamVRControlHintsBase, IHintDispl
             if (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>() != null)
             {
                 ShowControlHintLeft(holdHandOut);
+                FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
                 FlyingPetBrain.OnLandedEvent += OnLandedEvent;
                 return;
             }
@@ -129,6 +130,7 @@ public class SteamVRNeedlePullControlHints : SteamVRControlHintsBase, IHintDispl
         // hint and goes straight to food.
         if (FlyingPetBrain.pet.damageable.damageTaken <= 0.51f) //has less or 1 needle worth of damage left, is probably healed up so feed it now
         {
+            hintManager.ClearHint(((IHintDisplay)this).hint);
             FoodHint();
             return;
         }
@@ -172,6 +174,8 @@ public class SteamVRNeedlePullControlHints : SteamVRControlHintsBase, IHintDispl
             ClearUpdater();
             FlyingPetBrain.onFlyTargetChanged -= OnFlyTargetChanged;
             FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
+            TimerManager.RemoveTimer(FoodHint);
+            TimerManager.RemoveTimer(Shutdown);
         }
     }
 }
