@@ -43,6 +43,7 @@ public class SteamVRStrokeAndFeedControlHints : SteamVRControlHintsBase, IHintDi
             return false;
         }
         _initialized = true;
+        FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
         FlyToTarget ftt = FlyingPetBrain.pet.GetComponent<FlyTo>().target;
         if (FlyingPetBrain.pet.LandedOnHand)
         {
@@ -56,7 +57,6 @@ public class SteamVRStrokeAndFeedControlHints : SteamVRControlHintsBase, IHintDi
         {
             ShowControlHintLeft(blowWhistleToCall);
         }
-        FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
         return true;
     }
 
@@ -70,6 +70,7 @@ public class SteamVRStrokeAndFeedControlHints : SteamVRControlHintsBase, IHintDi
             if (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>() != null)
             {
                 ShowControlHintLeft(holdHandOut);
+                FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
                 FlyingPetBrain.OnLandedEvent += OnLandedEvent;
                 return;
             }
@@ -83,8 +84,6 @@ public class SteamVRStrokeAndFeedControlHints : SteamVRControlHintsBase, IHintDi
     {
         FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
         controlHintManagerLeft.HideControlHint();
-        // Unlike the needle hint there is no IsValid check here, so a second landing before
-        // ClearUpdater runs would add another update.
         updateHandle = Updater.instance.AddUpdate(UpdateStrokeOrFoodState);
         UpdateStrokeOrFoodState();
     }
