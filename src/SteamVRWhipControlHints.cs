@@ -97,6 +97,11 @@ public class SteamVRWhipControlHints : SteamVRControlHintsBase, IHintDisplay
     {
         melee.OnStartTool += onStartToolAction;
         melee.OnStopTool -= onStopToolAction;
+        PlayerToolWhip.OnWhipEnabled -= onWhipEnabledAction;
+        PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
+        PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
+        PlayerToolWhip.OnWhipReleased -= onWhipReleasedAction;
+        PlayerToolWhip.OnWhipPull -= onWhipPullAction;
         OnMeleeUnequipped();
     }
 
@@ -124,6 +129,7 @@ public class SteamVRWhipControlHints : SteamVRControlHintsBase, IHintDisplay
     private void OnWhipDisabled()
     {
         PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
+        PlayerToolWhip.OnWhipConnected -= onWhipConnectedAction;
         OnMeleeEquipped();
     }
 
@@ -138,8 +144,10 @@ public class SteamVRWhipControlHints : SteamVRControlHintsBase, IHintDisplay
     private void OnWhipReleased()
     {
         PlayerToolWhip.OnWhipReleased -= onWhipReleasedAction;
+        PlayerToolWhip.OnWhipPull -= onWhipPullAction;
+        PlayerToolWhip.OnWhipDisabled -= onWhipDisabledAction;
         // Going back after a release subscribes Disabled and Connected again, since they were
-        // removed on the way forward.
+        // removed on the way forward or just above.
         OnWhipEnabled();
     }
 
