@@ -836,7 +836,8 @@ public class SteamVRMeleeControlHints : SteamVRControlHintsBase, HintManager.IHi
         }        
 
         // OnMeleeEquipped can run again after a re-equip without an unequip in between clearing
-        // this; check whether repeated equips add this handler more than once.
+        // this; the handler is removed first so repeated equips leave only one subscription.
+        PlayerToolMelee.OnMeleeSwing -= this.OnMeleeSwing;
         PlayerToolMelee.OnMeleeSwing += this.OnMeleeSwing;
     }
 
