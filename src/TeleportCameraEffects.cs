@@ -74,6 +74,7 @@ public class TeleportCameraEffects : MonoBehaviour
     {
         float elapsed = 0f;
         float duration = _currentDuration;
+        fadeData.opacity = 1f;
 
         // A zero or negative duration skips the loop and sets opacity to 0 at once.
         while (elapsed < duration)
