@@ -32,13 +32,15 @@ public class TimelineHelperBindObjects : MonoBehaviour
 			var od = director.GetGenericBinding(output.sourceObject);
 			if(od == null)
 			{
-				missing = true;
 				// Stream names of the outputs are matched against registered track names.
 				var track = TimelineBindManager.FindTrack(output.streamName);
 				if(track != null)
 				{
 					director.SetGenericBinding(output.sourceObject, track);
-                    missing = false;
+				}
+				else
+				{
+					missing = true;
 				}
 			}
 		}
