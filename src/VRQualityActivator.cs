@@ -21,5 +21,11 @@ public class VRQualityActivator : MonoBehaviour
 		if (!before)
 			gameObject.SetActive(vr == activeForVR);
 	}
+
+	protected void OnDestroy()
+	{
+		if (VRModeManager.instance != null)
+			VRModeManager.instance.OnQualityChange -= OnQualityChange;
+	}
 	
 }
