@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Valve.VR.Extras
 {
-	[RequireComponent(typeof(SteamVR_TrackedObject))]
+	[RequireComponent(typeof(SteamVR_Behaviour_Pose))]
 	public class SteamVR_TestThrow : MonoBehaviour
 	{
 		public GameObject prefab;
