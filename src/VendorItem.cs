@@ -149,6 +149,7 @@ public class VendorItem : PlayerPickupableObject
         // invalidated first, so the line update is always registered again below.
         Updater.instance.RemoveLateUpdate(returnTweenUpdateHandle);
         returnTweenUpdateHandle.Invalidate();
+        tweenReturnTimer.Clear();
         shopLine.enabled = true;
         if (!returnTweenUpdateHandle.IsValid)
         {
