@@ -197,10 +197,10 @@ public class WeakPointBase : MonoBehaviour, MeleeTarget {
                 // With no socket, success is judged on release. Holding for 1.5 s or more with the
                 // default values completes it.
                 if (Time.timeSinceLevelLoad >= startHoldTime + holdDurationRequired) {
-                    WeakPointCompleted();
+                    FinishWeakpoint();
                 }
                 else {
-                    WeakPointUnengaged();
+                    FailWeakpoint();
                 }
             }
             else if (!VRModeManager.instance.MotionMode)
