@@ -197,6 +197,8 @@ public class Zapper : MonoBehaviour
 		// Runs one update immediately so the line has valid points before it becomes visible this
 		// frame.
 		DoUpdate();
+		Updater.instance.RemoveUpdate(updateHandle);
+		updateHandle.Invalidate();
 		updateHandle = Updater.instance.AddUpdate(doUpdateAction);
 		lineRenderer.enabled = true;
 	}
