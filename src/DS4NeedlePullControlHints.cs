@@ -43,6 +43,7 @@ public class DS4NeedlePullControlHints : DS4ControlHintsBase, HintManager.IHintD
 			return false;
 		}
 		_initialized = true;
+		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		// Reset here because a bird that is already landed calls UpdateNeedleState right away, and
 		// that method reads this flag.
 		_showingNeedleHint = false;
@@ -61,7 +62,6 @@ public class DS4NeedlePullControlHints : DS4ControlHintsBase, HintManager.IHintD
 		{
 			ShowControlHint(birdIsHurtWhistle);
 		}
-		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		return true;
 	}
 
@@ -74,6 +74,7 @@ public class DS4NeedlePullControlHints : DS4ControlHintsBase, HintManager.IHintD
 		if ((bool)ftt && ((object)ftt is FlyToTargetHand || (bool)ftt.GetComponent<HandPrelandTarget>()))
 		{
 			ShowControlHint(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else
@@ -117,6 +118,7 @@ public class DS4NeedlePullControlHints : DS4ControlHintsBase, HintManager.IHintD
 		// Light damage, at most 0.51, skips stroking and goes straight to feeding.
 		if (FlyingPetBrain.pet.damageable.damageTaken <= 0.51f)
 		{
+			hintManager.ClearHint(((HintManager.IHintDisplay)this).hint);
 			FoodHint();
 		}
 		else

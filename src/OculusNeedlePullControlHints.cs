@@ -49,6 +49,7 @@ public class OculusNeedlePullControlHints : OculusControlHintsBase, HintManager.
 		// Set before the branches below, since they may reach Shutdown, which does nothing unless
 		// this flag is set.
 		_initialized = true;
+		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		FlyToTarget target = FlyingPetBrain.pet.GetComponent<FlyTo>().target;
 		// Picks up whatever stage the pet is already in, so the hint matches the current state
 		// rather than always starting at the whistle step.
@@ -64,7 +65,6 @@ public class OculusNeedlePullControlHints : OculusControlHintsBase, HintManager.
 		{
 			ShowControlHintLeft(birdIsHurtWhistle);
 		}
-		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		return true;
 	}
 
@@ -80,6 +80,7 @@ public class OculusNeedlePullControlHints : OculusControlHintsBase, HintManager.
 			ShowControlHintLeft(holdHandOut);
 			// Only listens for landing while the pet is heading for the hand; any other target
 			// unsubscribes again.
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else
@@ -133,6 +134,7 @@ public class OculusNeedlePullControlHints : OculusControlHintsBase, HintManager.
 			// stroke hint first.
 			if (FlyingPetBrain.pet.damageable.damageTaken <= 0.51f)
 			{
+				hintManager.ClearHint(((HintManager.IHintDisplay)this).hint);
 				FoodHint();
 			}
 			else
@@ -176,6 +178,8 @@ public class OculusNeedlePullControlHints : OculusControlHintsBase, HintManager.
 			ClearUpdater();
 			FlyingPetBrain.onFlyTargetChanged -= OnFlyTargetChanged;
 			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
+			TimerManager.RemoveTimer(FoodHint);
+			TimerManager.RemoveTimer(Shutdown);
 		}
 	}
 }
