@@ -87,6 +87,7 @@ public class DS4BirdItemGrabControlHints : DS4ControlHintsBase, HintManager.IHin
                 // No timeout applies while the bird approaches the hand.
                 TimerManager.RemoveTimer(shutdownAction);
                 ShowControlHint(holdHandOut);
+                FlyingPetBrain.OnLandedEvent -= onLandedEventAction;
                 FlyingPetBrain.OnLandedEvent += onLandedEventAction;
                 return;
             }

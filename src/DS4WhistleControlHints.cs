@@ -49,6 +49,7 @@ public class DS4WhistleControlHints : DS4ControlHintsBase, HintManager.IHintDisp
 		if ((bool)ftt && ((object)ftt is FlyToTargetHand || (bool)ftt.GetComponent<HandPrelandTarget>()))
 		{
 			ShowControlHint(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else

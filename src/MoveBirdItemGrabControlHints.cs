@@ -101,6 +101,7 @@ public class MoveBirdItemGrabControlHints : MoveControlHintsBase, HintManager.IH
         {
             TimerManager.RemoveTimer(shutdownAction);
             ShowControlHintLeft(holdHandOut);
+            FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
             FlyingPetBrain.OnLandedEvent += OnLandedEvent;
         }
         else
@@ -141,7 +142,8 @@ public class MoveBirdItemGrabControlHints : MoveControlHintsBase, HintManager.IH
     void CheckForPlayerHasItemPostBird()
     {
         PlayerGrabObject pgo = null;
-        if (PlayerToolHand.rightHand.CurrentTool != null && PlayerToolHand.rightHand.CurrentTool is PlayerGrabObject)
+        if (PlayerToolHand.rightHand.CurrentTool != null && PlayerToolHand.rightHand.CurrentTool is PlayerGrabObject
+            && (PlayerToolHand.rightHand.CurrentTool as PlayerGrabObject).HeldObject != null)
             pgo = PlayerToolHand.rightHand.CurrentTool as PlayerGrabObject;
         else if (PlayerToolHand.leftHand.CurrentTool != null && PlayerToolHand.leftHand.CurrentTool is PlayerGrabObject)
             pgo = PlayerToolHand.leftHand.CurrentTool as PlayerGrabObject;

@@ -53,6 +53,7 @@ public class MoveStrokeAndFeedControlHints : MoveControlHintsBase, HintManager.I
 			return false;
 		}
 		_initialized = true;
+		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		FlyToTarget target = FlyingPetBrain.pet.GetComponent<FlyTo>().target;
 		if (FlyingPetBrain.pet.LandedOnHand)
 		{
@@ -66,7 +67,6 @@ public class MoveStrokeAndFeedControlHints : MoveControlHintsBase, HintManager.I
 		{
 			ShowControlHintLeft(blowWhistleToCall);
 		}
-		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
 		return true;
 	}
 
@@ -80,6 +80,7 @@ public class MoveStrokeAndFeedControlHints : MoveControlHintsBase, HintManager.I
 		if (ftt != null && (ftt as FlyToTargetHand != null || ftt.GetComponent<HandPrelandTarget>() != null))
 		{
 			ShowControlHintLeft(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else

@@ -52,6 +52,7 @@ public class MoveWhistleControlHints : MoveControlHintsBase, HintManager.IHintDi
 		{
 			ShowControlHintLeft(holdHandOut);
 			// Watches for a landing only while the bird is heading to the hand.
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else

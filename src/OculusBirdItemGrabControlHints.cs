@@ -117,6 +117,7 @@ public class OculusBirdItemGrabControlHints : OculusControlHintsBase, HintManage
 			TimerManager.RemoveTimer(shutdownAction);
 			ShowControlHintLeft(holdHandOut);
 
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else

@@ -84,6 +84,7 @@ public class RewiredBirdItemGrabControlHints : RewiredControlHintsBase, HintMana
 		{
 			TimerManager.RemoveTimer(shutdownAction);
 			ShowControlHint(holdHandOut);
+			FlyingPetBrain.OnLandedEvent -= onLandedEventAction;
 			FlyingPetBrain.OnLandedEvent += onLandedEventAction;
 		}
 		else

@@ -48,6 +48,7 @@ public class RewiredWhistleControlHints : RewiredControlHintsBase, HintManager.I
 			ShowControlHint(holdHandOut);
 			// The landing event is only listened to while the pet heads for the hand, and is
 			// dropped when it turns elsewhere.
+			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
 			FlyingPetBrain.OnLandedEvent += OnLandedEvent;
 		}
 		else

@@ -54,6 +54,7 @@ public class SteamVRWhistleControlHints : SteamVRControlHintsBase, IHintDisplay
             if (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>() != null)
             {
                 ShowControlHintLeft(holdHandOut);
+                FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
                 FlyingPetBrain.OnLandedEvent += OnLandedEvent;
                 return;
             }
