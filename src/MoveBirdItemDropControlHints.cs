@@ -88,6 +88,8 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 			ConversationCamera.instance.OnConvoStart += onConvoStartAction;
 		}
 		_flyingToDropOff = false;
+		_showingItemLeft = false;
+		_showingItemRight = false;
 		_itemDropState = itemDropStateEnum.NONE;
 		TimerManager.AddTimer(10f, shutdownAction);
 		FlyToTarget ftt = FlyingPetBrain.pet.flyTo.target;
@@ -132,6 +134,8 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 				// object changes.
 				TimerManager.RemoveTimer(shutdownAction);
 				_flyingToDropOff = true;
+				_showingItemLeft = false;
+				_showingItemRight = false;
 				ClearUpdater();
 				moveHintManagerLeft.HideControlHint();
 				ShowControlHintRight(holdUpHand);
@@ -141,6 +145,8 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 			// The bird heading to land on the hand holds the item back; landing ends the hint.
 			if (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>() != null)
 			{
+				_showingItemLeft = false;
+				_showingItemRight = false;
 				moveHintManagerLeft.HideControlHint();
 				ShowControlHintRight(birdHoldingItemHoldUpHand);
 				FlyingPetBrain.OnLandedEvent += onLandedEventAction;
@@ -200,6 +206,8 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 		}
 		else
 		{
+			_showingItemLeft = false;
+			_showingItemRight = false;
 			// Only the right hand counts as raised, measured at the DropTargetHand position.
 			bool playerHandInDropZone = pgo != null && !emptyHand && BirdPickupObjectArea.instance.InArea(DropTargetHand.instance.transform.position);
 			if (_itemDropState == itemDropStateEnum.NEEDHANDUP)

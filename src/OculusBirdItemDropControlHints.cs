@@ -91,6 +91,8 @@ public class OculusBirdItemDropControlHints : OculusControlHintsBase, HintManage
 		}
 
 		_flyingToDropOff = false;
+		_showingItemLeft = false;
+		_showingItemRight = false;
 		_itemDropState = itemDropStateEnum.NONE;
 		// The 10 second auto-shutdown starts before the fly target is checked; a drop target
 		// cancels it.
@@ -135,6 +137,8 @@ public class OculusBirdItemDropControlHints : OculusControlHintsBase, HintManage
 				// prompt until the item changes.
 				TimerManager.RemoveTimer(shutdownAction);
 				_flyingToDropOff = true;
+				_showingItemLeft = false;
+				_showingItemRight = false;
 				ClearUpdater();
 				controlHintManagerLeft.HideControlHint();
 				ShowControlHintRight(holdUpHand);
@@ -142,6 +146,8 @@ public class OculusBirdItemDropControlHints : OculusControlHintsBase, HintManage
 			}
 			else if ((ftt is FlyToTargetHand) || ftt.GetComponent<HandPrelandTarget>() != null)
 			{
+				_showingItemLeft = false;
+				_showingItemRight = false;
 				controlHintManagerLeft.HideControlHint();
 				ShowControlHintRight(birdHoldingItemHoldUpHand);
 				// A landing on the hand ends the hint, so it is listened for only while the bird
@@ -212,6 +218,9 @@ public class OculusBirdItemDropControlHints : OculusControlHintsBase, HintManage
 			_itemDropState = itemDropStateEnum.HOLDINGOBJECT;
 			return;
 		}
+
+		_showingItemLeft = false;
+		_showingItemRight = false;
 
 		// Needs a grab tool in the right hand with nothing held anywhere.
 		bool isHandUp = (pgor != null && !hasItem && BirdPickupObjectArea.instance.InArea(DropTargetHand.instance.transform.position));

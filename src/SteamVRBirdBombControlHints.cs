@@ -115,6 +115,8 @@ public class SteamVRBirdBombControlHints : SteamVRControlHintsBase, HintManager.
         _holdingBombUp = false;
         _flyingToBomb = false;
         _grabbedBombInFlyby = false;
+        _showingItemLeft = false;
+        _showingItemRight = false;
         delayedNoBombShutdown.Clear();
         FlyingPetBrain.onFlyTargetChanged += onFlyTargetChangedAction;
         FlyingPetBrain.OnHeldObjectChanged += onHeldObjectChangedAction;
@@ -335,6 +337,8 @@ public class SteamVRBirdBombControlHints : SteamVRControlHintsBase, HintManager.
         }
         else if (!holdingBomb)
         {
+            _showingItemLeft = false;
+            _showingItemRight = false;
             if (!HasBombInInv())
             {
                 // The shutdown happens only after the player has held no bomb and had none in
@@ -362,6 +366,8 @@ public class SteamVRBirdBombControlHints : SteamVRControlHintsBase, HintManager.
         }
         else
         {
+            _showingItemLeft = false;
+            _showingItemRight = false;
             delayedNoBombShutdown.Clear();
             // While the bird sits on a hand, releasing it comes before every other step.
             if (FlyingPetBrain.pet != null && FlyingPetBrain.pet.LandedOnHand)
@@ -378,9 +384,9 @@ public class SteamVRBirdBombControlHints : SteamVRControlHintsBase, HintManager.
 
             // Only a bomb in the right hand counts as raised into the bird's pickup area.
             bool inRadius = holdingBombRight != null && BirdPickupObjectArea.instance.InArea(DropTargetHand.instance.transform.position);
-            // NEEDWHISTLE and WAITING are reached only from NEEDHANDUP. From either of them, only
-            // lowering the bomb out of the area moves back to NEEDHANDUP.
-            if (_bombDropState == bombDropStateEnum.NEEDHANDUP)
+            // Raising the bomb into the area moves on to NEEDWHISTLE or WAITING; lowering it out
+            // of the area moves back to NEEDHANDUP.
+            if (inRadius)
             {
                 if (inRadius)
                 {
