@@ -256,10 +256,9 @@ public class DS4BirdBombControlHints : DS4ControlHintsBase, HintManager.IHintDis
 
         delayedNoBombShutdown.Clear();
         bool birdInteract = hasBomb && PlayerToolHand.rightHand.handHandler.BirdInteract;
-        // Holding the bomb up only counts after the hold-up hint has been shown. From NEEDHANDUP,
-        // raising the hand moves on either to the whistle hint or, if the bird is already coming,
-        // to waiting.
-        if(_bombDropState == bombDropStateEnum.NEEDHANDUP)
+        // Raising the hand moves on either to the whistle hint or, if the bird is already coming,
+        // to waiting; lowering it goes back to NEEDHANDUP.
+        if(birdInteract)
         {
             if(birdInteract)
             {

@@ -327,9 +327,9 @@ public class MoveBirdBombControlHints : MoveControlHintsBase, HintManager.IHintD
 				// Only a bomb in the right hand counts as raised, measured at the DropTargetHand
 				// position.
 				bool playerHandInBombArea = bombHandRight && BirdPickupObjectArea.instance.InArea(DropTargetHand.instance.transform.position);
-				// NEEDHANDUP waits for the hand to enter the pickup area; the other branch drops
-				// back to it when the hand leaves.
-				if (_bombDropState == bombDropStateEnum.NEEDHANDUP)
+				// A hand in the pickup area advances to whistle or wait; a hand outside it drops
+				// back to NEEDHANDUP.
+				if (playerHandInBombArea)
 				{
 					if (playerHandInBombArea)
 					{

@@ -375,9 +375,8 @@ public class OculusBirdBombControlHints : OculusControlHintsBase, HintManager.IH
 		// Only a bomb in the right hand counts as held up.
 		bool isHandUp = rightHasBomb && BirdPickupObjectArea.instance.InArea(DropTargetHand.instance.transform.position);
 
-		// Once in NEEDHANDUP, raising the hand advances to whistle or wait; other states only fall
-		// back to NEEDHANDUP when the hand drops.
-		if (_bombDropState == bombDropStateEnum.NEEDHANDUP)
+		// A raised hand advances to whistle or wait; a lowered hand falls back to NEEDHANDUP.
+		if (isHandUp)
 		{
 			if (isHandUp)
 			{
