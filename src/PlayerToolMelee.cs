@@ -648,12 +648,14 @@ public class PlayerToolMelee : PlayerHandTool
             int hitCount = Physics.OverlapBoxNonAlloc(gamepadMeleeAttackTransform.TransformPoint(gamepadMeleeAttackOffset), 
                 gamepadMeleeAttackHalfExtents, Preallocations.colliderArray, gamepadMeleeAttackTransform.rotation, 
                 enemyLayers, QueryTriggerInteraction.Collide);
+            var hits = new Collider[hitCount];
+            Array.Copy(Preallocations.colliderArray, hits, hitCount);
             // Marks these calls so hits interrupt the hand animation.
             IsGamepadSwinging = true;
             for (int i = 0; i < hitCount; i++)
             {
-                OnTriggerEnter(Preallocations.colliderArray[i]);
-                OnTriggerExit(Preallocations.colliderArray[i]);
+                OnTriggerEnter(hits[i]);
+                OnTriggerExit(hits[i]);
             }
             IsGamepadSwinging = false;
             controllerSwing = false;
