@@ -320,7 +320,7 @@ public class PlayerToolWhip : PlayerHandTool {
             currPos = cameraRoot.InverseTransformPoint(currPos);
             // Hand velocity is measured in camera-root space, so moving or teleporting the rig
             // does not count as swinging. Both lastPos and the ring are kept in that space.
-            Vector3 velocity = velocityRing[velocityRingIndex] = (currPos - lastPos) / Time.deltaTime;
+            Vector3 velocity = velocityRing[velocityRingIndex] = Time.deltaTime > 0f ? (currPos - lastPos) / Time.deltaTime : Vector3.zero;
             Vector3 realSpaceVelocity = velocity;
             realSpaceVelocity = cameraRoot.TransformVector(realSpaceVelocity);
             positionRing[velocityRingIndex] = currPos;
