@@ -30,9 +30,14 @@ public class BabyBirdFlightLimiter : MonoBehaviour
 
   protected void Start()
   {
-    // Subscribed but never removed.
+    // Removed again in OnDestroy.
     PlayerInventory.instance.OnUnlockChange += OnUnlockChange;
     OnUnlockChange();
+  }
+
+  protected void OnDestroy()
+  {
+    PlayerInventory.instance.OnUnlockChange -= OnUnlockChange;
   }
 
   protected void OnUnlockChange()

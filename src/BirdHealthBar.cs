@@ -53,6 +53,11 @@ public class BirdHealthBar : MonoBehaviour
 		OnUnlockChange();
 	}
 
+	private void OnDestroy()
+	{
+		PlayerInventory.instance.OnUnlockChange -= OnUnlockChange;
+	}
+
 	private void OnUnlockChange()
 	{
 		isUnlocked = PlayerInventory.instance.IsUnlocked( PlayerInventory.PlayerUnlocks.REGULAR_CLOTHES ) &&

@@ -45,6 +45,16 @@ public class BirdOccludedGlow : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        PlayerInventory.instance.OnUnlockChange -= OnUnlockChange;
+        if (PlayerInventoryUI.instance != null)
+        {
+            PlayerInventoryUI.instance.myRoot.OnRootOpened -= OnInventoryOpen;
+            PlayerInventoryUI.instance.myRoot.OnRootClosed -= OnInventoryClose;
+        }
+    }
+
     void OnInventoryOpen()
     {
         glow.enabled = false;

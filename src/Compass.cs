@@ -41,6 +41,13 @@ public class Compass : MonoBehaviour
         UpdateActiveState();
     }
 
+    private void OnDestroy()
+    {
+        PlayerInventory.instance.OnUnlockChange -= OnUnlockChange;
+        if (VRModeManager.instance != null)
+            VRModeManager.instance.OnActiveConfigChanged -= OnActiveConfigChanged;
+    }
+
     private void UpdateActiveState()
     {
         bool unlocked = PlayerInventory.instance.IsUnlocked(PlayerInventory.PlayerUnlocks.MAP);

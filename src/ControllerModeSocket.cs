@@ -11,6 +11,12 @@ public class ControllerModeSocket : SocketPreprocessed
 		VRModeManager.instance.OnControllerModeChanged += OnControllerModeChanged;
 	}
 
+	protected void OnDestroy()
+	{
+		if (VRModeManager.instance != null)
+			VRModeManager.instance.OnControllerModeChanged -= OnControllerModeChanged;
+	}
+
 	protected void OnControllerModeChanged(VRModeManager.ControllerModes newMode)
 	{
 		// Mode is tested as a bit flag, so one socket can match several controller modes.

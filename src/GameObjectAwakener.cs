@@ -25,6 +25,11 @@ public class GameObjectAwakener : MonoBehaviour
 		}
 	}
 
+	protected void OnDestroy()
+	{
+		Options.OnOptionChanged -= OnOptionChangedAction;
+	}
+
 	void OnOptionChanged(Options.AllOptions option)
 	{
 		if(Options.AllOptions.FX_QUALITY == option)

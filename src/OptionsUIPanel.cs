@@ -105,6 +105,12 @@ public class OptionsUIPanel : PanelUIRoot.PanelUIBase, TimerManager.ITimerAction
         Options.OnOptionChanged += OnOptionChanged;
     }
 
+    protected new void OnDestroy()
+    {
+        base.OnDestroy();
+        Options.OnOptionChanged -= OnOptionChanged;
+    }
+
     public void SetExclusiveMode() {
         exclusiveMode = true;
     }

@@ -26,6 +26,11 @@ public class SteamVREnableActionSets : MonoBehaviour
 		Options.OnOptionChanged += Options_OnOptionChanged;
 	}
 
+	private void OnDestroy()
+	{
+		Options.OnOptionChanged -= Options_OnOptionChanged;
+	}
+
 	private void OnEnable()
 	{
 		UpdateActionSets();
