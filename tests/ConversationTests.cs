@@ -304,12 +304,34 @@ public class ConversationTests
 		}
 	}
 
+	// InkStoryLoader: a story load queued after the loader thread finished the last one, before InkManager collected
+	// it, leaves both stories to InkManager under their own names.
+	[Fact]
+	public void AStoryQueuedBeforeTheLastOneIsCollectedLeavesBoth()
+	{
+		InkManager ink = Ink();
+		System.Reflection.FieldInfo done = typeof(InkStoryLoader).GetField("done", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		try
+		{
+			ink.LoadStoryAsync("first queued", StoryJson);
+			for (int i = 0; i < 500 && !(bool)done.GetValue(InkStoryLoader.instance); i++) System.Threading.Thread.Sleep(1);
+			ink.LoadStoryAsync("second queued", StoryJson);
+			Assert.NotNull(WaitForStory("first queued"));
+			Assert.NotNull(WaitForStory("second queued"));
+		}
+		finally
+		{
+			ink.RemoveLoadedStory("first queued");
+			ink.RemoveLoadedStory("second queued");
+		}
+	}
+
 	// NativeJson: a value of each JsonObjectType read from one document, with the string escapes the reader handles
 	// and lookups by key and index.
 	[Fact]
 	public void JsonReaderReadsEachValueType()
 	{
-		string text = " {\"i\": -7, \"d\": 12.5e-1, \"s\": \"a\\\"b\\\\c\\nd\\re\", \"t\": true, \"f\": false, \"n\": null,"
+		string text = " {\"i\": -7, \"d\": 12.5e-1, \"s\": \"a\\\"b\\\\c\\nd\\re\\t\\u0042\", \"t\": true, \"f\": false, \"n\": null,"
 			+ " \"l\": [1, \"x\", [], {}], \"o\": {\"k\": 3}, \"e\": \"\"} ";
 		JsonData data = new JsonReader().ReadJsonData(text);
 		using (data)
@@ -325,7 +347,7 @@ public class ConversationTests
 			JsonObject d = root[data, "d"];
 			Assert.True(d.IsDouble);
 			Assert.Equal(1.25, d.GetDouble(), 9);
-			Assert.Equal("a\"b\\c\nde", root[data, "s"].GetString(data.jsonStringData).ToString());
+			Assert.Equal("a\"b\\c\nde\tB", root[data, "s"].GetString(data.jsonStringData).ToString());
 			Assert.True(root[data, "t"].IsBool && root[data, "t"].GetBool());
 			Assert.True(root[data, "f"].IsBool && !root[data, "f"].GetBool());
 			Assert.True(root[data, "n"].IsNull);

@@ -229,8 +229,7 @@ public class MendTests
 	static void RestoreTeleportLists(object[] kept)
 	{
 		PlayerTeleport.RemoveImmobilizingObject(SpawnPointManager.instance);
-		for (int i = 0; i < TestKit.TeleportLists.Length; i++)
-			typeof(PlayerTeleport).GetField(TestKit.TeleportLists[i], BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, kept[i]);
+		TestKit.RestoreTeleportLists(kept);
 	}
 
 	// A spawn point and the player's PlayerSpawning, as the scene and the rig hold them; kept inactive so the spawn

@@ -1,7 +1,8 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The player (issue 10): the visor screen, the teleport's path cost and hand triggers.
+// The player (issue 10): the visor screen, the teleport's path cost and cage, and hand triggers.
 public class PlayerTests
 {
 	const string HideVisorBool = "hidevisorscreen_bool";
@@ -127,5 +128,34 @@ public class PlayerTests
 		Object.Destroy(right.gameObject);
 		Object.Destroy(left.gameObject);
 		Remove(trigger);
+	}
+
+	// PlayerTeleport's cage, as PlayerImmobilizer (the drones' and sentries' hold on the player) sets it: with more caging
+	// sources than the rig has cage glows, the player is free again once every source lets go, in any order.
+	[Fact]
+	public void CagingSourcesBeyondTheGlowCountStillReleaseThePlayer()
+	{
+		object[] kept = TestKit.EnsureTeleportLists();
+		FieldInfo glows = typeof(PlayerTeleport).GetField("immobilizingGlowIndex", BindingFlags.Static | BindingFlags.NonPublic);
+		object keptGlows = glows.GetValue(null);
+		glows.SetValue(null, new[] { 0 }); // a rig with one cage glow, as PlayerTeleport.Awake numbers them
+		PlayerImmobilizer first = TestKit.Make<PlayerImmobilizer>(), second = TestKit.Make<PlayerImmobilizer>();
+		try
+		{
+			first.ImmobilizePlayer(true);
+			second.ImmobilizePlayer(true);
+			Assert.Equal(2, PlayerTeleport.cagedCount);
+			second.RemoveImmobilization();
+			first.RemoveImmobilization();
+			Assert.False(PlayerTeleport.isCaged);
+			Assert.False(PlayerTeleport.immobilized);
+		}
+		finally
+		{
+			Object.Destroy(first.gameObject);
+			Remove(second);
+			glows.SetValue(null, keptGlows);
+			TestKit.RestoreTeleportLists(kept);
+		}
 	}
 }

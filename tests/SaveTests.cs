@@ -126,6 +126,42 @@ public class SaveTests
 		}
 	}
 
+	class Link { [SaveElement] public int length; }
+
+	class Chain : GameSave.IGameSaveMainObjectAuto
+	{
+		public readonly byte[] id = Guid.NewGuid().ToByteArray();
+		string b64;
+		[SaveElement] public Link next;
+		[SaveElement] public int links;
+
+		byte[] GameSave.IGameSaveMainObjectAuto.guidBytes => id;
+		string GameSave.IGameSaveMainObjectAuto.guidBase64 { get => b64; set => b64 = value; }
+	}
+
+	// GameSave's writer: a class-typed member left null is left out of the save, and the members after it are still
+	// saved; the member stays null on load.
+	[Fact]
+	public void ANullClassMemberIsLeftOutAndTheMembersAfterItAreSaved()
+	{
+		string previous = FreshSlot("SAVE_NULL_MEMBER");
+		var chain = new Chain { links = 2 };
+		GameSave.AddSaveObject(chain);
+		try
+		{
+			SaveAndWait();
+			chain.links = 0;
+			Assert.False(GameSave.Load(chain.id, chain));
+			Assert.Equal(2, chain.links);
+			Assert.Null(chain.next);
+		}
+		finally
+		{
+			GameSave.RemoveSaveObject(chain);
+			GameSave.SetSaveSlot(previous);
+		}
+	}
+
 	// Job (issue 18, SavePoint.AutoSave): a save point's save reaches the slot file, as the pump's does.
 	[Fact]
 	public void ASavePointWritesTheSaveToTheSlotFile()

@@ -68,6 +68,12 @@ public static class TestKit
 		return kept;
 	}
 
+	public static void RestoreTeleportLists(object[] kept)
+	{
+		for (int i = 0; i < TeleportLists.Length; i++)
+			typeof(PlayerTeleport).GetField(TeleportLists[i], BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, kept[i]);
+	}
+
 	// The player rig's VRModeManager as far as these jobs read it: gamepad mode and, when given, an active config whose
 	// camera is the player's. Kept inactive so its device detection and Update stay out.
 	public static VRModeManager GamepadVRMode(Camera cam = null)
