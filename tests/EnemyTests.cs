@@ -3,10 +3,10 @@ using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
 
-// The enemies (issue 9): a spider nest's spawner takes pooled spiders and sets them down at its spawn point.
+// The enemies: a spider nest's spawner takes pooled spiders and sets them down at its spawn point.
 public class EnemyTests
 {
-	// The enemies' job (issue 9, SpiderSpawnerBase.cs:82-83): a spawner whose spawn parent sits away from the origin puts
+	// The enemies' job (SpiderSpawnerBase.cs:82-83): a spawner whose spawn parent sits away from the origin puts
 	// each pooled spider at the spawn point's world pose, under the spawn parent, and refuses more than maxSpiders alive.
 	[Fact]
 	public void ASpiderSpawnerSetsSpidersAtItsSpawnPointUnderAMovedParentUpToItsCap()

@@ -4,11 +4,11 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The falcon (issue 8): wearing equipment, the perch animation that waits for the bird to face its default point, and
-// the meat pouch the player feeds it from; switching between the adult and the baby bird (issue 18).
+// The falcon: wearing equipment, the perch animation that waits for the bird to face its default point, and
+// the meat pouch the player feeds it from; switching between the adult and the baby bird.
 public class FalconTests
 {
-	// The falcon's equipment job (issue 8, BirdEquipment.cs:216): the bird pecks a hat and wears it in its head socket
+	// The falcon's equipment job (BirdEquipment.cs:216): the bird pecks a hat and wears it in its head socket
 	// with the hat's buff; when the hat's wear time runs out it comes off, the buff goes, and the pickup is no longer
 	// marked worn, so it is a whip target again.
 	[Fact]
@@ -63,7 +63,7 @@ public class FalconTests
 		}
 	}
 
-	// The signed-angle rule (issue 8, LandedInteractionAnimate.cs:50): landed on a perch, the bird facing 90 degrees
+	// The signed-angle rule (LandedInteractionAnimate.cs:50): landed on a perch, the bird facing 90 degrees
 	// away on the negative side does not start the perch animation; once it faces the perch's default point it does,
 	// once.
 	[Fact]
@@ -110,7 +110,7 @@ public class FalconTests
 		}
 	}
 
-	// The meat pouch (issue 8, PlayerMeatTrigger.cs:24): it lights while a hand is over it and goes dark when the last
+	// The meat pouch (PlayerMeatTrigger.cs:24): it lights while a hand is over it and goes dark when the last
 	// hand leaves.
 	[Fact]
 	public void TheMeatPouchLightsWhileAHandIsOverItAndGoesDarkWhenTheHandLeaves()
@@ -142,7 +142,7 @@ public class FalconTests
 		}
 	}
 
-	// Pet switching (issue 18, PetSwitcher.SwitchBirdType): switching to the bird that is already out keeps its damage.
+	// Pet switching (PetSwitcher.SwitchBirdType): switching to the bird that is already out keeps its damage.
 	[Fact]
 	public void SwitchingToTheBirdAlreadyOutKeepsItsDamage()
 	{

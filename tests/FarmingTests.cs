@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 public class FarmingTests
 {
-	// Issue 12, farming job: a seed dropped in a plot grows into a plant whose regrower holds the crop. Once the
+	// Farming job: a seed dropped in a plot grows into a plant whose regrower holds the crop. Once the
 	// crop is picked, the plant regrows and, when grown, refills the regrower (FarmPlant.Update calls RespawnNow).
 	// With no growing plants the call sat inside the empty growingPlants loop, so the crop never came back.
 	[Fact]
@@ -63,7 +63,7 @@ public class FarmingTests
 		}
 	}
 
-	// Issue 12, PrefabRegrower rule: the regrow delay is respawnTime plus the regrower's stagger, both for the
+	// PrefabRegrower rule: the regrow delay is respawnTime plus the regrower's stagger, both for the
 	// live timer and for the respawn time that is saved and used by a reloaded regrower (same guid). The live
 	// timer left the stagger out and the saved time added it as milliseconds.
 	[Fact]

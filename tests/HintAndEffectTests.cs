@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 public class HintAndEffectTests
 {
-	// Issue 12, SpawnPrefabOnEnableMulti rule: with spawnOnce a re-enable spawns nothing more; without it a
+	// SpawnPrefabOnEnableMulti rule: with spawnOnce a re-enable spawns nothing more; without it a
 	// re-enable runs the sequence again. (The flag was never read, so every re-enable spawned again.)
 	// It also checks that a re-enable drops the leftover countdown before the spawn-once return, so that Update
 	// spawns nothing more (src/SpawnPrefabOnEnableMulti.cs:64-67, 166-171).
@@ -45,7 +45,7 @@ public class HintAndEffectTests
 		}
 	}
 
-	// Issue 12, SoundPlayer rule: FadeOut fades and stops the sound that is playing; it does not start it again
+	// SoundPlayer rule: FadeOut fades and stops the sound that is playing; it does not start it again
 	// first (FadeCoroutine called Play(), which left the playing sound running and faded a fresh copy).
 	[Fact]
 	public void SoundPlayerFadeOutStopsThePlayingSoundWithoutRestartingIt()

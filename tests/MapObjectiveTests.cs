@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Map, objectives and the loading screen (issue 11).
+// Map, objectives and the loading screen.
 public class MapObjectiveTests
 {
 	static UnityGuidWrapper NewGuid(byte[] bytes = null)

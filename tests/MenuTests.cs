@@ -48,7 +48,7 @@ public class MenuTests
 		Assert.DoesNotContain("scenes: startup, game", output);
 	}
 
-	// The loading screen between the menu and the game (issue 18, LoadingScreen.ShowInternal), in the shared world: shown
+	// The loading screen between the menu and the game (LoadingScreen.ShowInternal), in the shared world: shown
 	// again while it hides (a new game chosen a few frames after the menu came back from a quit) and hidden, it gives
 	// game time back.
 	[Fact]

@@ -21,7 +21,7 @@ public class MinigameTests
 		}
 	}
 
-	// Issue 12, minigame job: the bomb minigame starts when its conversation ends with the Ink status START,
+	// Minigame job: the bomb minigame starts when its conversation ends with the Ink status START,
 	// and when time runs out it writes QUIT and finishes once, even if the last targets were hit in the
 	// same frame (the old code went on to overwrite the status and ran FinishGame a second time).
 	[Fact]
@@ -55,7 +55,7 @@ public class MinigameTests
 		}
 	}
 
-	// Issue 12, BombMinigame rules: all targets hit before time runs out gives GOOD within goodTime and BAD after it,
+	// BombMinigame rules: all targets hit before time runs out gives GOOD within goodTime and BAD after it,
 	// each finishing the game once; a conversation that ends with another status does not start the game.
 	[Fact]
 	public void BombMinigameAllTargetsHitGradesByGoodTime()

@@ -23,7 +23,7 @@ public class MusicTests
 		return config;
 	}
 
-	// Issue 16: a change after the current playlist goes on (MusicManager.OnSongChanged) from the old config's outtro to
+	// A change after the current playlist goes on (MusicManager.OnSongChanged) from the old config's outtro to
 	// the new one's intro and main playlist as the controller's songs start and end; with no song time kept it stopped
 	// at the outtro and the old config stayed current.
 	[Fact]

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
 
-// Options and saved settings (issue 7): Options, AudioOptions, the option slider UI and HintManager's saved bits.
+// Options and saved settings: Options, AudioOptions, the option slider UI and HintManager's saved bits.
 public class OptionsTests
 {
 	// The options that GetCodeManagedOption answers for: the asset marks them code-managed.
@@ -87,7 +87,7 @@ public class OptionsTests
 		return v;
 	}
 
-	// Issue 7: the FX quality chosen in the menu is the one that GetOption (GameObjectAwakener, GameObjectAwakeManager) reads.
+	// The FX quality chosen in the menu is the one that GetOption (GameObjectAwakener, GameObjectAwakeManager) reads.
 	[Fact]
 	public void FxQualitySetThroughOptionsIsReadBack()
 	{
@@ -106,7 +106,7 @@ public class OptionsTests
 		Assert.Equal(0, Options.GetOption(Options.AllOptions.QUALITY_PRESET)); // a quality change selects Custom
 	}
 
-	// Issue 25: a quality preset's vegetation, occlusion and effects values are what GetOption reads, at the menu and
+	// A quality preset's vegetation, occlusion and effects values are what GetOption reads, at the menu and
 	// at the next start; a quality change from a preset keeps them under Custom, and Custom brings back the player's.
 	[Fact]
 	public void QualityPresetValuesAreReadBack()
@@ -143,7 +143,7 @@ public class OptionsTests
 		}
 	}
 
-	// Job + issue 7: the options menu's volume slider dragged to half reaches the mixer as about -6 dB.
+	// Job: the options menu's volume slider dragged to half reaches the mixer as about -6 dB.
 	[Fact]
 	public void VolumeSliderAtHalfReachesTheMixerAsMinusSixDecibels()
 	{
@@ -245,7 +245,7 @@ public class OptionsTests
 		}
 	}
 
-	// Issue 7: a hint the player has cleared stays cleared after a save and a reload through GameSave.
+	// A hint the player has cleared stays cleared after a save and a reload through GameSave.
 	[Fact]
 	public void ClearedHintStaysClearedAfterSaveAndReload()
 	{

@@ -2,7 +2,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The player (issue 10): the visor screen, the teleport's path cost and cage, and hand triggers.
+// The player: the visor screen, the teleport's path cost and cage, and hand triggers.
 public class PlayerTests
 {
 	const string HideVisorBool = "hidevisorscreen_bool";

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Control rebinding (issue 16): the binding panel (RewiredBindingUI, its rows and fields) on the Rewired stand-in's
+// Control rebinding: the binding panel (RewiredBindingUI, its rows and fields) on the Rewired stand-in's
 // InputMapper, ReInput.Reset and UserDataStore.
 public class RebindingTests : IDisposable
 {

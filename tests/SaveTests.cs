@@ -162,7 +162,7 @@ public class SaveTests
 		}
 	}
 
-	// Job (issue 18, SavePoint.AutoSave): a save point's save reaches the slot file, as the pump's does.
+	// Job (SavePoint.AutoSave): a save point's save reaches the slot file, as the pump's does.
 	[Fact]
 	public void ASavePointWritesTheSaveToTheSlotFile()
 	{
@@ -200,7 +200,7 @@ public class SaveTests
 		TestKit.Set(h, "iconMesh", h.gameObject.AddComponent<MeshRenderer>());
 	});
 
-	// Job (issue 18, SaveObjectActivator): a switch turned on, saved, then turned off and saved is off in the save; so
+	// Job (SaveObjectActivator): a switch turned on, saved, then turned off and saved is off in the save; so
 	// is one that a reload turned on from the save, turned off and saved.
 	[Fact]
 	public void ASaveObjectActivatorTurnedOffAfterASaveIsOffInTheSave()

@@ -5,7 +5,7 @@ using Xunit;
 
 public class TimerTests
 {
-	// Issue 6: the save-point pump's water fill (PlayerHandTriggerPump.DoFountain) turns its animator off
+	// The save-point pump's water fill (PlayerHandTriggerPump.DoFountain) turns its animator off
 	// through a 3-second TimerManager timer. With the whole number 3 the ulong (absolute milliseconds)
 	// overload is chosen, the timer is already due and the fill stops on the next update.
 	[Fact]
