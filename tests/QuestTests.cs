@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using Xunit;
 
 // Quests: QuestManager with its QuestData assets (QuestInternals), the scene's QuestLoader/QuestCompleter/QuestWatch,
-// and the older per-scene Quests component (Quests.cs, Quests.2.cs, Quests.3.cs).
+// and the older per-scene Quests component (Quests.cs and its partial files).
 public class QuestTests
 {
 	const string ManagerGuid = "5d0c7e21-8b3f-4c6a-a1e9-0f2b3c4d5e6f";
