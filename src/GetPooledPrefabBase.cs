@@ -1,15 +1,12 @@
 using System;
 using UnityEngine;
 
-// Token: 0x02000009 RID: 9
 public class GetPooledPrefabBase : MonoBehaviour, IExec
 {
-	// Token: 0x1700001F RID: 31
 	// (get) Token: 0x0600006F RID: 111 RVA: 0x00003A3C File Offset: 0x00001C3C
 	// (set) Token: 0x06000070 RID: 112 RVA: 0x00003A44 File Offset: 0x00001C44
 	public PooledPrefab instance { get; protected set; }
 
-	// Token: 0x06000071 RID: 113 RVA: 0x00003A4D File Offset: 0x00001C4D
 	protected void Awake()
 	{
 		// Cached once so the same delegate instance is added and removed; a fresh delegate would
@@ -18,13 +15,11 @@ public class GetPooledPrefabBase : MonoBehaviour, IExec
 		this.myTransform = base.transform;
 	}
 
-	// Token: 0x06000072 RID: 114 RVA: 0x00003A6C File Offset: 0x00001C6C
 	void IExec.Execute()
 	{
 		this.GetPooledPrefab();
 	}
 
-	// Token: 0x06000074 RID: 116 RVA: 0x00003A74 File Offset: 0x00001C74
 	public void GetPooledPrefab()
 	{
 		// With no target set, the instance spawns under this object.
@@ -79,7 +74,6 @@ public class GetPooledPrefabBase : MonoBehaviour, IExec
 		}
 	}
 
-	// Token: 0x06000075 RID: 117 RVA: 0x00003BEC File Offset: 0x00001DEC
 	public void ReturnToPool()
 	{
 		if (this.instance != null)
@@ -88,7 +82,6 @@ public class GetPooledPrefabBase : MonoBehaviour, IExec
 		}
 	}
 
-	// Token: 0x06000076 RID: 118 RVA: 0x00003C07 File Offset: 0x00001E07
 	protected virtual void OnInstanceReturned()
 	{
 		// Unsubscribes before dropping the reference so a later return of the same pooled object
@@ -125,18 +118,12 @@ public class GetPooledPrefabBase : MonoBehaviour, IExec
 	[SerializeField]
 	protected bool resetLocalTransform = true;
 
-	// Token: 0x02000011 RID: 17
 	public enum DespawnMode
 	{
-		// Token: 0x0400003E RID: 62
 		ONDISABLE,
-		// Token: 0x0400003F RID: 63
 		TIMED,
-		// Token: 0x04000040 RID: 64
 		TIMEDONDISABLE,
-		// Token: 0x04000041 RID: 65
 		NONE,
-		// Token: 0x04000042 RID: 66
 		ONDISABLEWITHINACTIVECHECK
 	}
 }

@@ -1,16 +1,13 @@
 using System;
 using UnityEngine;
 
-// Token: 0x0200009A RID: 154
 public class GetPooledPrefabOnEnable : GetPooledPrefabBase
 {
-	// Token: 0x060004D5 RID: 1237 RVA: 0x00010A75 File Offset: 0x0000EC75
 	protected void OnEnable()
 	{
 		this.GetPooledPrefab();
 	}
 
-	// Token: 0x060004D6 RID: 1238 RVA: 0x00010A80 File Offset: 0x0000EC80
 	protected void OnDisable()
 	{
 		// ONDISABLE returns the instance at once and forgets it.

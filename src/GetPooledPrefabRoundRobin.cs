@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using ExtensionMethods;
 using UnityEngine;
 
-// Token: 0x0200009B RID: 155
 public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 {
-	// Token: 0x060004D8 RID: 1240 RVA: 0x00010B90 File Offset: 0x0000ED90
 	protected void Awake()
 	{
 		base.Awake();
@@ -29,7 +27,6 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 		GetPooledPrefabRoundRobin.roundRobinList.Add(new GetPooledPrefabRoundRobin.RoundRobinData(this.prefab, PrefabPools.instance.CalculateMaxInstances(this.prefab)));
 	}
 
-	// Token: 0x060004D9 RID: 1241 RVA: 0x00010C24 File Offset: 0x0000EE24
 	protected void OnEnable()
 	{
 		GetPooledPrefabRoundRobin.roundRobinList[this.roundRobinListIndex].list.Add(this);
@@ -47,7 +44,6 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 		}
 	}
 
-	// Token: 0x060004DA RID: 1242 RVA: 0x00010C9C File Offset: 0x0000EE9C
 	protected void OnDisable()
 	{
 		GetPooledPrefabRoundRobin.roundRobinList[this.roundRobinListIndex].list.RemoveSwap(this);
@@ -62,23 +58,17 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 		}
 	}
 
-	// Token: 0x04000479 RID: 1145
 	[SerializeField]
 	protected float interval;
 
-	// Token: 0x0400047A RID: 1146
 	private int totalInstances;
 
-	// Token: 0x0400047B RID: 1147
 	private int roundRobinListIndex = -1;
 
-	// Token: 0x0400047C RID: 1148
 	private static List<GetPooledPrefabRoundRobin.RoundRobinData> roundRobinList = new List<GetPooledPrefabRoundRobin.RoundRobinData>(16);
 
-	// Token: 0x02000173 RID: 371
 	private class RoundRobinData
 	{
-		// Token: 0x06000910 RID: 2320 RVA: 0x0001CC4F File Offset: 0x0001AE4F
 		public RoundRobinData(PooledPrefab prefab, int totalInstances)
 		{
 			this.prefab = prefab;
@@ -87,7 +77,6 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 			this.OnTimerAction = new Action(this.OnTimer);
 		}
 
-		// Token: 0x17000076 RID: 118
 		// (get) Token: 0x06000911 RID: 2321 RVA: 0x0001CC82 File Offset: 0x0001AE82
 		public int sets
 		{
@@ -100,7 +89,6 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 			}
 		}
 
-		// Token: 0x06000912 RID: 2322 RVA: 0x0001CC96 File Offset: 0x0001AE96
 		public void StartUpdates(float interval)
 		{
 			this.interval = interval;
@@ -112,7 +100,6 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 			TimerManager.AddTimer(interval, this.OnTimerAction, null);
 		}
 
-		// Token: 0x06000913 RID: 2323 RVA: 0x0001CCC4 File Offset: 0x0001AEC4
 		public void OnTimer()
 		{
 			// No full set left, so the cycle stops and restarts when a later OnEnable starts
@@ -149,25 +136,18 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 			}
 		}
 
-		// Token: 0x04000BBC RID: 3004
 		public List<GetPooledPrefabRoundRobin> list;
 
-		// Token: 0x04000BBD RID: 3005
 		public PooledPrefab prefab;
 
-		// Token: 0x04000BBE RID: 3006
 		public int totalInstances;
 
-		// Token: 0x04000BBF RID: 3007
 		public bool updating;
 
-		// Token: 0x04000BC0 RID: 3008
 		public int currentSetIndex;
 
-		// Token: 0x04000BC1 RID: 3009
 		private float interval;
 
-		// Token: 0x04000BC2 RID: 3010
 		private Action OnTimerAction;
 	}
 }

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Token: 0x0200025A RID: 602
 public class GroundEnemyGoat : GroundEnemyPrey
 {
-	// Token: 0x060011B4 RID: 4532 RVA: 0x0006E720 File Offset: 0x0006C920
 	protected override void SetupStateMachine()
 	{
 		this.stateMachine = new OLStateMachine<GroundEnemyBase.GroundEnemyState>(20);
@@ -29,19 +27,16 @@ public class GroundEnemyGoat : GroundEnemyPrey
 		this.stateMachine.Startup(GroundEnemyBase.GroundEnemyState.PREY_WANDER);
 	}
 
-	// Token: 0x060011B5 RID: 4533 RVA: 0x0005F415 File Offset: 0x0005D615
 	protected override void OnCantApproach()
 	{
 		base.RequestState(GroundEnemyBase.GroundEnemyState.PREY_WANDER);
 	}
 
-	// Token: 0x060011B7 RID: 4535 RVA: 0x0005F415 File Offset: 0x0005D615
 	private void OnFinishApproach()
 	{
 		base.RequestState(GroundEnemyBase.GroundEnemyState.GROUNDATTACK);
 	}
 
-	// Token: 0x060011B9 RID: 4537 RVA: 0x0006E814 File Offset: 0x0006CA14
 	public override void HandlePetAttack(KeyValuePair<Vector3, Vector3> impulse, FlyToTarget landTarget)
 	{
 		if (this.damageable.defeated)
@@ -63,7 +58,6 @@ public class GroundEnemyGoat : GroundEnemyPrey
 		base.RequestState(GroundEnemyBase.GroundEnemyState.REPEL_BIRD);
 	}
 
-	// Token: 0x060011BA RID: 4538 RVA: 0x0006E875 File Offset: 0x0006CA75
 	public override void OnMeleeHit()
 	{
 		if (!this.damageable.stunned)
@@ -72,7 +66,6 @@ public class GroundEnemyGoat : GroundEnemyPrey
 		}
 	}
 
-	// Token: 0x06001191 RID: 4497 RVA: 0x0006E892 File Offset: 0x0006CA92
 	protected override void Damageable_OnEndStunned(Damageable obj)
 	{
 		// Only a goat still in the stun state resumes; if another state has taken over, ending the
@@ -84,7 +77,6 @@ public class GroundEnemyGoat : GroundEnemyPrey
 		}
 	}
 
-	// Token: 0x0600118A RID: 4490 RVA: 0x0006E55C File Offset: 0x0006C75C
 	public override void DoImpact(PlayerToolWhip whip)
 	{
 		whip.BreakWhip();
@@ -133,10 +125,8 @@ public class GroundEnemyGoat : GroundEnemyPrey
 	[SerializeField]
 	protected float approachRange;
 
-	// Token: 0x0200025B RID: 603
 	protected class GroundAttackStateGoat : GroundEnemyBase.GroundAttackState
 	{
-		// Token: 0x060011BE RID: 4542 RVA: 0x0006E8C9 File Offset: 0x0006CAC9
 		public GroundAttackStateGoat(GroundEnemyGoat behavior, float attackDuration) : base(behavior, attackDuration)
 		{
 			// -2 marks the shared mask as not yet resolved, so the layer lookup runs once for the
@@ -149,7 +139,6 @@ public class GroundEnemyGoat : GroundEnemyPrey
 			}
 		}
 
-		// Token: 0x060011BF RID: 4543 RVA: 0x000797A5 File Offset: 0x000779A5
 		public override void OnStateEnter()
 		{
 			base.OnStateEnter();
@@ -158,7 +147,6 @@ public class GroundEnemyGoat : GroundEnemyPrey
 			this.attackTimer.Set((this.myBehavior as GroundEnemyGoat).attachCheckTime);
 		}
 
-		// Token: 0x060011C0 RID: 4544 RVA: 0x0006E8FC File Offset: 0x0006CAFC
 		public override void OnTick()
 		{
 			base.OnTick();
@@ -179,10 +167,8 @@ public class GroundEnemyGoat : GroundEnemyPrey
 			}
 		}
 
-		// Token: 0x04000EC3 RID: 3779
 		private SimpleTimer attackTimer;
 
-		// Token: 0x04000EC4 RID: 3780
 		private static int layerMask = -2;
 	}
 }

@@ -1,36 +1,29 @@
 using System;
 using UnityEngine;
 
-// Token: 0x0200004C RID: 76
 public class PooledPrefab : MonoBehaviour
 {
-	// Token: 0x14000006 RID: 6
 	// (add) Token: 0x060002B9 RID: 697 RVA: 0x0000B268 File Offset: 0x00009468
 	// (remove) Token: 0x060002BA RID: 698 RVA: 0x0000B2A0 File Offset: 0x000094A0
 	public event Action OnStealFromPool;
 
-	// Token: 0x14000007 RID: 7
 	// (add) Token: 0x060002BB RID: 699 RVA: 0x0000B2D8 File Offset: 0x000094D8
 	// (remove) Token: 0x060002BC RID: 700 RVA: 0x0000B310 File Offset: 0x00009510
 	public event Action OnReturnToPool;
 
-	// Token: 0x14000008 RID: 8
 	// (add) Token: 0x060002BD RID: 701 RVA: 0x0000B348 File Offset: 0x00009548
 	// (remove) Token: 0x060002BE RID: 702 RVA: 0x0000B380 File Offset: 0x00009580
 	public event Action OnTakeFromPool;
 
-	// Token: 0x17000054 RID: 84
 	// (get) Token: 0x060002BF RID: 703 RVA: 0x0000B3B5 File Offset: 0x000095B5
 	// (set) Token: 0x060002C0 RID: 704 RVA: 0x0000B3BD File Offset: 0x000095BD
 	public PooledPrefab MyPrefab { get; private set; }
 
-	// Token: 0x060002C1 RID: 705 RVA: 0x0000B3C6 File Offset: 0x000095C6
 	public void SetPrefab(PooledPrefab myPrefab)
 	{
 		this.MyPrefab = myPrefab;
 	}
 
-	// Token: 0x17000055 RID: 85
 	// (get) Token: 0x060002C2 RID: 706 RVA: 0x0000B3CF File Offset: 0x000095CF
 	// (set) Token: 0x060002C3 RID: 707 RVA: 0x0000B3D7 File Offset: 0x000095D7
 	public bool IsInPool
@@ -45,22 +38,18 @@ public class PooledPrefab : MonoBehaviour
 		}
 	}
 
-	// Token: 0x17000056 RID: 86
 	// (get) Token: 0x060002C4 RID: 708 RVA: 0x0000B3E3 File Offset: 0x000095E3
 	// (set) Token: 0x060002C5 RID: 709 RVA: 0x0000B3EB File Offset: 0x000095EB
 	public int UnpooledFrame { get; private set; }
 
-	// Token: 0x17000057 RID: 87
 	// (get) Token: 0x060002C6 RID: 710 RVA: 0x0000B3F4 File Offset: 0x000095F4
 	// (set) Token: 0x060002C7 RID: 711 RVA: 0x0000B3FC File Offset: 0x000095FC
 	public bool CameFromPool { get; private set; }
 
-	// Token: 0x17000058 RID: 88
 	// (get) Token: 0x060002C8 RID: 712 RVA: 0x0000B405 File Offset: 0x00009605
 	// (set) Token: 0x060002C9 RID: 713 RVA: 0x0000B40D File Offset: 0x0000960D
 	public int SceneBuildIndex { get; set; }
 
-	// Token: 0x060002CA RID: 714 RVA: 0x0000B418 File Offset: 0x00009618
 	public void TakeFromPool(Transform newParent, bool forceWorldPosition = false)
 	{
 		if (!this.IsInPool)
@@ -119,7 +108,6 @@ public class PooledPrefab : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060002CB RID: 715 RVA: 0x0000B596 File Offset: 0x00009796
 	public void SetReturnTimer(float time)
 	{
 		// Only one return timer at a time; a new one replaces the old.
@@ -131,20 +119,17 @@ public class PooledPrefab : MonoBehaviour
 		this.returnTimerSet = true;
 	}
 
-	// Token: 0x060002CC RID: 716 RVA: 0x0000B5D3 File Offset: 0x000097D3
 	private void OnReturnTimer()
 	{
 		this.returnTimerSet = false;
 		this.ReturnToPool();
 	}
 
-	// Token: 0x060002CD RID: 717 RVA: 0x0000B5E2 File Offset: 0x000097E2
 	public void PoolInit()
 	{
 		this.poolInit = true;
 	}
 
-	// Token: 0x060002CE RID: 718 RVA: 0x0000B5EB File Offset: 0x000097EB
 	public void StealFromPool()
 	{
 		if (this.OnStealFromPool != null)
@@ -153,7 +138,6 @@ public class PooledPrefab : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060002CF RID: 719 RVA: 0x0000B5FC File Offset: 0x000097FC
 	public void ReturnToPool()
 	{
 		// Repeat returns are ignored, so timers, disables and unloads may all call this safely in
@@ -199,30 +183,22 @@ public class PooledPrefab : MonoBehaviour
 		PrefabPools.instance.ReturnToPool(this);
 	}
 
-	// Token: 0x040002B7 RID: 695
 	public float lifetime = -1f;
 
-	// Token: 0x040002B8 RID: 696
 	[SerializeField]
 	protected Animator[] animators;
 
-	// Token: 0x040002B9 RID: 697
 	[SerializeField]
 	protected Transform[] animatorRootBones;
 
-	// Token: 0x040002BA RID: 698
 	[SerializeField]
 	protected Renderer[] animatorRenderers;
 
-	// Token: 0x040002BB RID: 699
 	private Transform[] animatorParents;
 
-	// Token: 0x040002BC RID: 700
 	private bool notInPool;
 
-	// Token: 0x040002BD RID: 701
 	private bool poolInit;
 
-	// Token: 0x040002BE RID: 702
 	private bool returnTimerSet;
 }

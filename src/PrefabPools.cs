@@ -4,15 +4,12 @@ using ExtensionMethods;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-// Token: 0x02000039 RID: 57
 public class PrefabPools : MonoBehaviour
 {
-	// Token: 0x17000048 RID: 72
 	// (get) Token: 0x0600026C RID: 620 RVA: 0x0000A2DC File Offset: 0x000084DC
 	// (set) Token: 0x0600026D RID: 621 RVA: 0x0000A2E3 File Offset: 0x000084E3
 	public static PrefabPools instance { get; private set; }
 
-	// Token: 0x17000049 RID: 73
 	// (get) Token: 0x0600026E RID: 622 RVA: 0x0000A2EB File Offset: 0x000084EB
 	public Transform AnimatorParent
 	{
@@ -22,7 +19,6 @@ public class PrefabPools : MonoBehaviour
 		}
 	}
 
-	// Token: 0x0600026F RID: 623 RVA: 0x0000A2F3 File Offset: 0x000084F3
 	protected void Awake()
 	{
 		// Singleton; the last PrefabPools to wake becomes the instance used by all callers.
@@ -60,7 +56,6 @@ public class PrefabPools : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06000271 RID: 625 RVA: 0x0000A4C0 File Offset: 0x000086C0
 	public PooledPrefab GetInstance(PooledPrefab prefab, Transform newParent = null, bool stealInstance = false, bool forceWorldPosition = false)
 	{
 		int num = -1;
@@ -117,7 +112,6 @@ public class PrefabPools : MonoBehaviour
 		return null;
 	}
 
-	// Token: 0x06000272 RID: 626 RVA: 0x0000A66C File Offset: 0x0000886C
 	public int CalculateMaxInstances(PooledPrefab prefab)
 	{
 		for (int i = 0; i < this.pools.Length; i++)
@@ -131,14 +125,12 @@ public class PrefabPools : MonoBehaviour
 		return 0;
 	}
 
-	// Token: 0x06000273 RID: 627 RVA: 0x0000A6B0 File Offset: 0x000088B0
 	public void ReturnToPool(PooledPrefab instance)
 	{
 		this.RemoveSceneInstance(instance);
 		instance.transform.SetParent(this.instanceParent, false);
 	}
 
-	// Token: 0x06000274 RID: 628 RVA: 0x0000A6C8 File Offset: 0x000088C8
 	private void AddSceneInstance(PooledPrefab pp, int buildIndex)
 	{
 		// -1 means no scene tracking, e.g. no parent was given.
@@ -159,7 +151,6 @@ public class PrefabPools : MonoBehaviour
 		this.instancesByScene[buildIndex].Add(pp);
 	}
 
-	// Token: 0x06000275 RID: 629 RVA: 0x0000A734 File Offset: 0x00008934
 	private void RemoveSceneInstance(PooledPrefab pp)
 	{
 		int sceneBuildIndex = pp.SceneBuildIndex;
@@ -170,7 +161,6 @@ public class PrefabPools : MonoBehaviour
 		pp.SceneBuildIndex = -1;
 	}
 
-	// Token: 0x06000276 RID: 630 RVA: 0x0000A77E File Offset: 0x0000897E
 	public void MoveSceneInstance(int prevIndex, int newIndex, PooledPrefab pp)
 	{
 		if (prevIndex == newIndex)
@@ -184,7 +174,6 @@ public class PrefabPools : MonoBehaviour
 		this.AddSceneInstance(pp, newIndex);
 	}
 
-	// Token: 0x06000277 RID: 631 RVA: 0x0000A7BC File Offset: 0x000089BC
 	public bool UnloadBatch(int buildIndex)
 	{
 		if (buildIndex >= 0 && buildIndex < this.instancesByScene.Count && this.instancesByScene[buildIndex] != null)
@@ -205,7 +194,6 @@ public class PrefabPools : MonoBehaviour
 		return true;
 	}
 
-	// Token: 0x06000278 RID: 632 RVA: 0x0000A830 File Offset: 0x00008A30
 	public PooledPrefab LookupPrefab(string prefabName)
 	{
 		for (int i = 0; i < this.pools.Length; i++)
@@ -220,34 +208,25 @@ public class PrefabPools : MonoBehaviour
 		return null;
 	}
 
-	// Token: 0x04000243 RID: 579
 	[SerializeField]
 	protected PrefabPoolData poolData;
 
-	// Token: 0x04000244 RID: 580
 	[SerializeField]
 	protected Transform instanceParent;
 
-	// Token: 0x04000245 RID: 581
 	[SerializeField]
 	protected Transform animatorParent;
 
-	// Token: 0x04000246 RID: 582
 	protected PrefabPools.PoolDefinition[] pools;
 
-	// Token: 0x04000247 RID: 583
 	public List<List<PooledPrefab>> instancesByScene = new List<List<PooledPrefab>>(64);
 
-	// Token: 0x02000140 RID: 320
 	protected struct PoolDefinition
 	{
-		// Token: 0x04000B49 RID: 2889
 		public PooledPrefab Prefab;
 
-		// Token: 0x04000B4A RID: 2890
 		public PooledPrefab[] instances;
 
-		// Token: 0x04000B4B RID: 2891
 		public bool prewarm;
 	}
 }
