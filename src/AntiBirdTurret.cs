@@ -325,7 +325,7 @@ public class AntiBirdTurret : MonoBehaviour, IExplosionTarget, GlobalReference.I
 				if (muzzleFlash == null || muzzleFlash.IsInPool)
 				{
 					muzzleFlash = PrefabPools.instance.GetInstance(muzzleFlashPrefab, base.transform, false, false);
-					if ((bool)muzzleFlash)
+					if (muzzleFlash)
 					{
 						muzzleFlash.transform.SetPositionAndRotation(muzzleFlashTransform.position, muzzleFlashTransform.rotation);
 					}

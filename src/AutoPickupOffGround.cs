@@ -38,7 +38,7 @@ public class AutoPickupOffGround : MonoBehaviour
 		birdPickup = GetComponent<BirdPickupableObject>();
 		body = GetComponent<Rigidbody>();
 		pooledPrefab = GetComponent<PooledPrefab>();
-		if ((bool)pooledPrefab)
+		if (pooledPrefab)
 		{
 			pooledPrefab.OnReturnToPool += OnReturnToPool;
 		}
@@ -59,7 +59,7 @@ public class AutoPickupOffGround : MonoBehaviour
 	{
 		// An enabled component is already gliding, so a second ground touch must not queue it
 		// again.
-		if (!onGround && !base.enabled && (bool)collision.gameObject && collision.gameObject.layer == 8)
+		if (!onGround && !base.enabled && collision.gameObject && collision.gameObject.layer == 8)
 		{
 			onGround = true;
 			AutoPickupOffGroundManager.instance.Add(this);
@@ -102,7 +102,7 @@ public class AutoPickupOffGround : MonoBehaviour
 
 	protected void Update()
 	{
-		if ((bool)body)
+		if (body)
 		{
 			// Kinematic so physics does not fight the scripted path.
 			body.isKinematic = true;

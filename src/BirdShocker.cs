@@ -32,7 +32,7 @@ public class BirdShocker : MonoBehaviour
 		{
 			return;
 		}
-		if (!FlyingPetBrain.pet.ShockProof && (bool)collision.gameObject.GetComponent<FlyingPetBrain>())
+		if (!FlyingPetBrain.pet.ShockProof && collision.gameObject.GetComponent<FlyingPetBrain>())
 		{
 			// Pushes the bird away from the first contact point.
 			Vector3 normalized = (collision.gameObject.transform.position - collision.contacts[0].point).normalized;

@@ -45,7 +45,7 @@ public class DS4JabSwitchControlHints : JabSwitchControlHintsBase, HintManager.I
 
 	protected void ShowControlHint(ControllerControlHintsDS4.HintInfo hint)
 	{
-		if ((bool)DS4HintManager)
+		if (DS4HintManager)
 		{
 			// A missing localisation term is logged as an error, and the raw text is shown
 			// instead.

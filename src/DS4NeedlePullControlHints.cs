@@ -54,7 +54,7 @@ public class DS4NeedlePullControlHints : DS4ControlHintsBase, HintManager.IHintD
 		{
 			OnLandedEvent(null);
 		}
-		else if ((bool)target)
+		else if (target)
 		{
 			OnFlyTargetChanged(target);
 		}
@@ -71,7 +71,7 @@ public class DS4NeedlePullControlHints : DS4ControlHintsBase, HintManager.IHintD
 		_showingNeedleHint = false;
 		// Only a hand target, or a target carrying a HandPrelandTarget, counts as heading to the
 		// player; any other target asks for the whistle again.
-		if ((bool)ftt && ((object)ftt is FlyToTargetHand || (bool)ftt.GetComponent<HandPrelandTarget>()))
+		if (ftt && (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>()))
 		{
 			ShowControlHint(holdHandOut);
 			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;

@@ -57,7 +57,7 @@ public class DS4StrokeAndFeedControlHints : DS4ControlHintsBase, HintManager.IHi
 		{
 			OnLandedEvent(null);
 		}
-		else if ((bool)target)
+		else if (target)
 		{
 			OnFlyTargetChanged(target);
 		}
@@ -72,7 +72,7 @@ public class DS4StrokeAndFeedControlHints : DS4ControlHintsBase, HintManager.IHi
 	private void OnFlyTargetChanged(FlyToTarget ftt)
 	{
 		ClearUpdater();
-		if ((bool)ftt && ((object)ftt is FlyToTargetHand || (bool)ftt.GetComponent<HandPrelandTarget>()))
+		if (ftt && (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>()))
 		{
 			ShowControlHint(holdHandOut);
 			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
@@ -150,7 +150,7 @@ public class DS4StrokeAndFeedControlHints : DS4ControlHintsBase, HintManager.IHi
 			// Recomputed every frame while the bird is unfed, so dropping the food takes the
 			// player back to the stroke or food hint.
 			_hasFood = false;
-			if (playerGrabObject != null && playerGrabObject.HeldObject != null && (bool)playerGrabObject.HeldObject.gameObject.GetComponent<BirdEatObject>())
+			if (playerGrabObject != null && playerGrabObject.HeldObject != null && playerGrabObject.HeldObject.gameObject.GetComponent<BirdEatObject>())
 			{
 				_hasFood = true;
 			}

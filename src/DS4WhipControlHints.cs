@@ -129,7 +129,7 @@ public class DS4WhipControlHints : DS4ControlHintsBase, HintManager.IHintDisplay
 			_initialized = false;
 			// The manager is checked here because Shutdown can also run from a timer or while
 			// disabling, when it may be gone.
-			if ((bool)DS4HintManager)
+			if (DS4HintManager)
 			{
 				DS4HintManager.HideControlHint();
 			}

@@ -33,7 +33,7 @@ public class DS4WhistleControlHints : DS4ControlHintsBase, HintManager.IHintDisp
 		// Subscribed before the first OnFlyTargetChanged call, so that a landing hookup made there
 		// will later be undone in Shutdown.
 		FlyingPetBrain.onFlyTargetChanged += OnFlyTargetChanged;
-		if ((bool)target)
+		if (target)
 		{
 			OnFlyTargetChanged(target);
 		}
@@ -46,7 +46,7 @@ public class DS4WhistleControlHints : DS4ControlHintsBase, HintManager.IHintDisp
 
 	private void OnFlyTargetChanged(FlyToTarget ftt)
 	{
-		if ((bool)ftt && ((object)ftt is FlyToTargetHand || (bool)ftt.GetComponent<HandPrelandTarget>()))
+		if (ftt && (ftt is FlyToTargetHand || ftt.GetComponent<HandPrelandTarget>()))
 		{
 			ShowControlHint(holdHandOut);
 			FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
@@ -76,7 +76,7 @@ public class DS4WhistleControlHints : DS4ControlHintsBase, HintManager.IHintDisp
 		if (_initialized)
 		{
 			_initialized = false;
-			if ((bool)DS4HintManager)
+			if (DS4HintManager)
 			{
 				DS4HintManager.HideControlHint();
 			}

@@ -92,7 +92,7 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 
 	protected void StartFistbump()
 	{
-		if ((bool)HandShake.instance)
+		if (HandShake.instance)
 		{
 			HandShake.instance.StartFistbump(base.transform);
 			mode = Mode.FISTBUMP;
@@ -107,7 +107,7 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 
 	protected void StartHandshake()
 	{
-		if ((bool)HandShake.instance)
+		if (HandShake.instance)
 		{
 			HandShake.instance.StartHandshake(base.transform);
 			mode = Mode.HANDSHAKE;
@@ -168,7 +168,7 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 			ClearCurrentMode();
 			return false;
 		}
-		if ((bool)playerGrabObject.HeldObject)
+		if (playerGrabObject.HeldObject)
 		{
 			ClearCurrentMode();
 			return false;
@@ -199,7 +199,7 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 			AbortNone();
 			return;
 		}
-		if ((bool)playerGrabObject.HeldObject)
+		if (playerGrabObject.HeldObject)
 		{
 			AbortNone();
 			return;
@@ -284,7 +284,7 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 		PlayerToolHand.rightHand.Anim.MotionHandshake = false;
 		startFistbumpTimer.Clear();
 		startHandshakeTimer.Clear();
-		if ((bool)HandShake.instance)
+		if (HandShake.instance)
 		{
 			HandShake.instance.ClearCurrentMode();
 		}

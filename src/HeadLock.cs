@@ -199,7 +199,7 @@ public class HeadLock : MonoBehaviour, IPetTarget
 
 	private void SetHeadPosition(Vector3 headPosition)
 	{
-		if ((bool)overrideHeadTarget)
+		if (overrideHeadTarget)
 		{
 			headPosition = overrideHeadTarget.position;
 		}
@@ -305,7 +305,7 @@ public class HeadLock : MonoBehaviour, IPetTarget
 		float num = speed;
 		// Gamepad lock starts only on the press frame, while idle, perched on the hand, with no
 		// held object and no stroke tool.
-		bool flag = PlayerToolHand.rightHand.handHandler.GamepadHeadLockDown && _lockState == LockState.None && brain.HeldObject == null && FlyingPetBrain.pet.LandedOnHand && maneuvers.isLanded && (bool)lockArea && lockArea.gameObject.activeInHierarchy && !(PlayerToolHand.rightHand.CurrentTool is PlayerStrokeTool);
+		bool flag = PlayerToolHand.rightHand.handHandler.GamepadHeadLockDown && _lockState == LockState.None && brain.HeldObject == null && FlyingPetBrain.pet.LandedOnHand && maneuvers.isLanded && lockArea && lockArea.gameObject.activeInHierarchy && !(PlayerToolHand.rightHand.CurrentTool is PlayerStrokeTool);
 		// Another interest target takes over unless this lock is itself the brain's interest.
 		if (!maneuvers.isLanded || (brain.hasInterestedObject && !gamepadHeadlock && !flag && !brain.IsInterestTarget(this)))
 		{
@@ -315,7 +315,7 @@ public class HeadLock : MonoBehaviour, IPetTarget
 			}
 			return;
 		}
-		if (!(bool)lockArea || !lockArea.gameObject.activeInHierarchy || PlayerToolHand.rightHand.CurrentTool is PlayerStrokeTool)
+		if (!lockArea || !lockArea.gameObject.activeInHierarchy || PlayerToolHand.rightHand.CurrentTool is PlayerStrokeTool)
 		{
 			if (gamepadHeadlock)
 			{

@@ -161,7 +161,7 @@ public class InkConversation : MonoBehaviour {
 	private float moveStartTime;
 
 	private bool WaitingOnConvoCamera { get {
-			return (bool)convoCameraLocation && !ConversationCamera.instance.SwitchComplete;
+			return convoCameraLocation && !ConversationCamera.instance.SwitchComplete;
 		}
 	}
 
@@ -1258,7 +1258,7 @@ public class InkConversation : MonoBehaviour {
 		}
 		if (!IsGlobalConvo) {
 			HandHandlerBase handRef = PlayerToolHand.rightHand.handHandler;
-			if ((bool)handRef && (handRef.ConversationSelectDown || handRef.WorldInteractDown)) {
+			if (handRef && (handRef.ConversationSelectDown || handRef.WorldInteractDown)) {
 				if (storyIsRunning) {
 					//if the text is still going, finish quickly
 					if (lastTextAnim != null && !lastTextAnim.isFinished) {

@@ -228,7 +228,7 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 			}
 			// The scaled vector is computed but not stored anywhere.
 			Vector3 one = Vector3.one * defaultScale;
-			if ((bool)MegamapCameraController.instance)
+			if (MegamapCameraController.instance)
 			{
 				float defaultSize = MegamapCameraController.instance.DefaultSize;
 				float num = MegamapCameraController.instance.CameraSize / defaultSize;
@@ -261,7 +261,7 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 	{
 		objectiveIndicatorData.Clear();
 		Vector3 one = Vector3.one * defaultScale;
-		if ((bool)MegamapCameraController.instance)
+		if (MegamapCameraController.instance)
 		{
 			float defaultSize = MegamapCameraController.instance.DefaultSize;
 			float num = MegamapCameraController.instance.CameraSize / defaultSize;

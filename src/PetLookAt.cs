@@ -175,7 +175,7 @@ public class PetLookAt : MonoBehaviour
 	private void TryPeck(Transform target)
 	{
 		PeckTarget candidate = target.GetComponent<PeckTarget>();
-		if ((bool)candidate)
+		if (candidate)
 		{
 			float distance = (peckRangeBone.position - target.position).magnitude;
 			if (candidate.CanPeck && distance <= candidate.PeckRange * peckRangeMult)

@@ -145,11 +145,11 @@ public class PetSwitcher : MonoBehaviour, IGameSaveMainObjectAuto, IGameSaveRelo
 		SwitchedOrLoaded = true;
 		int num = (int)newType;
 		Quaternion rotation = Quaternion.identity;
-		if (keepRotation && (bool)FlyingPetBrain.pet)
+		if (keepRotation && FlyingPetBrain.pet)
 		{
 			rotation = FlyingPetBrain.pet.transform.rotation;
 		}
-		if (poofBird && (bool)FlyingPetBrain.pet)
+		if (poofBird && FlyingPetBrain.pet)
 		{
 			// No poof effect while paused (zero delta time); the sound still plays.
 			if (Time.deltaTime > 0f)
@@ -166,7 +166,7 @@ public class PetSwitcher : MonoBehaviour, IGameSaveMainObjectAuto, IGameSaveRelo
 		// -1 marks "no previous pet", so damage is only copied when one existed.
 		float num2 = -1f;
 		int needleCount = 0;
-		if ((bool)FlyingPetBrain.pet)
+		if (FlyingPetBrain.pet)
 		{
 			num2 = FlyingPetBrain.pet.damageable.damageTaken;
 			needleCount = FlyingPetBrain.pet.damageable.needleCount;

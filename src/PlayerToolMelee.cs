@@ -412,7 +412,7 @@ public class PlayerToolMelee : PlayerHandTool
         {
             Rigidbody attachedRigidbody2 = coll.attachedRigidbody;
             bool hasKinematic = false;
-            if ((bool)attachedRigidbody2)
+            if (attachedRigidbody2)
             {
                 hasKinematic = attachedRigidbody2.isKinematic;
             }

@@ -34,7 +34,7 @@ public class RewiredBirdItemGrabControlHints : RewiredControlHintsBase, HintMana
 		{
 			return false;
 		}
-		if ((bool)ConversationCamera.instance && ConversationCamera.instance.isActive)
+		if (ConversationCamera.instance && ConversationCamera.instance.isActive)
 		{
 			return false;
 		}
@@ -45,7 +45,7 @@ public class RewiredBirdItemGrabControlHints : RewiredControlHintsBase, HintMana
 		// Set before any early exit below is possible so that Shutdown, reachable from the timer
 		// and the handlers, actually tears down.
 		_initialized = true;
-		if ((bool)ConversationCamera.instance)
+		if (ConversationCamera.instance)
 		{
 			ConversationCamera.instance.OnConvoStart += onConvoStartAction;
 		}
@@ -172,7 +172,7 @@ public class RewiredBirdItemGrabControlHints : RewiredControlHintsBase, HintMana
 
 	private void OnConvoStart()
 	{
-		if ((bool)ConversationCamera.instance)
+		if (ConversationCamera.instance)
 		{
 			ConversationCamera.instance.OnConvoStart -= onConvoStartAction;
 		}

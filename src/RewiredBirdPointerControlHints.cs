@@ -82,7 +82,7 @@ public class RewiredBirdPointerControlHints : RewiredControlHintsBase, HintManag
 	private void OnWhistleBlow()
 	{
 		// A blow with no target under aim leaves the hint up.
-		if ((bool)_currentTarget)
+		if (_currentTarget)
 		{
 			hintManager.ClearHint(((HintManager.IHintDisplay)this).hint);
 			Shutdown();

@@ -158,7 +158,7 @@ public class Zapper : MonoBehaviour
 		// A null target means the beam follows the player's head, not a transform.
 		targetPlayer = newTarget == null;
 		zapTimer.Set(duration);
-		if ((bool)castEffectPrefab)
+		if (castEffectPrefab)
 		{
 			// A still-live effect is reused by resetting its return timer and replaying it, rather
 			// than taking another from the pool.
@@ -177,7 +177,7 @@ public class Zapper : MonoBehaviour
 				castEffectInstance.OnReturnToPool += OnCastEffectReturnAction;
 			}
 		}
-		if ((bool)impactEffectPrefab)
+		if (impactEffectPrefab)
 		{
 			if (impactEffectInstance != null)
 			{
@@ -229,12 +229,12 @@ public class Zapper : MonoBehaviour
 		Vector3 vector = targetPos - attachPos;
 		float magnitude = vector.magnitude;
 		Quaternion quaternion = Quaternion.LookRotation(targetPos - attachPos);
-		if ((bool)castEffectInstance)
+		if (castEffectInstance)
 		{
 			castEffectInstance.transform.position = attachPos;
 			castEffectInstance.transform.rotation = quaternion;
 		}
-		if ((bool)impactEffectInstance)
+		if (impactEffectInstance)
 		{
 			impactEffectInstance.transform.position = targetPos;
 			impactEffectInstance.transform.rotation = quaternion;
@@ -307,12 +307,12 @@ public class Zapper : MonoBehaviour
 		attach = null;
 		target = null;
 		targetPlayer = false;
-		if ((bool)castEffectInstance)
+		if (castEffectInstance)
 		{
 			castEffectInstance.GetComponent<ParticleSystem>().Stop();
 			castEffectInstance = null;
 		}
-		if ((bool)impactEffectInstance)
+		if (impactEffectInstance)
 		{
 			impactEffectInstance.GetComponent<ParticleSystem>().Stop();
 			impactEffectInstance = null;
