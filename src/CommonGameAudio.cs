@@ -11,7 +11,7 @@ public class CommonGameAudio : MonoBehaviour
 		PlayerInventory.instance.OnAddItem += new Action<InventoryItem, int>(this.PlayAddInventoryItemSound);
 	}
 	
-	private void PlayAddInventoryItemSound(InventoryItem item, int num)
+	private void PlayAddInventoryItemSound(InventoryItem item, int count)
 	{
 		// Plays the same cue regardless of item or count.
 		Singleton<AudioManager>.instance.PlaySound3DAndForget("inventory_additem", null, false);

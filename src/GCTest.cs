@@ -22,10 +22,10 @@ public class GCTest
 		{
 			return;
 		}
-		int num = GC.CollectionCount(0);
-		if (lastCollectionCount != num)
+		int collectionCount = GC.CollectionCount(0);
+		if (lastCollectionCount != collectionCount)
 		{
-			lastCollectionCount = num;
+			lastCollectionCount = collectionCount;
 		}
 		else if (ExpensiveOperationManager.instance.TotalExpense <= 0f)
 		{

@@ -206,47 +206,47 @@ public class HeadLock : MonoBehaviour, IPetTarget
 		// Grandparent is used as the body root; the hierarchy must have two levels above this
 		// transform.
 		Transform parent = base.transform.parent.parent;
-		Vector3 vector = parent.TransformPoint(rootOffset);
-		debugCenter = vector;
+		Vector3 bodyCenter = parent.TransformPoint(rootOffset);
+		debugCenter = bodyCenter;
 		lastHeadSetPosition = headPosition;
-		Vector3 vector2 = centerSocket.InverseTransformPoint(headPosition);
+		Vector3 localHeadPos = centerSocket.InverseTransformPoint(headPosition);
 		// Local offsets are divided by HeadPositionRange so ±0.12 units maps to ±1 blend; axes are
 		// swapped to match the rig.
-		HeadFB = vector2.y / HeadPositionRange;
-		HeadUD = (0f - vector2.x) / HeadPositionRange;
-		HeadLR = (0f - vector2.z) / HeadPositionRange;
+		HeadFB = localHeadPos.y / HeadPositionRange;
+		HeadUD = (0f - localHeadPos.x) / HeadPositionRange;
+		HeadLR = (0f - localHeadPos.z) / HeadPositionRange;
 		if (!shouldPointAtEye)
 		{
 			return;
 		}
-		Vector3 vector3 = (HeadLockArea.instance.EyePoint.position - headPosition).Flatten().normalized;
-		debugDirection = vector3;
-		Vector3 vector4 = base.transform.up.Flatten().normalized;
-		debugForward = vector4;
-		Vector3 vector5 = -base.transform.forward.Flatten();
-		debugRight = vector5;
-		float num = animTurnValue * HeadTurnRange;
+		Vector3 eyeDirection = (HeadLockArea.instance.EyePoint.position - headPosition).Flatten().normalized;
+		debugDirection = eyeDirection;
+		Vector3 headForward = base.transform.up.Flatten().normalized;
+		debugForward = headForward;
+		Vector3 headRight = -base.transform.forward.Flatten();
+		debugRight = headRight;
+		float currentAngle = animTurnValue * HeadTurnRange;
 		// Signed yaw from the head's facing to the eye point, clamped to ±60 degrees.
-		float num2 = Mathf.Sign(Vector3.Dot(vector3, vector5)) * Vector3.Angle(vector4, vector3);
-		if (num2 > HeadTurnRange)
+		float targetAngle = Mathf.Sign(Vector3.Dot(eyeDirection, headRight)) * Vector3.Angle(headForward, eyeDirection);
+		if (targetAngle > HeadTurnRange)
 		{
-			num2 = HeadTurnRange;
+			targetAngle = HeadTurnRange;
 		}
-		if (num2 < 0f - HeadTurnRange)
+		if (targetAngle < 0f - HeadTurnRange)
 		{
-			num2 = 0f - HeadTurnRange;
+			targetAngle = 0f - HeadTurnRange;
 		}
-		float num3 = num2 - num;
+		float angleDelta = targetAngle - currentAngle;
 		// Turn speed is limited: at maxRotationSpeed 120 and 0.02 s frames, at most 2.4 degrees
 		// per frame.
-		float num4 = Time.deltaTime * maxRotationSpeed;
-		if (num4 > Mathf.Abs(num3))
+		float maxTurnStep = Time.deltaTime * maxRotationSpeed;
+		if (maxTurnStep > Mathf.Abs(angleDelta))
 		{
-			HeadTurn = num2 / HeadTurnRange;
+			HeadTurn = targetAngle / HeadTurnRange;
 			return;
 		}
-		num += Mathf.Sign(num3) * num4;
-		HeadTurn = num / HeadTurnRange;
+		currentAngle += Mathf.Sign(angleDelta) * maxTurnStep;
+		HeadTurn = currentAngle / HeadTurnRange;
 	}
 
 	private void SetLockPointRelative()
@@ -302,12 +302,12 @@ public class HeadLock : MonoBehaviour, IPetTarget
 			lockArea = ((!(HeadLockArea.instance == null)) ? HeadLockArea.instance.GetComponent<BoxCollider>() : null);
 		}
 		lastPos = base.transform.position;
-		float num = speed;
+		float moveSpeed = speed;
 		// Gamepad lock starts only on the press frame, while idle, perched on the hand, with no
 		// held object and no stroke tool.
-		bool flag = PlayerToolHand.rightHand.handHandler.GamepadHeadLockDown && _lockState == LockState.None && brain.HeldObject == null && FlyingPetBrain.pet.LandedOnHand && maneuvers.isLanded && lockArea && lockArea.gameObject.activeInHierarchy && !(PlayerToolHand.rightHand.CurrentTool is PlayerStrokeTool);
+		bool startGamepadLock = PlayerToolHand.rightHand.handHandler.GamepadHeadLockDown && _lockState == LockState.None && brain.HeldObject == null && FlyingPetBrain.pet.LandedOnHand && maneuvers.isLanded && lockArea && lockArea.gameObject.activeInHierarchy && !(PlayerToolHand.rightHand.CurrentTool is PlayerStrokeTool);
 		// Another interest target takes over unless this lock is itself the brain's interest.
-		if (!maneuvers.isLanded || (brain.hasInterestedObject && !gamepadHeadlock && !flag && !brain.IsInterestTarget(this)))
+		if (!maneuvers.isLanded || (brain.hasInterestedObject && !gamepadHeadlock && !startGamepadLock && !brain.IsInterestTarget(this)))
 		{
 			if (gamepadHeadlock)
 			{
@@ -323,7 +323,7 @@ public class HeadLock : MonoBehaviour, IPetTarget
 			}
 			return;
 		}
-		if (flag)
+		if (startGamepadLock)
 		{
 			if (!gamepadHeadlock)
 			{
@@ -340,9 +340,9 @@ public class HeadLock : MonoBehaviour, IPetTarget
 		{
 			ClearGamepadHeadlock();
 		}
-		Vector3 vector = lockArea.transform.InverseTransformPoint(base.transform.position);
+		Vector3 localPos = lockArea.transform.InverseTransformPoint(base.transform.position);
 		Vector3 size = lockArea.size;
-		float num2 = maxBirdBodyStartAngle;
+		float maxBodyAngle = maxBirdBodyStartAngle;
 		switch (_lockState)
 		{
 		case LockState.TransitionIn:
@@ -350,37 +350,37 @@ public class HeadLock : MonoBehaviour, IPetTarget
 			// Once locking, the box doubles and the allowed body angle widens so small motions
 			// don't break the lock.
 			size *= 2f;
-			num2 = birdBodyBreakAngle;
+			maxBodyAngle = birdBodyBreakAngle;
 			break;
 		}
 		Bounds bounds = new Bounds(lockArea.center, size);
 		float timeSinceLevelLoad = Time.timeSinceLevelLoad;
 		CalculateLockPointFromRelative();
-		bool flag2 = VRModeManager.instance.isVR && bounds.Contains(vector) && !strokePet.stroking && brain.HeldObject == null;
-		bool flag3 = !flag2;
+		bool canLock = VRModeManager.instance.isVR && bounds.Contains(localPos) && !strokePet.stroking && brain.HeldObject == null;
+		bool shouldRelease = !canLock;
 		if (mouthSocket != null)
 		{
 			Vector3 forward = Camera.main.transform.forward;
-			Vector3 vector2 = Camera.main.transform.position + forward * Camera.main.nearClipPlane;
-			Vector3 vector3 = mouthSocket.position - vector2;
-			float num3 = Vector3.Dot(forward, vector3);
+			Vector3 nearPlanePoint = Camera.main.transform.position + forward * Camera.main.nearClipPlane;
+			Vector3 toMouth = mouthSocket.position - nearPlanePoint;
+			float mouthDepth = Vector3.Dot(forward, toMouth);
 			// Mouth behind the camera's near plane: push the lock point forward and force release
 			// to avoid clipping into view.
-			if (num3 < 0f)
+			if (mouthDepth < 0f)
 			{
-				Vector3 vector4 = forward * (0f - num3);
-				currentLockPoint += vector4;
-				flag3 = true;
-				flag2 = false;
+				Vector3 pushForward = forward * (0f - mouthDepth);
+				currentLockPoint += pushForward;
+				shouldRelease = true;
+				canLock = false;
 			}
 		}
-		if (flag2)
+		if (canLock)
 		{
 			// Body turned too far from the eye: request interest so the bird turns while the head
 			// unlocks.
-			if (!CheckValidBodyAngle(num2))
+			if (!CheckValidBodyAngle(maxBodyAngle))
 			{
-				flag3 = true;
+				shouldRelease = true;
 				FlyingPetBrain.pet.AddInterestObject(this);
 			}
 			else if (!gamepadHeadlock)
@@ -392,7 +392,7 @@ public class HeadLock : MonoBehaviour, IPetTarget
 		{
 			FlyingPetBrain.pet.RemoveInterestObject(this);
 		}
-		if (!flag3)
+		if (!shouldRelease)
 		{
 			if (_lockState == LockState.None || _lockState == LockState.TransitionOut)
 			{
@@ -404,7 +404,7 @@ public class HeadLock : MonoBehaviour, IPetTarget
 			}
 			if (_lockState == LockState.TransitionIn)
 			{
-				num = transitionSpeed;
+				moveSpeed = transitionSpeed;
 				currentLockPoint = base.transform.position;
 				SetLockPointRelative();
 				anim.SetBool("headlock", value: true);
@@ -420,19 +420,19 @@ public class HeadLock : MonoBehaviour, IPetTarget
 				}
 			}
 			stickStartTime = timeSinceLevelLoad;
-			Vector3 vector5 = currentLockPoint;
-			Vector3 vector6 = vector5 - lastPos;
-			float num4 = vector6.magnitude;
-			float num5 = Time.deltaTime * num;
+			Vector3 targetPoint = currentLockPoint;
+			Vector3 toTarget = targetPoint - lastPos;
+			float distance = toTarget.magnitude;
+			float maxStep = Time.deltaTime * moveSpeed;
 			// Head moves at most speed * deltaTime per frame toward the point, except once Locked,
 			// when it snaps.
-			if (num4 > num5 && _lockState != LockState.Locked)
+			if (distance > maxStep && _lockState != LockState.Locked)
 			{
-				SetHeadPosition(lastPos + vector6 / num4 * num5);
+				SetHeadPosition(lastPos + toTarget / distance * maxStep);
 			}
 			else
 			{
-				SetHeadPosition(vector5);
+				SetHeadPosition(targetPoint);
 				_lockState = LockState.Locked;
 				anim.SetBool("headlock", value: true);
 			}
@@ -446,15 +446,15 @@ public class HeadLock : MonoBehaviour, IPetTarget
 		else if (timeSinceLevelLoad < stickStartTime + stickyTime)
 		{
 			_lockState = LockState.TransitionOut;
-			Vector3 vector7 = new Vector3(animLRValue, animUDValue, animFBValue);
-			float num6 = vector7.magnitude;
-			float num7 = Time.deltaTime * transitionSpeed;
-			if (num6 > num7)
+			Vector3 blendValues = new Vector3(animLRValue, animUDValue, animFBValue);
+			float blendMagnitude = blendValues.magnitude;
+			float fadeStep = Time.deltaTime * transitionSpeed;
+			if (blendMagnitude > fadeStep)
 			{
-				Vector3 vector8 = vector7 - vector7 / num6 * num7;
-				HeadLR = vector8.x;
-				HeadUD = vector8.y;
-				HeadFB = vector8.z;
+				Vector3 fadedBlend = blendValues - blendValues / blendMagnitude * fadeStep;
+				HeadLR = fadedBlend.x;
+				HeadUD = fadedBlend.y;
+				HeadFB = fadedBlend.z;
 			}
 			else
 			{

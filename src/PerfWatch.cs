@@ -80,38 +80,38 @@ public class PerfWatch : MonoBehaviour
 		}
 		if (!PerfWatch.ignoringNextFrame)
 		{
-			long num = PerfWatch.totalUsecInBuffer;
+			long prevTotal = PerfWatch.totalUsecInBuffer;
 			PerfWatch.FrameData frameData = PerfWatch.frameDeltas.Get(0);
 			// Running sum: the oldest entry's delta is subtracted before insert and the newest
 			// added after, so the total covers the last 70 frames in microseconds.
-			PerfWatch.totalUsecInBuffer = num - (long)frameData.frameDelta;
+			PerfWatch.totalUsecInBuffer = prevTotal - (long)frameData.frameDelta;
 			PerfWatch.frameDeltas.Insert(new PerfWatch.FrameData(PerfWatch.lastFrameDelta, PerfWatch.waitForFrameFinishTime));
-			long num2 = PerfWatch.totalUsecInBuffer;
+			long trimmedTotal = PerfWatch.totalUsecInBuffer;
 			frameData = PerfWatch.frameDeltas.Get(-1);
-			PerfWatch.totalUsecInBuffer = num2 + (long)frameData.frameDelta;
+			PerfWatch.totalUsecInBuffer = trimmedTotal + (long)frameData.frameDelta;
 		}
 		else
 		{
 			PerfWatch.ignoringNextFrame = false;
 		}
-		bool flag = true;
+		bool allowPanic = true;
 		if (!PlayerSpawning.SpawnSucceeded)
 		{
-			flag = false;
+			allowPanic = false;
 		}
 		if (LoadingScreen.instance.screenOnLastFrame)
 		{
-			flag = false;
+			allowPanic = false;
 		}
 		if (PerfWatch.instance != null)
 		{
 			if (PerfWatch.instance.selfDisable)
 			{
-				flag = false;
+				allowPanic = false;
 			}
 			// 1199952 us over 70 frames is about 2 frames over 16666 us each, so compensation adds
 			// an expensive operation and a vegetation panic.
-			if (PerfWatch.totalUsecInBuffer >= 1199952L && flag)
+			if (PerfWatch.totalUsecInBuffer >= 1199952L && allowPanic)
 			{
 				if (!PerfWatch.compensationTimer.IsSet)
 				{
@@ -123,7 +123,7 @@ public class PerfWatch : MonoBehaviour
 				PerfWatch.compensationTimer.Set(0.25f);
 			}
 			// About 4 dropped frames: shadows are turned off until the panic clears.
-			if (PerfWatch.totalUsecInBuffer >= 1233284L && flag)
+			if (PerfWatch.totalUsecInBuffer >= 1233284L && allowPanic)
 			{
 				if (!PerfWatch.panicTimer.IsSet)
 				{
@@ -137,7 +137,7 @@ public class PerfWatch : MonoBehaviour
 					PerfWatch.currentPanicIsFail = true;
 				}
 			}
-			if (PerfWatch.panicTimer.IsSet && (PerfWatch.panicTimer.finished || !flag))
+			if (PerfWatch.panicTimer.IsSet && (PerfWatch.panicTimer.finished || !allowPanic))
 			{
 				PerfWatch.globalPanic = false;
 				PerfWatch.panicTimer.Clear();
@@ -145,7 +145,7 @@ public class PerfWatch : MonoBehaviour
 				// Shadows return to the quality level saved in OnQualityChange.
 				QualitySettings.shadows = PerfWatch.defaultShadowQuality;
 			}
-			if (PerfWatch.compensationTimer.IsSet && (PerfWatch.compensationTimer.finished || !flag))
+			if (PerfWatch.compensationTimer.IsSet && (PerfWatch.compensationTimer.finished || !allowPanic))
 			{
 				VegetationSystem.PerfPanic = false;
 				ExpensiveOperationManager.instance.RemoveExpensiveOperation(PerfWatch.instance.perfWatchOverload);
@@ -176,11 +176,11 @@ public class PerfWatch : MonoBehaviour
 		// Keeps the previous value so callers can compare two preload passes.
 		PerfWatch.PrevPreloadingTicks = PerfWatch.LastPreloadingTicks;
 		PerfWatch.LastPreloadingTicks = PerfWatch.preloadStopwatch.ElapsedTicks;
-		float num = (float)PerfWatch.LastPreloadingTicks / 10000f;
+		float preloadMs = (float)PerfWatch.LastPreloadingTicks / 10000f;
 		// Preloads of 1 ms or less are reported as no cost.
-		if (num > 1f)
+		if (preloadMs > 1f)
 		{
-			ExpensiveOperationManager.instance.SetPreloadExpense(num);
+			ExpensiveOperationManager.instance.SetPreloadExpense(preloadMs);
 			return;
 		}
 		ExpensiveOperationManager.instance.SetPreloadExpense(0f);

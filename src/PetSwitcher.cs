@@ -122,28 +122,28 @@ public class PetSwitcher : MonoBehaviour, IGameSaveMainObjectAuto, IGameSaveRelo
 	[ContextMenu("Set next bird type")]
 	protected void DebugSetNextBirdType()
 	{
-		int num;
-		for (num = 0; num < 2; num++)
+		int activeIndex;
+		for (activeIndex = 0; activeIndex < 2; activeIndex++)
 		{
-			if (birds[num].gameObject.activeSelf)
+			if (birds[activeIndex].gameObject.activeSelf)
 			{
 				break;
 			}
 		}
-		// With no active bird, num is 2; with two birds this wraps to adult.
-		int num2 = (num + 1) % birds.Length;
+		// With no active bird, activeIndex is 2; with two birds this wraps to adult.
+		int nextIndex = (activeIndex + 1) % birds.Length;
 		FlyToTarget flyToTarget = null;
-		if (num < birds.Length && birds[num].LandedAt != null)
+		if (activeIndex < birds.Length && birds[activeIndex].LandedAt != null)
 		{
-			flyToTarget = birds[num].LandedAt.GetComponent<FlyToTarget>();
+			flyToTarget = birds[activeIndex].LandedAt.GetComponent<FlyToTarget>();
 		}
-		SwitchBirdType((BirdType)num2, birds[(num < birds.Length) ? num : num2].transform, flyToTarget);
+		SwitchBirdType((BirdType)nextIndex, birds[(activeIndex < birds.Length) ? activeIndex : nextIndex].transform, flyToTarget);
 	}
 
 	public void SwitchBirdType(BirdType newType, Transform position, FlyToTarget landTarget = null, bool poofBird = false, bool keepRotation = false)
 	{
 		SwitchedOrLoaded = true;
-		int num = (int)newType;
+		int newIndex = (int)newType;
 		Quaternion rotation = Quaternion.identity;
 		if (keepRotation && FlyingPetBrain.pet)
 		{
@@ -154,9 +154,9 @@ public class PetSwitcher : MonoBehaviour, IGameSaveMainObjectAuto, IGameSaveRelo
 			// No poof effect while paused (zero delta time); the sound still plays.
 			if (Time.deltaTime > 0f)
 			{
-				PooledPrefab instance = PrefabPools.instance.GetInstance(disappearEffectPrefab);
-				instance.transform.position = FlyingPetBrain.pet.transform.position;
-				instance.transform.rotation = FlyingPetBrain.pet.transform.rotation;
+				PooledPrefab poofEffect = PrefabPools.instance.GetInstance(disappearEffectPrefab);
+				poofEffect.transform.position = FlyingPetBrain.pet.transform.position;
+				poofEffect.transform.rotation = FlyingPetBrain.pet.transform.rotation;
 			}
 			if (!string.IsNullOrEmpty(disappearSound))
 			{
@@ -164,20 +164,20 @@ public class PetSwitcher : MonoBehaviour, IGameSaveMainObjectAuto, IGameSaveRelo
 			}
 		}
 		// -1 marks "no previous pet", so damage is only copied when one existed.
-		float num2 = -1f;
+		float prevDamage = -1f;
 		int needleCount = 0;
 		if (FlyingPetBrain.pet)
 		{
-			num2 = FlyingPetBrain.pet.damageable.damageTaken;
+			prevDamage = FlyingPetBrain.pet.damageable.damageTaken;
 			needleCount = FlyingPetBrain.pet.damageable.needleCount;
 			// Damage is cleared on the outgoing bird before the new one activates, so it is
 			// carried over, not doubled.
-			if (FlyingPetBrain.pet != birds[num])
+			if (FlyingPetBrain.pet != birds[newIndex])
 				FlyingPetBrain.pet.damageable.ClearAll();
 		}
 		for (int i = 0; i < 2; i++)
 		{
-			if (i == num)
+			if (i == newIndex)
 			{
 				// An already-active bird is not reactivated or moved, and its damage is left as it
 				// is.
@@ -191,9 +191,9 @@ public class PetSwitcher : MonoBehaviour, IGameSaveMainObjectAuto, IGameSaveRelo
 					{
 						birds[i].ActivateBird(position, landTarget);
 					}
-					if (num2 >= 0f)
+					if (prevDamage >= 0f)
 					{
-						birds[i].damageable.SetDamage(num2, needleCount);
+						birds[i].damageable.SetDamage(prevDamage, needleCount);
 					}
 				}
 			}

@@ -372,19 +372,19 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 	private void ResetPage()
 	{
 		currentItemIndex = itemsPerPage * currentPageIndex;
-		int num = CountCurrentMode();
+		int itemCount = CountCurrentMode();
 		// This walks back to the last page that still has items, for when the list shrank because
 		// items were emptied or the mode switched. Index 0 is always allowed, so an empty list
 		// stays on page 0.
-		while (currentItemIndex >= num && currentItemIndex > 0)
+		while (currentItemIndex >= itemCount && currentItemIndex > 0)
 		{
 			currentPageIndex--;
 			currentItemIndex = itemsPerPage * currentPageIndex;
 		}
 		prevPageArrow.SetActive(currentPageIndex > 0);
-		nextPageArrow.SetActive(itemsPerPage * (currentPageIndex + 1) < num);
+		nextPageArrow.SetActive(itemsPerPage * (currentPageIndex + 1) < itemCount);
 		prevPageArrowMesh.SetActive(currentPageIndex > 0);
-		nextPageArrowMesh.SetActive(itemsPerPage * (currentPageIndex + 1) < num);
+		nextPageArrowMesh.SetActive(itemsPerPage * (currentPageIndex + 1) < itemCount);
 	}
 
 	private void ClearItems()
@@ -540,10 +540,10 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 		{
 			SetSellMode(!IsSellMode);
 		}
-		int num = CountCurrentMode();
+		int itemCount = CountCurrentMode();
 		// This is the number of items actually on the current page. The last page may be partial,
 		// for example 11 items at 8 per page leaves 3 on page 1.
-		int num2 = Mathf.Min(num - currentPageIndex * itemsPerPage, itemsPerPage);
+		int itemsOnPage = Mathf.Min(itemCount - currentPageIndex * itemsPerPage, itemsPerPage);
 		if (selectionIndex < 0)
 		{
 			if (currentPageIndex > 0)
@@ -562,16 +562,16 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 				selectionIndex = 0;
 			}
 		}
-		else if (selectionIndex >= num2)
+		else if (selectionIndex >= itemsOnPage)
 		{
-			if (itemsPerPage * (currentPageIndex + 1) < num)
+			if (itemsPerPage * (currentPageIndex + 1) < itemCount)
 			{
 				// Moving past the end carries the overshoot onto the next page. If that page is
 				// shorter, the selection resets to slot 0.
 				selectionIndex -= itemsPerPage;
 				NextPage();
-				num2 = Mathf.Min(num - currentPageIndex * itemsPerPage, itemsPerPage);
-				if (selectionIndex < 0 || selectionIndex >= num2)
+				itemsOnPage = Mathf.Min(itemCount - currentPageIndex * itemsPerPage, itemsPerPage);
+				if (selectionIndex < 0 || selectionIndex >= itemsOnPage)
 				{
 					selectionIndex = 0;
 				}
@@ -579,7 +579,7 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 			else
 			{
 				// On the final page the selection clamps to the last item instead of wrapping.
-				selectionIndex = num2 - 1;
+				selectionIndex = itemsOnPage - 1;
 			}
 		}
 		UpdateSelection();
@@ -611,8 +611,8 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 	{
 		// This uses CurrentSourceItemCount rather than CountCurrentMode, so the pageItems.Count
 		// check is what actually stops indexing past the items spawned so far.
-		int num = Mathf.Min(CurrentSourceItemCount - currentPageIndex * itemsPerPage, itemsPerPage);
-		if (selectionIndex >= num || selectionIndex < 0 || selectionIndex >= pageItems.Count)
+		int itemsOnPage = Mathf.Min(CurrentSourceItemCount - currentPageIndex * itemsPerPage, itemsPerPage);
+		if (selectionIndex >= itemsOnPage || selectionIndex < 0 || selectionIndex >= pageItems.Count)
 		{
 			HandInteraction.rightHand.SetHighlightTrigger(null);
 			if (lastSelection != null)
@@ -724,7 +724,7 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 		// Items are spawned one per pass, and the pass stops once the page is full or every item
 		// in the current mode has been placed. ResetPage must have set currentItemIndex to the
 		// first index of the page.
-		int num = currentItemIndex;
+		int itemIndex = currentItemIndex;
 		if (currentItemIndex >= nextPageItemIndex || currentItemIndex >= CountCurrentMode())
 		{
 			return;
@@ -737,89 +737,89 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 		// an interaction the vendor branch is never reached, even if a vendor is set.
 		if (!IsSellMode && inventoryTypeMode == InventoryItem.InventoryItemType.DEFAULT && worldInteraction != null)
 		{
-			itemData = PlayerInventory.instance.GetItemAtIndex(num, worldInteraction);
+			itemData = PlayerInventory.instance.GetItemAtIndex(itemIndex, worldInteraction);
 		}
 		else if (CurrentVendor == null || IsSellMode)
 		{
-			itemData = ((inventoryTypeMode == InventoryItem.InventoryItemType.DEFAULT) ? PlayerInventory.instance.GetItemAtIndex(num) : PlayerInventory.instance.GetItemAtIndex(num, inventoryTypeMode));
+			itemData = ((inventoryTypeMode == InventoryItem.InventoryItemType.DEFAULT) ? PlayerInventory.instance.GetItemAtIndex(itemIndex) : PlayerInventory.instance.GetItemAtIndex(itemIndex, inventoryTypeMode));
 		}
 		else
 		{
-			itemData = CurrentVendor.GetItemAtIndex(num);
+			itemData = CurrentVendor.GetItemAtIndex(itemIndex);
 		}
 		// Instances are pooled by source prefab, so each prefab has at most one live copy.
 		// ClearItems hands the copy back to the pool when a page is torn down.
-		if (!pooledItems.TryGetValue(itemData.itemPrefab, out var value))
+		if (!pooledItems.TryGetValue(itemData.itemPrefab, out var item))
 		{
-			value = UnityEngine.Object.Instantiate(itemData.itemPrefab.gameObject, base.transform).GetComponent<InventoryItem>();
-			value.Init(itemData.itemPrefab);
+			item = UnityEngine.Object.Instantiate(itemData.itemPrefab.gameObject, base.transform).GetComponent<InventoryItem>();
+			item.Init(itemData.itemPrefab);
 		}
-		value.SetQuantity(itemData.itemCount);
-		Vector3 vector;
+		item.SetQuantity(itemData.itemCount);
+		Vector3 itemPos;
 		// This is the slot within the page. For example, with 8 items per page on page 2, item
 		// index 19 lands in slot 3.
-		int num2 = currentItemIndex - itemsPerPage * currentPageIndex;
+		int slot = currentItemIndex - itemsPerPage * currentPageIndex;
 		// Hand-placed locations take priority over the computed arc for as many slots as are
 		// assigned. Later slots fall back to CalculateItemPlacement.
-		if (itemLocations.Length > num2)
+		if (itemLocations.Length > slot)
 		{
-			vector = itemLocations[num2].position;
+			itemPos = itemLocations[slot].position;
 		}
 		else
 		{
-			vector = panelRoot.transform.TransformPoint(CalculateItemPlacement(currentItemIndex));
+			itemPos = panelRoot.transform.TransformPoint(CalculateItemPlacement(currentItemIndex));
 		}
 		// This is a discount multiplier applied to vendor prices. For example, a price of 100 with
 		// a multiplier of 0.8 shows 80. FloorToInt always rounds down.
 		float multiplier = FlyingPetBrain.pet.buffable.Calculate(1f, BuffDefinition.BuffCategory.DISCOUNT);
-		value.transform.position = vector;
-		if (num2 < sellValueElements.Length)
+		item.transform.position = itemPos;
+		if (slot < sellValueElements.Length)
 		{
 			// Sell value labels are created on demand per slot and then kept. They are positioned
 			// only when created, so later moves of itemLocations do not carry over to them.
-			if (sellValueElements[num2] == null)
+			if (sellValueElements[slot] == null)
 			{
-				sellValueElements[num2] = UnityEngine.Object.Instantiate(sellValuePrefab, base.transform);
-				sellValueElements[num2].transform.position = vector;
+				sellValueElements[slot] = UnityEngine.Object.Instantiate(sellValuePrefab, base.transform);
+				sellValueElements[slot].transform.position = itemPos;
 			}
 			if (CurrentVendor != null)
 			{
 				if (IsSellMode)
 				{
-					sellValueElements[num2].Show(itemData.itemPrefab.SellValue);
+					sellValueElements[slot].Show(itemData.itemPrefab.SellValue);
 				}
 				else if ((itemData.itemPrefab.Unique && PlayerInventory.instance.GetItemCount(itemData.itemPrefab) > 0) || itemData.vendorPrice == -1)
 				{
-					sellValueElements[num2].ShowSoldOut();
+					sellValueElements[slot].ShowSoldOut();
 				}
 				else
 				{
-					sellValueElements[num2].Show(Mathf.FloorToInt(itemData.vendorPrice * multiplier));
+					sellValueElements[slot].Show(Mathf.FloorToInt(itemData.vendorPrice * multiplier));
 				}
 			}
 			else
 			{
-				sellValueElements[num2].Hide();
+				sellValueElements[slot].Hide();
 			}
 		}
-		if (num2 >= itemLocations.Length)
+		if (slot >= itemLocations.Length)
 		{
 			if (!makeFlat)
 			{
-				value.transform.localRotation = Quaternion.identity;
-				value.transform.forward = (panelRoot.transform.position - value.transform.position).Flatten(0f).normalized;
+				item.transform.localRotation = Quaternion.identity;
+				item.transform.forward = (panelRoot.transform.position - item.transform.position).Flatten(0f).normalized;
 			}
 			else
 			{
-				value.transform.localRotation = flatItemRotation;
+				item.transform.localRotation = flatItemRotation;
 			}
 		}
 		else
 		{
-			value.transform.rotation = itemLocations[num2].rotation;
+			item.transform.rotation = itemLocations[slot].rotation;
 		}
-		value.gameObject.SetActive(value: true);
-		pageItems.Add(value);
+		item.gameObject.SetActive(value: true);
+		pageItems.Add(item);
 		currentItemIndex++;
 	}
 
@@ -827,29 +827,29 @@ public class PlayerInventoryUI : PanelUIRoot.PanelUIBase
 	{
 		// This is the vertical offset of the top row, chosen so the rows are centred on the root.
 		// For example, 3 rows at 0.2 spacing start at +0.2 and run to -0.2.
-		float num = rowSpacing * (float)(rowsPerPage - 1) / 2f;
-		int num2 = itemIndex - itemsPerPage * currentPageIndex;
-		int num3 = num2 % itemsPerRow;
-		int num4 = num2 / itemsPerRow;
-		Vector3 vector = Vector3.forward * itemDistance;
+		float topRowOffset = rowSpacing * (float)(rowsPerPage - 1) / 2f;
+		int slot = itemIndex - itemsPerPage * currentPageIndex;
+		int column = slot % itemsPerRow;
+		int row = slot / itemsPerRow;
+		Vector3 offset = Vector3.forward * itemDistance;
 		// With a single column the angle is left out, which avoids dividing by zero in
 		// (itemsPerRow - 1). Otherwise the columns are spread evenly across totalAnglePerPage,
 		// centred on forward. For example, 4 columns over 90 degrees sit at -45, -15, 15 and 45.
 		if (itemsPerRow > 1)
 		{
-			float num5 = totalAnglePerPage / (float)(itemsPerRow - 1);
-			float angle = num5 * (float)num3 - totalAnglePerPage / 2f;
-			vector = Quaternion.AngleAxis(angle, Vector3.up) * vector;
+			float angleStep = totalAnglePerPage / (float)(itemsPerRow - 1);
+			float angle = angleStep * (float)column - totalAnglePerPage / 2f;
+			offset = Quaternion.AngleAxis(angle, Vector3.up) * offset;
 		}
-		Vector3 vector2 = Vector3.up * (num - rowSpacing * (float)num4);
+		Vector3 rowOffset = Vector3.up * (topRowOffset - rowSpacing * (float)row);
 		// Flat mode keeps the angled sideways offset but drops the depth change, so every item
 		// sits on the plane at itemDistance.
 		if (makeFlat)
 		{
-			Vector3 vector3 = Vector3.forward * itemDistance;
-			vector = Vector3.ProjectOnPlane(vector - vector3, Vector3.forward) + vector3;
+			Vector3 planeOffset = Vector3.forward * itemDistance;
+			offset = Vector3.ProjectOnPlane(offset - planeOffset, Vector3.forward) + planeOffset;
 		}
-		return vector + vector2;
+		return offset + rowOffset;
 	}
 
 	public void ItemTaken()

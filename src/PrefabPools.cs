@@ -58,11 +58,11 @@ public class PrefabPools : MonoBehaviour
 
 	public PooledPrefab GetInstance(PooledPrefab prefab, Transform newParent = null, bool stealInstance = false, bool forceWorldPosition = false)
 	{
-		int num = -1;
+		int sceneIndex = -1;
 		if (newParent != null)
 		{
 			Scene scene = newParent.gameObject.scene;
-			num = scene.buildIndex;
+			sceneIndex = scene.buildIndex;
 			// Spawns into a scene being unloaded are refused, so they cannot outlive their scene.
 			if (newParent != null && scene.IsValid() && OLSceneManager.instance.IsUnloadingScene(scene.buildIndex))
 			{
@@ -74,22 +74,22 @@ public class PrefabPools : MonoBehaviour
 			if (this.pools[i].Prefab == prefab)
 			{
 				PrefabPools.PoolDefinition poolDefinition = this.pools[i];
-				int num2 = int.MaxValue;
-				int num3 = 0;
+				int oldestFrame = int.MaxValue;
+				int oldestIndex = 0;
 				// Returns the first free instance, otherwise remembers the one taken out earliest.
 				for (int j = 0; j < poolDefinition.instances.Length; j++)
 				{
 					if (poolDefinition.instances[j].IsInPool)
 					{
 						poolDefinition.instances[j].TakeFromPool(newParent, forceWorldPosition);
-						this.AddSceneInstance(poolDefinition.instances[j], num);
+						this.AddSceneInstance(poolDefinition.instances[j], sceneIndex);
 						return poolDefinition.instances[j];
 					}
 					int unpooledFrame = poolDefinition.instances[j].UnpooledFrame;
-					if (unpooledFrame < num2)
+					if (unpooledFrame < oldestFrame)
 					{
-						num2 = unpooledFrame;
-						num3 = j;
+						oldestFrame = unpooledFrame;
+						oldestIndex = j;
 					}
 				}
 				// A full pool without stealing gives null, which callers must handle.
@@ -99,12 +99,12 @@ public class PrefabPools : MonoBehaviour
 				}
 				// The stolen instance is told first, returned to run its return handlers, then
 				// taken again for the new owner.
-				this.RemoveSceneInstance(poolDefinition.instances[num3]);
-				poolDefinition.instances[num3].StealFromPool();
-				poolDefinition.instances[num3].ReturnToPool();
-				poolDefinition.instances[num3].TakeFromPool(newParent, forceWorldPosition);
-				this.AddSceneInstance(poolDefinition.instances[num3], num);
-				return poolDefinition.instances[num3];
+				this.RemoveSceneInstance(poolDefinition.instances[oldestIndex]);
+				poolDefinition.instances[oldestIndex].StealFromPool();
+				poolDefinition.instances[oldestIndex].ReturnToPool();
+				poolDefinition.instances[oldestIndex].TakeFromPool(newParent, forceWorldPosition);
+				this.AddSceneInstance(poolDefinition.instances[oldestIndex], sceneIndex);
+				return poolDefinition.instances[oldestIndex];
 			}
 		}
 		// Unknown prefabs log an error and give null rather than creating objects.
@@ -181,15 +181,15 @@ public class PrefabPools : MonoBehaviour
 			List<PooledPrefab> list = this.instancesByScene[buildIndex];
 			// Returns at most 4 instances per call; true means the scene's list is now empty, so a
 			// caller can spread unloading over frames.
-			int num = Mathf.Max(list.Count - 4, 0);
-			for (int i = list.Count - 1; i >= num; i--)
+			int stopIndex = Mathf.Max(list.Count - 4, 0);
+			for (int i = list.Count - 1; i >= stopIndex; i--)
 			{
 				list[i].ReturnToPool();
 				// Returning removes from the list by swap, so the index is clamped to the shrunk
 				// count.
 				i = Mathf.Min(i, list.Count);
 			}
-			return num == 0;
+			return stopIndex == 0;
 		}
 		return true;
 	}

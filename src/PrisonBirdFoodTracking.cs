@@ -54,9 +54,9 @@ public class PrisonBirdFoodTracking : MonoBehaviour
 		birdFoodObjects.Add(obj.GetComponent<PlayerPickupableObject>());
 		if (!forceBirdEat)
 		{
-			BirdEatObject component = obj.GetComponent<BirdEatObject>();
-			component.PeckOnHandOnly = true;
-			component.prioritize = false;
+			BirdEatObject eatObject = obj.GetComponent<BirdEatObject>();
+			eatObject.PeckOnHandOnly = true;
+			eatObject.prioritize = false;
 		}
 		if (spawnCount >= expectedCount)
 		{
@@ -78,16 +78,16 @@ public class PrisonBirdFoodTracking : MonoBehaviour
 		{
 			if (!forceBirdEat)
 			{
-				BirdEatObject component = birdFoodObjects[i].GetComponent<BirdEatObject>();
-				component.overridePeckRange = 0f;
-				component.prioritize = false;
+				BirdEatObject eatObject = birdFoodObjects[i].GetComponent<BirdEatObject>();
+				eatObject.overridePeckRange = 0f;
+				eatObject.prioritize = false;
 			}
 			else if (!(birdFoodObjects[i] == null) && !birdFoodObjects[i].Held && !birdFoodObjects[i].GetComponent<PlayerEatableObject>().eating)
 			{
 				birdFoodObjects[i].CanPickup = false;
-				BirdEatObject component2 = birdFoodObjects[i].GetComponent<BirdEatObject>();
-				component2.overridePeckRange = 1000f;
-				component2.prioritize = true;
+				BirdEatObject forcedEatObject = birdFoodObjects[i].GetComponent<BirdEatObject>();
+				forcedEatObject.overridePeckRange = 1000f;
+				forcedEatObject.prioritize = true;
 				FlyingPetBrain.pet.landedBehaviour.ForceQuickTurn(base.transform);
 				base.gameObject.SetActive(false);
 				break;
@@ -108,19 +108,19 @@ public class PrisonBirdFoodTracking : MonoBehaviour
 			base.enabled = false;
 		}
 		// Walks backwards because RemoveSwapAt moves the last item into the removed slot.
-		for (int num = birdFoodObjects.Count - 1; num >= 0; num--)
+		for (int i = birdFoodObjects.Count - 1; i >= 0; i--)
 		{
-			if (birdFoodObjects[num] == null || birdFoodObjects[num].Held)
+			if (birdFoodObjects[i] == null || birdFoodObjects[i].Held)
 			{
-				birdFoodObjects.RemoveSwapAt(num);
+				birdFoodObjects.RemoveSwapAt(i);
 			}
 		}
 		if (birdFoodObjects.Count == 1 && forceBirdEat)
 		{
 			birdFoodObjects[0].CanPickup = false;
-			BirdEatObject component = birdFoodObjects[0].GetComponent<BirdEatObject>();
-			component.overridePeckRange = 1000f;
-			component.prioritize = true;
+			BirdEatObject eatObject = birdFoodObjects[0].GetComponent<BirdEatObject>();
+			eatObject.overridePeckRange = 1000f;
+			eatObject.prioritize = true;
 			base.gameObject.SetActive(false);
 		}
 	}

@@ -226,54 +226,54 @@ public class Zapper : MonoBehaviour
 		{
 			targetPos = target.position;
 		}
-		Vector3 vector = targetPos - attachPos;
-		float magnitude = vector.magnitude;
-		Quaternion quaternion = Quaternion.LookRotation(targetPos - attachPos);
+		Vector3 toTarget = targetPos - attachPos;
+		float beamLength = toTarget.magnitude;
+		Quaternion beamRotation = Quaternion.LookRotation(targetPos - attachPos);
 		if (castEffectInstance)
 		{
 			castEffectInstance.transform.position = attachPos;
-			castEffectInstance.transform.rotation = quaternion;
+			castEffectInstance.transform.rotation = beamRotation;
 		}
 		if (impactEffectInstance)
 		{
 			impactEffectInstance.transform.position = targetPos;
-			impactEffectInstance.transform.rotation = quaternion;
+			impactEffectInstance.transform.rotation = beamRotation;
 		}
-		int num = Mathf.Min((int)(magnitude * pointsPerUnit) + 1, maxPointCount);
-		float num2 = magnitude / (float)(num - 1);
+		int pointCount = Mathf.Min((int)(beamLength * pointsPerUnit) + 1, maxPointCount);
+		float segmentLength = beamLength / (float)(pointCount - 1);
 		float time = zapTimer.Percent(duration);
 		// Fraction of the line covering 0.1 units; the floor of 0.21 keeps it below half, e.g. a 2
 		// unit beam gives 0.05.
-		float num3 = 0.1f / Mathf.Max(magnitude, 0.21f);
-		Vector3 normalized = vector.normalized;
-		Vector3 normalized2 = Vector3.Cross(normalized, Vector3.up).normalized;
-		Vector3 normalized3 = Vector3.Cross(normalized, normalized2).normalized;
-		Vector3 vector2 = normalized * num2;
-		Vector3 a = attachPos;
-		float num4 = Time.timeSinceLevelLoad * _noiseAnimSpeed;
-		float num5 = num4 - 50f;
-		float num6 = Time.timeSinceLevelLoad * _noisePanRate;
-		float num7 = _noiseAmplitude;
+		float edgeFraction = 0.1f / Mathf.Max(beamLength, 0.21f);
+		Vector3 beamDir = toTarget.normalized;
+		Vector3 sideAxis = Vector3.Cross(beamDir, Vector3.up).normalized;
+		Vector3 upAxis = Vector3.Cross(beamDir, sideAxis).normalized;
+		Vector3 segmentStep = beamDir * segmentLength;
+		Vector3 point = attachPos;
+		float noiseTime = Time.timeSinceLevelLoad * _noiseAnimSpeed;
+		float sideNoiseTime = noiseTime - 50f;
+		float noisePan = Time.timeSinceLevelLoad * _noisePanRate;
+		float amplitude = _noiseAmplitude;
 		if (_amplitudeOverTime != null)
 		{
-			num7 *= _amplitudeOverTime.Evaluate(time);
+			amplitude *= _amplitudeOverTime.Evaluate(time);
 		}
 		_points[0] = attachPos;
-		for (int i = 1; i < num; i++)
+		for (int i = 1; i < pointCount; i++)
 		{
-			a += vector2;
-			_points[i] = a;
-			float num8 = (float)i * num2 * _noiseScale + num6;
-			float num9 = num7;
+			point += segmentStep;
+			_points[i] = point;
+			float noiseX = (float)i * segmentLength * _noiseScale + noisePan;
+			float pointAmplitude = amplitude;
 			if (_amplitudeCurve != null)
 			{
-				float time2 = (float)i / (float)(num - 1);
-				num9 *= _amplitudeCurve.Evaluate(time2);
+				float pointFraction = (float)i / (float)(pointCount - 1);
+				pointAmplitude *= _amplitudeCurve.Evaluate(pointFraction);
 			}
-			_points[i] += normalized3 * (Mathf.PerlinNoise(num8, num4) * 2f - 1f) * num9;
-			_points[i] += normalized2 * (Mathf.PerlinNoise(num8, num5) * 2f - 1f) * num9;
+			_points[i] += upAxis * (Mathf.PerlinNoise(noiseX, noiseTime) * 2f - 1f) * pointAmplitude;
+			_points[i] += sideAxis * (Mathf.PerlinNoise(noiseX, sideNoiseTime) * 2f - 1f) * pointAmplitude;
 		}
-		lineRenderer.positionCount = num;
+		lineRenderer.positionCount = pointCount;
 		lineRenderer.SetPositions(_points);
 		// The gradient's alpha sets the peak alpha of the middle keys while both end keys stay at
 		// zero.
@@ -281,9 +281,9 @@ public class Zapper : MonoBehaviour
 		colorKeys[0].color = colorKey;
 		colorKeys[1].color = colorKey;
 		alphaKeys[1].alpha = colorKey.a;
-		alphaKeys[1].time = num3 * 0.9f;
+		alphaKeys[1].time = edgeFraction * 0.9f;
 		alphaKeys[2].alpha = colorKey.a;
-		alphaKeys[2].time = 1f - num3 * 0.9f;
+		alphaKeys[2].time = 1f - edgeFraction * 0.9f;
 		gradient.SetKeys(colorKeys, alphaKeys);
 		lineRenderer.colorGradient = gradient;
 	}
