@@ -229,14 +229,14 @@ public class AntiBirdTurret : MonoBehaviour, IExplosionTarget, GlobalReference.I
 			TimerManager.AddTimer(targetCheckInterval * 4f, CheckTargetAction, this);
 			return;
 		}
-		Vector3 vector = FlyingPetBrain.pet.transform.position - aimPoint.position;
-		float num = Vector3.Angle(Vector3.up, vector);
-		float magnitude = vector.magnitude;
+		Vector3 toBird = FlyingPetBrain.pet.transform.position - aimPoint.position;
+		float upAngle = Vector3.Angle(Vector3.up, toBird);
+		float magnitude = toBird.magnitude;
 		// Range is compared against distance scaled by the bird's stealth, so a stealth value
 		// below 1 lets the bird come closer unnoticed.
-		float num2 = magnitude * FlyingPetBrain.pet.Stealth;
-		bool flag = false;
-		if (num2 < maxRange && !FlyingPetBrain.pet.LandedOnHand)
+		float stealthDistance = magnitude * FlyingPetBrain.pet.Stealth;
+		bool canSeeBird = false;
+		if (stealthDistance < maxRange && !FlyingPetBrain.pet.LandedOnHand)
 		{
 			if (!combatTimer.IsSet && emissiveAnimator != null)
 			{
@@ -245,9 +245,9 @@ public class AntiBirdTurret : MonoBehaviour, IExplosionTarget, GlobalReference.I
 			Combatant = true;
 			// The ray runs the true distance along the unit direction, so stealth does not shorten
 			// the occlusion test.
-			if (num < maxUpAngle && !Physics.Raycast(aimPoint.position, vector / magnitude, magnitude, layerMask, QueryTriggerInteraction.Ignore))
+			if (upAngle < maxUpAngle && !Physics.Raycast(aimPoint.position, toBird / magnitude, magnitude, layerMask, QueryTriggerInteraction.Ignore))
 			{
-				flag = true;
+				canSeeBird = true;
 			}
 			// Each sighting extends combat by 5 seconds; only after that lapses does the turret
 			// return to idle and drop out of combat music.
@@ -262,9 +262,9 @@ public class AntiBirdTurret : MonoBehaviour, IExplosionTarget, GlobalReference.I
 			combatTimer.Clear();
 			Combatant = false;
 		}
-		if (flag != targetValid)
+		if (canSeeBird != targetValid)
 		{
-			targetValid = flag;
+			targetValid = canSeeBird;
 			// The firing flag keeps a second fire timer chain from starting while one is still
 			// running.
 			if (targetValid && !firing)
@@ -298,12 +298,12 @@ public class AntiBirdTurret : MonoBehaviour, IExplosionTarget, GlobalReference.I
 
 	protected void Update()
 	{
-		Vector3 vector = FlyingPetBrain.pet.transform.position - aimPoint.position;
+		Vector3 toBird = FlyingPetBrain.pet.transform.position - aimPoint.position;
 		// The base turns only around the vertical axis; aimTransform then pitches toward the bird.
-		rotateTransform.rotation = Quaternion.LookRotation(vector.Flatten(0f).normalized, Vector3.up);
-		Vector3 normalized = vector.normalized;
-		Vector3 normalized2 = Vector3.Cross(normalized, rotateTransform.right).normalized;
-		aimTransform.rotation = Quaternion.LookRotation(normalized, normalized2);
+		rotateTransform.rotation = Quaternion.LookRotation(toBird.Flatten(0f).normalized, Vector3.up);
+		Vector3 aimDir = toBird.normalized;
+		Vector3 aimUp = Vector3.Cross(aimDir, rotateTransform.right).normalized;
+		aimTransform.rotation = Quaternion.LookRotation(aimDir, aimUp);
 	}
 
 	protected void OnFire()
@@ -314,8 +314,8 @@ public class AntiBirdTurret : MonoBehaviour, IExplosionTarget, GlobalReference.I
 		{
 			FlyingPetBrain.pet.damageable.TakeDamage(damagePerShot, true);
 			// The knockback is scaled by the bird's damage resistance buff.
-			float num = FlyingPetBrain.pet.buffable.Calculate(1f, BuffDefinition.BuffCategory.DAMAGERESISTANCE);
-			FlyingPetBrain.pet.body.AddForce((FlyingPetBrain.pet.transform.position - aimPoint.position).normalized * impulsePerShot * num, ForceMode.Impulse);
+			float knockbackScale = FlyingPetBrain.pet.buffable.Calculate(1f, BuffDefinition.BuffCategory.DAMAGERESISTANCE);
+			FlyingPetBrain.pet.body.AddForce((FlyingPetBrain.pet.transform.position - aimPoint.position).normalized * impulsePerShot * knockbackScale, ForceMode.Impulse);
 			FlyingPetBrain.pet.Anim.SetTrigger(hitBirdTrigger);
 			TimerManager.AddTimer(fireInterval, FireAction, this);
 			if (muzzleFlashPrefab != null)

@@ -138,17 +138,17 @@ public class ResolutionUI : PanelUIRoot.PanelUIBase, IExecInt
 		/// </summary>
 		int IComparer<Resolution>.Compare(Resolution x, Resolution y)
 		{
-			float num = steppedAspectRatio((float)x.width / (float)x.height);
-			float num2 = steppedAspectRatio((float)y.width / (float)y.height);
-			if (num != num2)
+			float xAspect = steppedAspectRatio((float)x.width / (float)x.height);
+			float yAspect = steppedAspectRatio((float)y.width / (float)y.height);
+			if (xAspect != yAspect)
 			{
-				return num2.CompareTo(num);
+				return yAspect.CompareTo(xAspect);
 			}
-			int num3 = x.width * x.height;
-			int num4 = y.width * y.height;
-			if (num3 != num4)
+			int xArea = x.width * x.height;
+			int yArea = y.width * y.height;
+			if (xArea != yArea)
 			{
-				return num4.CompareTo(num3);
+				return yArea.CompareTo(xArea);
 			}
 			return y.refreshRate.CompareTo(x.refreshRate);
 		}
@@ -245,13 +245,13 @@ public class ResolutionUI : PanelUIRoot.PanelUIBase, IExecInt
 		List<Resolution> list = new List<Resolution>();
 		// Assumes Screen.resolutions has at least one entry; an empty array throws here.
 		list.Add(resolutions[0]);
-		int num = 0;
+		int lastIndex = 0;
 		for (int i = 1; i < resolutions.Length; i++)
 		{
-			if (list[num].width != resolutions[i].width || list[num].height != resolutions[i].height)
+			if (list[lastIndex].width != resolutions[i].width || list[lastIndex].height != resolutions[i].height)
 			{
 				list.Add(resolutions[i]);
-				num++;
+				lastIndex++;
 			}
 		}
 		resolutions = list.ToArray();
@@ -308,17 +308,17 @@ public class ResolutionUI : PanelUIRoot.PanelUIBase, IExecInt
 		}
 		ClearSelection();
 		selectedResolutionIndex = index;
-		int num = PageFromIndex(index);
+		int page = PageFromIndex(index);
 		// Crossing a page boundary only switches pages; RefreshElements then selects the item
 		// because selectedResolutionIndex already points to it.
-		if (num != pageIndex)
+		if (page != pageIndex)
 		{
-			pageIndex = num;
+			pageIndex = page;
 			RefreshElements();
 			return;
 		}
-		int num2 = num * elementsPerPage;
-		elements[selectedResolutionIndex - num2].Select();
+		int pageStart = page * elementsPerPage;
+		elements[selectedResolutionIndex - pageStart].Select();
 	}
 
 	private void ClearSelection()
@@ -400,9 +400,9 @@ public class ResolutionUI : PanelUIRoot.PanelUIBase, IExecInt
 		if (Screen.fullScreen || wasFullScreen)
 		{
 			Resolution currentResolution = Screen.currentResolution;
-			int num = pageIndex * elementsPerPage;
-			int num2 = Mathf.Min(resolutions.Length - num, elementsPerPage);
-			for (int i = 0; i < num2; i++)
+			int firstIndex = pageIndex * elementsPerPage;
+			int visibleCount = Mathf.Min(resolutions.Length - firstIndex, elementsPerPage);
+			for (int i = 0; i < visibleCount; i++)
 			{
 				if (!Screen.fullScreen)
 				{
@@ -410,7 +410,7 @@ public class ResolutionUI : PanelUIRoot.PanelUIBase, IExecInt
 				}
 				else
 				{
-					elements[i].ShowAsCurrentRes(resolutions[i + num].width == currentResolution.width && resolutions[i + num].height == currentResolution.height);
+					elements[i].ShowAsCurrentRes(resolutions[i + firstIndex].width == currentResolution.width && resolutions[i + firstIndex].height == currentResolution.height);
 				}
 			}
 			wasFullScreen = Screen.fullScreen;
@@ -419,7 +419,7 @@ public class ResolutionUI : PanelUIRoot.PanelUIBase, IExecInt
 
 	protected void RefreshElements(bool findCurrentResolution = false)
 	{
-		int num = pageIndex;
+		int page = pageIndex;
 		// On opening, jumps to the page holding the screen's current size and selects it; if no
 		// entry matches, the previous page and selection remain.
 		if (findCurrentResolution)
@@ -429,50 +429,50 @@ public class ResolutionUI : PanelUIRoot.PanelUIBase, IExecInt
 			{
 				if (currentResolution.width == resolutions[i].width && currentResolution.height == resolutions[i].height)
 				{
-					num = PageFromIndex(i);
+					page = PageFromIndex(i);
 					selectedResolutionIndex = i;
 					break;
 				}
 			}
 		}
-		if (num > pageCount)
+		if (page > pageCount)
 		{
-			num = pageCount - 1;
+			page = pageCount - 1;
 		}
-		if (num < 0)
+		if (page < 0)
 		{
-			num = 0;
+			page = 0;
 		}
-		pageIndex = num;
+		pageIndex = page;
 		int j = pageIndex * elementsPerPage;
-		int num2 = 0;
+		int slot = 0;
 		// Fills slots from the first index of this page; slots past the end of the list are hidden
 		// below rather than destroyed, so they can be reused.
-		for (; num2 < elementsPerPage && j < resolutions.Length; num2++, j++)
+		for (; slot < elementsPerPage && j < resolutions.Length; slot++, j++)
 		{
-			if (elements[num2] == null)
+			if (elements[slot] == null)
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(elementPrefab, elementRoot.position, elementRoot.rotation, elementRoot);
-				elements[num2] = gameObject.GetComponent<ResolutionElement>();
+				elements[slot] = gameObject.GetComponent<ResolutionElement>();
 				// Slots are laid out row by row, e.g. with 3 per row slot 4 sits at column 1, row
 				// 1.
-				gameObject.transform.localPosition = new Vector3(elementXSpacing * (float)(num2 % elementsPerRow), elementYSpacing * (float)(num2 / elementsPerRow), 0f);
+				gameObject.transform.localPosition = new Vector3(elementXSpacing * (float)(slot % elementsPerRow), elementYSpacing * (float)(slot / elementsPerRow), 0f);
 			}
 			else
 			{
-				elements[num2].gameObject.SetActive(value: true);
+				elements[slot].gameObject.SetActive(value: true);
 			}
-			elements[num2].Init(resolutions[j]);
+			elements[slot].Init(resolutions[j]);
 			if (selectedResolutionIndex == j)
 			{
-				elements[num2].Select();
+				elements[slot].Select();
 			}
 		}
-		for (; num2 < elementsPerPage; num2++)
+		for (; slot < elementsPerPage; slot++)
 		{
-			if (elements[num2] != null)
+			if (elements[slot] != null)
 			{
-				elements[num2].gameObject.SetActive(value: false);
+				elements[slot].gameObject.SetActive(value: false);
 			}
 		}
 		prevPageArrow.SetActive(pageIndex > 0);

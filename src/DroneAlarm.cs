@@ -87,8 +87,8 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 			// Releases the previous claim first so the old target becomes available to other
 			// drones again.
 			UnsetAlarmTarget();
-			float num = float.MaxValue;
-			AlarmTargetBase alarmTargetBase = null;
+			float closestSqrDist = float.MaxValue;
+			AlarmTargetBase closestTarget = null;
 			for (int i = 0; i < myBehavior.TotalAlarmTargets; i++)
 			{
 				AlarmTargetBase alarmTarget = myBehavior.GetAlarmTarget(i);
@@ -97,14 +97,14 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 				if (alarmTarget != null && alarmTarget.ActivationPoint != null && !alarmTarget.Activated && alarmTarget.EnemyComing == null)
 				{
 					float sqrMagnitude = (alarmTarget.ActivationPoint.position - myBehavior.transform.position).sqrMagnitude;
-					if (sqrMagnitude < num)
+					if (sqrMagnitude < closestSqrDist)
 					{
-						num = sqrMagnitude;
-						alarmTargetBase = alarmTarget;
+						closestSqrDist = sqrMagnitude;
+						closestTarget = alarmTarget;
 					}
 				}
 			}
-			if (alarmTargetBase == null)
+			if (closestTarget == null)
 			{
 				// No free alarm point: chase if the player is still seen, otherwise search.
 				// Changing state here runs OnStateExit, which calls UnsetAlarmTarget before
@@ -115,9 +115,9 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 			{
 				// Claims the target so other drones skip it; UnsetAlarmTarget releases the claim
 				// on exit or when a new target is picked.
-				alarmTargetBase.EnemyComing = myBehavior.gameObject;
+				closestTarget.EnemyComing = myBehavior.gameObject;
 			}
-			currentTarget = alarmTargetBase;
+			currentTarget = closestTarget;
 		}
 
 		private void UnsetAlarmTarget()
@@ -137,8 +137,8 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 			float sqrMagnitude = (myBehavior.transform.position - currentTarget.ActivationPoint.position).sqrMagnitude;
 			// Arrival radius never drops below 1 unit; a GoalRadius of 3 gives a squared threshold
 			// of 9, compared against squared distance to avoid a square root.
-			float num = Mathf.Max(1f, currentTarget.GoalRadius);
-			if (sqrMagnitude < num * num)
+			float arrivalRadius = Mathf.Max(1f, currentTarget.GoalRadius);
+			if (sqrMagnitude < arrivalRadius * arrivalRadius)
 			{
 				// After one alarm is activated, the drone moves straight on to the next free one;
 				// when none remain, SetAlarmTarget leaves this state.
@@ -342,14 +342,14 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 				// Hovers above the player's head: immobilizeHeight while grabbing, chaseHeight
 				// otherwise, held at chaseRadius.
 				myBehavior.maneuver.SetGoalWithRadius(Camera.main.transform.position + Vector3.up * ((subStateMachine.state != ChasingSubStates.GRAB) ? myBehavior.chaseHeight : myBehavior.immobilizeHeight), myBehavior.chaseRadius);
-				Vector3 vector = Camera.main.transform.position - myBehavior.transform.position;
+				Vector3 toPlayer = Camera.main.transform.position - myBehavior.transform.position;
 				if (myBehavior.maneuver.stoppedAfterStun)
 				{
 					subStateMachine.SetState(ChasingSubStates.NONE);
 				}
 				else if (subStateMachine.state == ChasingSubStates.ATTACK)
 				{
-					if (vector.sqrMagnitude > myBehavior.attackRange * myBehavior.attackRange)
+					if (toPlayer.sqrMagnitude > myBehavior.attackRange * myBehavior.attackRange)
 					{
 						subStateMachine.SetState(ChasingSubStates.NONE);
 					}
@@ -362,7 +362,7 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 				{
 					// Grab breaks when horizontal distance exceeds immobilizeRange or full
 					// distance exceeds 10 units (100 squared).
-					if (vector.Flatten().sqrMagnitude > myBehavior.immobilizeRange * myBehavior.immobilizeRange || vector.sqrMagnitude > 100f)
+					if (toPlayer.Flatten().sqrMagnitude > myBehavior.immobilizeRange * myBehavior.immobilizeRange || toPlayer.sqrMagnitude > 100f)
 					{
 						subStateMachine.SetState(ChasingSubStates.NONE);
 					}
@@ -376,7 +376,7 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 					// Entry thresholds are tighter than exit thresholds (90% of range squared, 90
 					// instead of 100) so the drone does not flicker between NONE and GRAB at the
 					// boundary.
-					if (!myBehavior.maneuver.stoppedAfterStun && vector.Flatten().sqrMagnitude <= myBehavior.immobilizeRange * myBehavior.immobilizeRange * 0.9f && vector.sqrMagnitude < 90f)
+					if (!myBehavior.maneuver.stoppedAfterStun && toPlayer.Flatten().sqrMagnitude <= myBehavior.immobilizeRange * myBehavior.immobilizeRange * 0.9f && toPlayer.sqrMagnitude < 90f)
 					{
 						// The drone must stay within range for immobilizeChasingDelayTime (1.5 s
 						// by default) before grabbing; leaving range resets the wait.
@@ -395,7 +395,7 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 						immobilizeTimer.Clear();
 					}
 				}
-				else if (myBehavior.attackRange > 0f && !myBehavior.maneuver.stoppedAfterStun && vector.sqrMagnitude <= myBehavior.attackRange * myBehavior.attackRange * 0.95f)
+				else if (myBehavior.attackRange > 0f && !myBehavior.maneuver.stoppedAfterStun && toPlayer.sqrMagnitude <= myBehavior.attackRange * myBehavior.attackRange * 0.95f)
 				{
 					subStateMachine.SetState(ChasingSubStates.ATTACK);
 				}
@@ -432,21 +432,21 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 		private void PickWander(bool towardsPlayer)
 		{
 			wanderTimer.Set(UnityEngine.Random.Range(myBehavior.loseTargetWanderTimeMin, myBehavior.loseTargetWanderTimeMax));
-			Vector3 vector = UnityEngine.Random.onUnitSphere * myBehavior.loseTargetWanderDist;
+			Vector3 offset = UnityEngine.Random.onUnitSphere * myBehavior.loseTargetWanderDist;
 			// The offset is kept non-negative vertically so wander goals never go below the start
 			// height.
-			vector.y = Mathf.Abs(vector.y);
+			offset.y = Mathf.Abs(offset.y);
 			if (towardsPlayer)
 			{
 				// First wander heads to where the player was last seen, lifted by the random
 				// height only.
 				goalPos = myBehavior.lastPlayerPos;
-				goalPos.y += vector.y;
+				goalPos.y += offset.y;
 				myBehavior.maneuver.SetGoal(goalPos);
 			}
 			else
 			{
-				goalPos = myBehavior.transform.position + vector;
+				goalPos = myBehavior.transform.position + offset;
 				myBehavior.maneuver.SetGoal(goalPos);
 			}
 		}
@@ -765,13 +765,13 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 		}
 	}
 
-	private void OnDispatcherCreated(GlobalReferenceField obj)
+	private void OnDispatcherCreated(GlobalReferenceField dispatcherRef)
 	{
 		// Ignores creations after the alarm was cleared; UnsetAlarm also removes the listener.
 		if (alarmSet)
 		{
-			obj.Get<AlarmDispatcher>().AddAlarmSource(this);
-			obj.RemoveCreationListener(OnDispatcherCreated);
+			dispatcherRef.Get<AlarmDispatcher>().AddAlarmSource(this);
+			dispatcherRef.RemoveCreationListener(OnDispatcherCreated);
 		}
 	}
 
@@ -820,11 +820,11 @@ public class DroneAlarm : MonoBehaviour, IDeactivateNotify
 		{
 			return false;
 		}
-		Camera main = Camera.main;
-		if (main != null)
+		Camera cam = Camera.main;
+		if (cam != null)
 		{
-			Vector3 vector = main.transform.position.Flatten(0f);
-			if ((vector - tetherPosition).sqrMagnitude > tetherDistance * tetherDistance)
+			Vector3 playerPos = cam.transform.position.Flatten(0f);
+			if ((playerPos - tetherPosition).sqrMagnitude > tetherDistance * tetherDistance)
 			{
 				return true;
 			}

@@ -193,7 +193,7 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 
 	protected void UpdateNone()
 	{
-		bool flag = false;
+		bool canGreet = false;
 		if (!(PlayerToolHand.rightHand.CurrentTool is PlayerGrabObject playerGrabObject))
 		{
 			AbortNone();
@@ -206,9 +206,9 @@ public class HandShakeBone : MonoBehaviour, IPetTarget
 		}
 		if (PlayerToolHand.rightHand.CurrentTool is PlayerGrabObject)
 		{
-			flag = IsInHandshakeArea() && FlyingPetBrain.pet.Landed;
+			canGreet = IsInHandshakeArea() && FlyingPetBrain.pet.Landed;
 		}
-		if (!flag)
+		if (!canGreet)
 		{
 			AbortNone();
 			return;

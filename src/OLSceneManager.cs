@@ -153,11 +153,11 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 
 	private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
 	{
-		bool value = false;
-		loadingScenes.TryGetValue(scene.name, out value);
+		bool setActive = false;
+		loadingScenes.TryGetValue(scene.name, out setActive);
 		// A scene becomes active if it was requested that way or if it matches the saved desired
 		// active scene.
-		if (value || scene.name == desiredActiveScene)
+		if (setActive || scene.name == desiredActiveScene)
 		{
 			SceneManager.SetActiveScene(scene);
 		}
@@ -316,11 +316,11 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 	{
 		// Children are unloaded recursively before the parent; a child list that refers back to an
 		// ancestor would recurse without end.
-		if (childSceneDict.TryGetValue(sceneName, out var value))
+		if (childSceneDict.TryGetValue(sceneName, out var children))
 		{
-			for (int i = 0; i < value.Count; i++)
+			for (int i = 0; i < children.Count; i++)
 			{
-				UnloadScene(value[i]);
+				UnloadScene(children[i]);
 			}
 		}
 		mainLoadedScenes.Remove(sceneName);
@@ -347,12 +347,12 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 			{
 				// Only the first root object is checked. When it has a SceneUnloader, that
 				// component does a staged teardown and calls FinishUnloadScene later.
-				SceneUnloader component = Preallocations.gameObjectList[0].GetComponent<SceneUnloader>();
-				if (component != null)
+				SceneUnloader unloader = Preallocations.gameObjectList[0].GetComponent<SceneUnloader>();
+				if (unloader != null)
 				{
 					unloadedScenes[sceneByName.buildIndex] = true;
 					Preallocations.gameObjectList.Clear();
-					component.Unload();
+					unloader.Unload();
 					return;
 				}
 			}
@@ -374,18 +374,18 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 
 	public void LoadSceneChildren(SceneContainer.SceneReference[] childScenes, string parentScene, bool clearChildList)
 	{
-		if (!childSceneDict.TryGetValue(parentScene, out var value))
+		if (!childSceneDict.TryGetValue(parentScene, out var childList))
 		{
-			value = new List<string>(childScenes.Length);
-			childSceneDict.Add(parentScene, value);
+			childList = new List<string>(childScenes.Length);
+			childSceneDict.Add(parentScene, childList);
 		}
 		else if (clearChildList)
 		{
-			value.Clear();
+			childList.Clear();
 		}
 		for (int i = 0; i < childScenes.Length; i++)
 		{
-			value.Add(childScenes[i].SceneName);
+			childList.Add(childScenes[i].SceneName);
 		}
 		for (int j = 0; j < childScenes.Length; j++)
 		{
@@ -395,12 +395,12 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 
 	public void LoadSceneChild(SceneContainer.SceneReference childScene, string parentScene)
 	{
-		if (!childSceneDict.TryGetValue(parentScene, out var value))
+		if (!childSceneDict.TryGetValue(parentScene, out var childList))
 		{
-			value = new List<string>();
-			childSceneDict.Add(parentScene, value);
+			childList = new List<string>();
+			childSceneDict.Add(parentScene, childList);
 		}
-		value.Add(childScene.SceneName);
+		childList.Add(childScene.SceneName);
 		LoadUniqueSceneAdditiveAsync(childScene.SceneName, setActiveScene: false, isMainScene: false);
 	}
 
@@ -411,7 +411,7 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 
 	protected void Update()
 	{
-		bool flag = false;
+		bool waitForLoadingScreen = false;
 		if (sceneLoadOps.Count > 0)
 		{
 			// Operations are handled one at a time in order; a later operation waits until the
@@ -432,11 +432,11 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 				}
 				else
 				{
-					flag = true;
+					waitForLoadingScreen = true;
 				}
 			}
 		}
-		if (!flag && sceneLoadOps.Count == 0 && fadeState == LoadingFadeState.NONE)
+		if (!waitForLoadingScreen && sceneLoadOps.Count == 0 && fadeState == LoadingFadeState.NONE)
 		{
 			HideLoadingScreen();
 		}
@@ -444,7 +444,7 @@ public class OLSceneManager : MonoBehaviour, IGlobalReference, GameSave.IGameSav
 		{
 			base.enabled = false;
 		}
-		else if (flag && loadingScreenIsDesired)
+		else if (waitForLoadingScreen && loadingScreenIsDesired)
 		{
 			ShowLoadingScreen();
 		}

@@ -160,8 +160,8 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 	/// </summary>
 	public void ClearAll()
 	{
-		ObjectiveDefinition[] array = allObjectives;
-		foreach (ObjectiveDefinition objectiveDefinition in array)
+		ObjectiveDefinition[] objectives = allObjectives;
+		foreach (ObjectiveDefinition objectiveDefinition in objectives)
 		{
 			if (IsObjectiveLoaded(objectiveDefinition))
 			{
@@ -179,13 +179,13 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 	/// </summary>
 	private ObjectiveRuntimeData GetRuntimeData(ObjectiveDefinition def)
 	{
-		if (!runtimeData.TryGetValue(def, out var value))
+		if (!runtimeData.TryGetValue(def, out var data))
 		{
-			value = new ObjectiveRuntimeData();
-			runtimeData.Add(def, value);
-			runtimeSaveData.Add(def.name, value);
+			data = new ObjectiveRuntimeData();
+			runtimeData.Add(def, data);
+			runtimeSaveData.Add(def.name, data);
 		}
-		return value;
+		return data;
 	}
 
 	/// <summary>
@@ -194,11 +194,11 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 	/// </summary>
 	public ObjectiveRuntimeData RequestRuntimeData(ObjectiveDefinition def)
 	{
-		if (!runtimeData.TryGetValue(def, out var value))
+		if (!runtimeData.TryGetValue(def, out var data))
 		{
 			return null;
 		}
-		return value;
+		return data;
 	}
 
 	public void LoadObjective(string definition)
@@ -227,12 +227,12 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 				definition.DoIncompleteLoadActions();
 			}
 			// The scaled vector is computed but not stored anywhere.
-			Vector3 one = Vector3.one * defaultScale;
+			Vector3 indicatorScale = Vector3.one * defaultScale;
 			if (MegamapCameraController.instance)
 			{
 				float defaultSize = MegamapCameraController.instance.DefaultSize;
-				float num = MegamapCameraController.instance.CameraSize / defaultSize;
-				one = Vector3.one * defaultScale * num;
+				float sizeRatio = MegamapCameraController.instance.CameraSize / defaultSize;
+				indicatorScale = Vector3.one * defaultScale * sizeRatio;
 			}
 			// Failed objectives stay loaded but get no reminder or indicator.
 			if (runtimeData.state == ObjectiveState.INCOMPLETE)
@@ -260,12 +260,12 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 	private void RebuildObjectiveIndicators()
 	{
 		objectiveIndicatorData.Clear();
-		Vector3 one = Vector3.one * defaultScale;
+		Vector3 indicatorScale = Vector3.one * defaultScale;
 		if (MegamapCameraController.instance)
 		{
 			float defaultSize = MegamapCameraController.instance.DefaultSize;
-			float num = MegamapCameraController.instance.CameraSize / defaultSize;
-			one = Vector3.one * defaultScale * num;
+			float sizeRatio = MegamapCameraController.instance.CameraSize / defaultSize;
+			indicatorScale = Vector3.one * defaultScale * sizeRatio;
 		}
 		foreach (KeyValuePair<ObjectiveDefinition, ObjectiveRuntimeData> loadedObjective in loadedObjectives)
 		{
@@ -290,9 +290,9 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 		{
 			return;
 		}
-		if (loadedObjectives.TryGetValue(definition, out var value))
+		if (loadedObjectives.TryGetValue(definition, out var data))
 		{
-			value.loaded = false;
+			data.loaded = false;
 			loadedObjectives.Remove(definition);
 			if (OnObjectiveChanged != null)
 			{
@@ -304,9 +304,9 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 
 	public ObjectiveDefinition GetObjective(string objectiveName)
 	{
-		if (objectiveLookup.TryGetValue(objectiveName, out var value))
+		if (objectiveLookup.TryGetValue(objectiveName, out var objective))
 		{
-			return value;
+			return objective;
 		}
 		return null;
 	}
@@ -343,9 +343,9 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 	/// </summary>
 	public ObjectiveState GetObjectiveState(ObjectiveDefinition definition)
 	{
-		if (runtimeData.TryGetValue(definition, out var value))
+		if (runtimeData.TryGetValue(definition, out var data))
 		{
-			return value.state;
+			return data.state;
 		}
 		return ObjectiveState.INCOMPLETE;
 	}
@@ -507,7 +507,7 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 	protected void Update()
 	{
 		Vector3 position = VRModeManager.instance.ActiveConfig.teleportRoot.position;
-		Vector2 vector = new Vector2(position.x, position.z);
+		Vector2 playerXZ = new Vector2(position.x, position.z);
 		// While the player is still inside the last matched objective's area, nothing else is
 		// checked, including reminder timers.
 		if (lastInRangeObjective != null && IsObjectiveActive(lastInRangeObjective))
@@ -515,8 +515,8 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 			for (int i = 0; i < lastInRangeObjective.indicatorData.Count; i++)
 			{
 				Vector3 pos = lastInRangeObjective.indicatorData[i].pos;
-				float num = lastInRangeObjective.indicatorData[i].radius * lastInRangeObjective.indicatorData[i].radius;
-				if ((new Vector2(pos.x, pos.z) - vector).sqrMagnitude < num)
+				float sqrRadius = lastInRangeObjective.indicatorData[i].radius * lastInRangeObjective.indicatorData[i].radius;
+				if ((new Vector2(pos.x, pos.z) - playerXZ).sqrMagnitude < sqrRadius)
 				{
 					return;
 				}
@@ -531,11 +531,11 @@ public class ObjectiveManager : MonoBehaviour, GlobalReference.IGlobalReference,
 			}
 			for (int j = 0; j < loadedObjective.Key.indicatorData.Count; j++)
 			{
-				Vector3 pos2 = loadedObjective.Key.indicatorData[j].pos;
-				float num2 = loadedObjective.Key.indicatorData[j].radius * loadedObjective.Key.indicatorData[j].radius;
+				Vector3 pos = loadedObjective.Key.indicatorData[j].pos;
+				float sqrRadius = loadedObjective.Key.indicatorData[j].radius * loadedObjective.Key.indicatorData[j].radius;
 				// Squared distances avoid a square root; a radius of 3 compares against 9. The
 				// listener fires every frame while inside, until a match is cached.
-				if ((new Vector2(pos2.x, pos2.z) - vector).sqrMagnitude < num2)
+				if ((new Vector2(pos.x, pos.z) - playerXZ).sqrMagnitude < sqrRadius)
 				{
 					lastInRangeObjective = loadedObjective.Key;
 					if (OnObjectiveChanged != null)

@@ -574,9 +574,9 @@ public class PlayerWhistle : PlayerPointingTool, IPetTarget
 			hand.whistle = false;
 	}
 
-	protected void SetCallRequiredCount( int num )
+	protected void SetCallRequiredCount( int count )
 	{
-		this.callRequiredCount = -num;
+		this.callRequiredCount = -count;
 	}
 
 	protected void ResetExtraWhistleCount()

@@ -83,14 +83,14 @@ public class SteamVRHandHandler : HandHandlerBase
     {
         if (!this.skeletonAction.GetActive(this.steamInputSource))
         {
-            SteamVR_Action_Pose skeletonAction = this.poseAction;
+            SteamVR_Action_Pose fallbackPose = this.poseAction;
             // The fallback is held off until 0.5 s after the skeleton was last active, so a brief
             // skeletal dropout leaves the hand as it was instead of snapping to the controller
             // pose. If the fallback action is also inactive, nothing is updated and the flags keep
             // their previous values.
-            if (!this.skeletonWasValidTimer.UnsetOrFinished || !skeletonAction.GetActive(this.steamInputSource))
+            if (!this.skeletonWasValidTimer.UnsetOrFinished || !fallbackPose.GetActive(this.steamInputSource))
                 return;
-            skeletonAction.UpdateTransform(this.steamInputSource, this.transform.parent);
+            fallbackPose.UpdateTransform(this.steamInputSource, this.transform.parent);
             // Without skeletal data the poses come from the grab buttons. Holding an item counts
             // as a fist and anything else counts as a handshake, so exactly one of the two is
             // always true in this branch.
@@ -105,11 +105,11 @@ public class SteamVRHandHandler : HandHandlerBase
             this.skeletonWasValidTimer.Set(0.5f);
             this.skeletonAction.UpdateTransform(this.steamInputSource, this.transform.parent);
             this.olHandAnimator.Knuckles = true;
-            float num1;
-            float num2;
-            float num3;
-            float num4;
-            float num5;
+            float thumbCurl;
+            float indexCurl;
+            float middleCurl;
+            float ringCurl;
+            float pinkyCurl;
             switch (this.skeletonMode)
             {
                 case SkeletonMode.AUX:
@@ -117,44 +117,44 @@ public class SteamVRHandHandler : HandHandlerBase
                     // HandSkeletonBone. Each curl is the length of that bone's position vector in
                     // the configured transform space.
                     Vector3[] bonePositions = this.skeletonAction.GetBonePositions(this.steamInputSource);
-                    num1 = bonePositions[26].magnitude;
-                    num2 = bonePositions[27].magnitude;
-                    num3 = bonePositions[28].magnitude;
-                    num4 = bonePositions[29].magnitude;
-                    num5 = bonePositions[30].magnitude;
+                    thumbCurl = bonePositions[26].magnitude;
+                    indexCurl = bonePositions[27].magnitude;
+                    middleCurl = bonePositions[28].magnitude;
+                    ringCurl = bonePositions[29].magnitude;
+                    pinkyCurl = bonePositions[30].magnitude;
                     break;
                 case SkeletonMode.TIPS:
                     // Indices 5, 10, 15, 20 and 25 are the last bone of each finger (Thumb3, then
                     // IndexFinger4 through PinkyFinger4). As in AUX mode, each curl is the length
                     // of the position vector.
-                    Vector3[] bonePositions1 = this.skeletonAction.GetBonePositions(this.steamInputSource);
-                    num1 = bonePositions1[5].magnitude;
-                    num2 = bonePositions1[10].magnitude;
-                    num3 = bonePositions1[15].magnitude;
-                    num4 = bonePositions1[20].magnitude;
-                    num5 = bonePositions1[25].magnitude;
+                    Vector3[] tipPositions = this.skeletonAction.GetBonePositions(this.steamInputSource);
+                    thumbCurl = tipPositions[5].magnitude;
+                    indexCurl = tipPositions[10].magnitude;
+                    middleCurl = tipPositions[15].magnitude;
+                    ringCurl = tipPositions[20].magnitude;
+                    pinkyCurl = tipPositions[25].magnitude;
                     break;
                 case SkeletonMode.BONE2ROTATION:
                     // This uses the z rotation of Thumb2, IndexFinger1, MiddleFinger1, RingFinger1
                     // and PinkyFinger1. The thumb has its own calibration range.
                     Quaternion[] boneRotations = this.skeletonAction.GetBoneRotations(this.steamInputSource);
-                    num1 = this.ConvertAngle(boneRotations[4].eulerAngles.z, 25f, -50f);
-                    num2 = this.ConvertAngle(boneRotations[7].eulerAngles.z, -10f, -60f);
-                    num3 = this.ConvertAngle(boneRotations[12].eulerAngles.z, -10f, -60f);
-                    num4 = this.ConvertAngle(boneRotations[17].eulerAngles.z, -10f, -60f);
-                    num5 = this.ConvertAngle(boneRotations[22].eulerAngles.z, -10f, -60f);
+                    thumbCurl = this.ConvertAngle(boneRotations[4].eulerAngles.z, 25f, -50f);
+                    indexCurl = this.ConvertAngle(boneRotations[7].eulerAngles.z, -10f, -60f);
+                    middleCurl = this.ConvertAngle(boneRotations[12].eulerAngles.z, -10f, -60f);
+                    ringCurl = this.ConvertAngle(boneRotations[17].eulerAngles.z, -10f, -60f);
+                    pinkyCurl = this.ConvertAngle(boneRotations[22].eulerAngles.z, -10f, -60f);
                     break;
                 default:
                     // An unknown mode reports fully open fingers, so no fist is detected and the
                     // hand always reads as a handshake.
-                    num5 = num4 = num3 = num2 = num1 = 0.0f;
+                    pinkyCurl = ringCurl = middleCurl = indexCurl = thumbCurl = 0.0f;
                     break;
             }
-            this.olHandAnimator.UpdateFingerCurls(num1, num2, num3, num4, num5, this.GripForce);
-            // A fist needs every finger curl above 0.9. A handshake only looks at num2, the index
+            this.olHandAnimator.UpdateFingerCurls(thumbCurl, indexCurl, middleCurl, ringCurl, pinkyCurl, this.GripForce);
+            // A fist needs every finger curl above 0.9. A handshake only looks at indexCurl, the index
             // finger, which must be under 0.5.
-            this.fist = num1 > 0.9f && num2 > 0.9f && num3 > 0.9f && num4 > 0.9f && num5 > 0.9f;
-            this.handshake = num2 < 0.5f;
+            this.fist = thumbCurl > 0.9f && indexCurl > 0.9f && middleCurl > 0.9f && ringCurl > 0.9f && pinkyCurl > 0.9f;
+            this.handshake = indexCurl < 0.5f;
         }
     }
 

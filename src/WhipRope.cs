@@ -119,42 +119,42 @@ public class WhipRope : MonoBehaviour
 				_noiseAmplitudeScale = _noiseAmplitudeTargetScale;
 			}
 		}
-		float num = Vector3.Distance(_startPos, _targetPos);
+		float distance = Vector3.Distance(_startPos, _targetPos);
 		// One point per 1/_pointsPerUnit of length plus the start point, capped; a 10 unit span at
 		// 2 per unit gives 21 points.
-		int num2 = Mathf.Min((int)(num * _pointsPerUnit) + 1, _maxPointCount);
-		// With zero distance num2 is 1 and this divides by zero, giving a non-finite spacing.
-		float num3 = num / (float)(num2 - 1);
-		Vector3 normalized = (_targetPos - _startPos).normalized;
+		int pointCount = Mathf.Min((int)(distance * _pointsPerUnit) + 1, _maxPointCount);
+		// With zero distance pointCount is 1 and this divides by zero, giving a non-finite spacing.
+		float spacing = distance / (float)(pointCount - 1);
+		Vector3 direction = (_targetPos - _startPos).normalized;
 		// When the line runs straight up or down this cross product is zero and the side axes
 		// vanish, so noise disappears.
-		Vector3 normalized2 = Vector3.Cross(normalized, Vector3.up).normalized;
-		Vector3 normalized3 = Vector3.Cross(normalized, normalized2).normalized;
-		Vector3 vector = normalized * num3;
-		Vector3 a = _startPos;
-		_lineRenderer.positionCount = num2;
-		points[0] = a;
-		float num4 = Time.timeSinceLevelLoad * _noiseAnimSpeed;
+		Vector3 sideAxis = Vector3.Cross(direction, Vector3.up).normalized;
+		Vector3 upAxis = Vector3.Cross(direction, sideAxis).normalized;
+		Vector3 step = direction * spacing;
+		Vector3 pos = _startPos;
+		_lineRenderer.positionCount = pointCount;
+		points[0] = pos;
+		float noiseTime = Time.timeSinceLevelLoad * _noiseAnimSpeed;
 		// Offsetting the second sample row by 50 keeps the two perpendicular offsets from moving
 		// in step.
-		float num5 = num4 - 50f;
-		float num6 = Time.timeSinceLevelLoad * _noisePanRate;
-		float num7 = _noiseAmplitude * _noiseAmplitudeScale;
-		for (int i = 1; i < num2; i++)
+		float offsetNoiseTime = noiseTime - 50f;
+		float panOffset = Time.timeSinceLevelLoad * _noisePanRate;
+		float amplitude = _noiseAmplitude * _noiseAmplitudeScale;
+		for (int i = 1; i < pointCount; i++)
 		{
-			a += vector;
-			points[i] = a;
-			float num8 = (float)i * num3 * _noiseScale + num6;
-			float num9 = num7;
+			pos += step;
+			points[i] = pos;
+			float noiseX = (float)i * spacing * _noiseScale + panOffset;
+			float pointAmplitude = amplitude;
 			if (_amplitudeCurve != null)
 			{
-				float time = (float)i / (float)(num2 - 1);
-				num9 *= _amplitudeCurve.Evaluate(time);
+				float time = (float)i / (float)(pointCount - 1);
+				pointAmplitude *= _amplitudeCurve.Evaluate(time);
 			}
-			points[i] += normalized3 * (Mathf.PerlinNoise(num8, num4) * 2f - 1f) * num9;
-			points[i] += normalized2 * (Mathf.PerlinNoise(num8, num5) * 2f - 1f) * num9;
+			points[i] += upAxis * (Mathf.PerlinNoise(noiseX, noiseTime) * 2f - 1f) * pointAmplitude;
+			points[i] += sideAxis * (Mathf.PerlinNoise(noiseX, offsetNoiseTime) * 2f - 1f) * pointAmplitude;
 		}
-		// The whole array is passed, but positionCount limits the line to the first num2 entries.
+		// The whole array is passed, but positionCount limits the line to the first pointCount entries.
 		_lineRenderer.SetPositions(points);
 	}
 }
