@@ -25,7 +25,7 @@ public class CollisionSounds : CollisionSoundType
 		}
 		
 		CollisionSoundType.SoundCollisionTypes soundCollisionTypes = CollisionSoundType.SoundCollisionTypes.DEFAULT;
-		bool flag = false;
+		bool typeFound = false;
 		
 		if (collision.rigidbody != null)
 		{
@@ -43,21 +43,21 @@ public class CollisionSounds : CollisionSoundType
 					return;
 				}
 				soundCollisionTypes = collisionSounds.myType;
-				flag = true;
+				typeFound = true;
 			}
 		}
 		
-		if (!flag)
+		if (!typeFound)
 		{
 			CollisionSoundType collisionSoundType = collision.gameObject.GetComponent<CollisionSoundType>();
 			if (collisionSoundType != null)
 			{
 				soundCollisionTypes = collisionSoundType.MyType;
-				flag = true;
+				typeFound = true;
 			}
 		}
 		
-		if (!flag)
+		if (!typeFound)
 		{
 			WalkableObject walkableObject = collision.gameObject.GetComponent<WalkableObject>();
 			if (walkableObject != null)
@@ -92,27 +92,27 @@ public class CollisionSounds : CollisionSoundType
 		// With one entry it is always used; otherwise an unmatched type falls back to entry 0.
 		if (this.soundData.Length != 1)
 		{
-			for (int num = 0; num < this.soundData.Length; num++)
+			for (int i = 0; i < this.soundData.Length; i++)
 			{
-				if (this.soundData[num].otherType == soundCollisionTypes)
+				if (this.soundData[i].otherType == soundCollisionTypes)
 				{
-					float single = this.soundData[num].relativeSpeedToVolume.Evaluate(collision.relativeVelocity.magnitude);
+					float volume = this.soundData[i].relativeSpeedToVolume.Evaluate(collision.relativeVelocity.magnitude);
 					// A negative curve value means the speed is too low and no sound plays.
-					if (single < 0f)
+					if (volume < 0f)
 					{
 						return;
 					}
-					DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtVector3AndForget(this.soundData[num].masterAudioSound, collision.contacts[0].point, single, null, 0f, null);
+					DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtVector3AndForget(this.soundData[i].masterAudioSound, collision.contacts[0].point, volume, null, 0f, null);
 					return;
 				}
 			}
 		}
-		float magnitude = this.soundData[0].relativeSpeedToVolume.Evaluate(collision.relativeVelocity.magnitude);
-		if (magnitude < 0f)
+		float defaultVolume = this.soundData[0].relativeSpeedToVolume.Evaluate(collision.relativeVelocity.magnitude);
+		if (defaultVolume < 0f)
 		{
 			return;
 		}
-		DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtVector3AndForget(this.soundData[0].masterAudioSound, collision.contacts[0].point, magnitude, null, 0f, null);
+		DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtVector3AndForget(this.soundData[0].masterAudioSound, collision.contacts[0].point, defaultVolume, null, 0f, null);
 	}
 	
 	[Serializable]

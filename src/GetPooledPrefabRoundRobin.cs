@@ -115,10 +115,10 @@ public class GetPooledPrefabRoundRobin : GetPooledPrefabBase
 				this.currentSetIndex = (this.currentSetIndex + 1) % ((this.list.Count + this.totalInstances - 1) / this.totalInstances);
 				TimerManager.AddTimer(this.interval, this.OnTimerAction, null);
 			}
-			int num = this.currentSetIndex * this.totalInstances;
+			int setStart = this.currentSetIndex * this.totalInstances;
 			// Clamped because the list can shrink or not fill the last set.
-			int num2 = Mathf.Min(this.list.Count, num + this.totalInstances);
-			for (int i = num; i < num2; i++)
+			int setEnd = Mathf.Min(this.list.Count, setStart + this.totalInstances);
+			for (int i = setStart; i < setEnd; i++)
 			{
 				if (this.list[i] == null)
 				{

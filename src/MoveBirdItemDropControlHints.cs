@@ -124,7 +124,7 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 
 		// Remembers whether a drop-off flight was cut short, so the 10 s timeout is restarted only
 		// then.
-		bool flag = _flyingToDropOff;
+		bool wasFlyingToDropOff = _flyingToDropOff;
 		_flyingToDropOff = false;
 		if (ftt != null)
 		{
@@ -152,7 +152,7 @@ public class MoveBirdItemDropControlHints : MoveControlHintsBase, HintManager.IH
 				FlyingPetBrain.OnLandedEvent += onLandedEventAction;
 			}
 		}
-		if (!_flyingToDropOff && flag)
+		if (!_flyingToDropOff && wasFlyingToDropOff)
 			RestartAutoShutdown();
 		_itemDropState = itemDropStateEnum.NONE;
 		if (!updateHandle.IsValid)

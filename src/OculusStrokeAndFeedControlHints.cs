@@ -163,8 +163,8 @@ public class OculusStrokeAndFeedControlHints : OculusControlHintsBase, HintManag
 		if (!_hasBeenStroked)
 		{
 			// Stroking while stroke-feeding does not count toward the stroke goal.
-			bool flag = FlyingPetBrain.pet.StrokePet.stroking && !FlyingPetBrain.pet.StrokePet.strokeFeeding;
-			if (flag)
+			bool isStroking = FlyingPetBrain.pet.StrokePet.stroking && !FlyingPetBrain.pet.StrokePet.strokeFeeding;
+			if (isStroking)
 			{
 				_strokeTimeAccum += Time.deltaTime;
 				// Time adds up over separate strokes; past 2 seconds in total, e.g. 1.5 s plus 0.6

@@ -15,8 +15,8 @@ public class OptionToggleActive : MonoBehaviour
 	protected void Awake()
 	{
 		// Any nonzero option value counts as on; invert flips the result.
-		bool flag = Options.GetOption(option) != 0;
-		target.SetActive(flag != invert);
+		bool isOn = Options.GetOption(option) != 0;
+		target.SetActive(isOn != invert);
 		Options.OnOptionChanged += OnOptionChanged;
 	}
 
@@ -30,8 +30,8 @@ public class OptionToggleActive : MonoBehaviour
 		// COUNT is treated as all options changed, so the target is rechecked.
 		if (opt == option || opt == Options.AllOptions.COUNT)
 		{
-			bool flag = Options.GetOption(option) != 0;
-			target.SetActive(flag != invert);
+			bool isOn = Options.GetOption(option) != 0;
+			target.SetActive(isOn != invert);
 		}
 	}
 }

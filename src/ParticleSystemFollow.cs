@@ -22,7 +22,7 @@ public class ParticleSystemFollow : MonoBehaviour {
 	}
 
 	void LateUpdate () {
-		int num = _ps.GetParticles(_particles);
+		int particleCount = _ps.GetParticles(_particles);
 		var worldToLocal = _target.worldToLocalMatrix;
 		var rotate = _target.rotation;
 		var worldPosition = _target.position;
@@ -31,7 +31,7 @@ public class ParticleSystemFollow : MonoBehaviour {
 		// particles along with the target's movement since last frame.
 		var skew = worldToLocal.inverse * _prevWorldToLocal;
 		
-		for (int i = 0; i < num; i++) {
+		for (int i = 0; i < particleCount; i++) {
 			// Age runs from 0 at birth to 1 at death. For example, 1 s remaining of a 4 s lifetime
 			// gives 0.75.
 			var age = 1 - Mathf.Clamp01(_particles[i].remainingLifetime / _particles[i].startLifetime);
@@ -50,7 +50,7 @@ public class ParticleSystemFollow : MonoBehaviour {
 		}
 
 		
-		_ps.SetParticles(_particles, num);
+		_ps.SetParticles(_particles, particleCount);
 		// Stored only after all particles are moved, so the next frame measures motion from this
 		// one.
 		_prevWorldToLocal = worldToLocal;

@@ -38,9 +38,9 @@ public class ParticleSystemHMDRollCorrection : MonoBehaviour {
 	}
 
 	public void CorrectRoll (float rollOffset, float roll) {
-		int num = _ps.GetParticles(_particles);
+		int particleCount = _ps.GetParticles(_particles);
 		
-		for (int i = 0; i < num; i++) {
+		for (int i = 0; i < particleCount; i++) {
 
 			// Particles born within the last frame get the full roll instead of only the offset.
 			if (correctInitialRotation && (_particles[i].startLifetime - _particles[i].remainingLifetime) <= Time.deltaTime) {
@@ -52,6 +52,6 @@ public class ParticleSystemHMDRollCorrection : MonoBehaviour {
 			}
 		}
 
-		_ps.SetParticles(_particles, num);
+		_ps.SetParticles(_particles, particleCount);
 	}
 }

@@ -176,14 +176,14 @@ public class PlayerHandTriggerLandmark : PlayerHandTrigger
 
             // Starting the error term at half a step centres the line between cells; s+1
             // iterations cover both end cells.
-            int num = s >> 1;
+            int error = s >> 1;
             for (int i = 0; i <= s ; i++)
             {
 				SetDrawElement(lastX,lastY);
-                num += r;
-                if (num >= s)
+                error += r;
+                if (error >= s)
                 {
-                    num -= s;
+                    error -= s;
                     lastX += dx1;
                     lastY += dy1;
                 }

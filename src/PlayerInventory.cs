@@ -183,10 +183,10 @@ public class PlayerInventory : GameSave.IGameSaveMainObjectAuto, GameSave.IGameS
 			if (!this.items[i].itemPrefab.Hidden)
 			{
 				this.VisibleCount++;
-				int num = (int)this.items[i].itemPrefab.ItemType;
-				if (this.inventoryItemTypeOffsets[num] == -1)
+				int itemTypeNdx = (int)this.items[i].itemPrefab.ItemType;
+				if (this.inventoryItemTypeOffsets[itemTypeNdx] == -1)
 				{
-					this.inventoryItemTypeOffsets[num] = i;
+					this.inventoryItemTypeOffsets[itemTypeNdx] = i;
 				}
 			}
 		}
@@ -452,14 +452,14 @@ public class PlayerInventory : GameSave.IGameSaveMainObjectAuto, GameSave.IGameS
 	{
 		// This returns the index-th item the interaction can use; if there is no such item, it
 		// falls back to the first item, and an empty inventory throws.
-		int num = -1;
+		int usableIndex = -1;
 		for (int i = 0; i < items.Count; i++)
 		{
 			if (worldInteraction.CanUseItem(this.items[i].itemPrefab))
 			{
-				num++;
+				usableIndex++;
 			}
-			if (index == num)
+			if (index == usableIndex)
 			{
 				return items[i];
 			}
@@ -583,14 +583,14 @@ public class PlayerInventory : GameSave.IGameSaveMainObjectAuto, GameSave.IGameS
 
 	public int GetWorldInteractionCount(PlayerHandTriggerInventoryWorldInteraction worldInteraction)
 	{
-		int num = 0;
+		int usableCount = 0;
 		for (int i = 0; i < this.items.Count; i++)
 		{
 			if (worldInteraction.CanUseItem(this.items[i].itemPrefab))
 			{
-				num++;
+				usableCount++;
 			}
 		}
-		return num;
+		return usableCount;
 	}
 }

@@ -46,14 +46,14 @@ namespace ExtensionMethods
 			{
 				return -1;
 			}
-			float num = converter(list[0]);
+			float minValue = converter(list[0]);
 			for (int i = 1; i < list.Count; i++)
 			{
-				float num2 = converter(list[i]);
-				if (num2 < num)
+				float value = converter(list[i]);
+				if (value < minValue)
 				{
 					result = i;
-					num = num2;
+					minValue = value;
 				}
 			}
 			return result;
@@ -64,23 +64,23 @@ namespace ExtensionMethods
 		/// </summary>
 		public static T FindMinimum<T>(this List<T> list, ScalarConverter<T> converter) where T : class
 		{
-			T val = null;
+			T minItem = null;
 			if (list.Count == 0)
 			{
 				return null;
 			}
-			val = list[0];
-			float num = converter(val);
+			minItem = list[0];
+			float minValue = converter(minItem);
 			for (int i = 1; i < list.Count; i++)
 			{
-				float num2 = converter(list[i]);
-				if (num2 < num)
+				float value = converter(list[i]);
+				if (value < minValue)
 				{
-					val = list[i];
-					num = num2;
+					minItem = list[i];
+					minValue = value;
 				}
 			}
-			return val;
+			return minItem;
 		}
 
 		public static int FindMinimumIndex<T>(this List<T> list, ComparisonDelegate<T> comparer)
@@ -102,20 +102,20 @@ namespace ExtensionMethods
 
 		public static T FindMinimum<T>(this List<T> list, ComparisonDelegate<T> comparer) where T : class
 		{
-			T val = null;
+			T minItem = null;
 			if (list.Count == 0)
 			{
 				return null;
 			}
-			val = list[0];
+			minItem = list[0];
 			for (int i = 1; i < list.Count; i++)
 			{
-				if (comparer(list[i], val) < 0)
+				if (comparer(list[i], minItem) < 0)
 				{
-					val = list[i];
+					minItem = list[i];
 				}
 			}
-			return val;
+			return minItem;
 		}
 
 		public static void DebugAdd<T>(this List<T> list, T element)

@@ -157,8 +157,8 @@ namespace NativeJson
         {
             // Linear scan over the key block startRefId..startRefId+numRefs-1, which only holds
             // keys on a dict.
-            int num = numRefs;
-            for (int i = 0; i < num; i++)
+            int keyCount = numRefs;
+            for (int i = 0; i < keyCount; i++)
             {
                 var str = data.objects[startRefId + i].GetString(data.jsonStringData);
                 if (str.Equals(key))
@@ -177,8 +177,8 @@ namespace NativeJson
         /// <returns>the value</returns>
         public JsonObject GetValue(JsonData data, string key)
         {
-            int num = numRefs;
-            for (int i = 0; i < num; i++)
+            int keyCount = numRefs;
+            for (int i = 0; i < keyCount; i++)
             {
                 var str = data.objects[startRefId + i].GetString(data.jsonStringData);
                 if (str.Equals(key))
@@ -200,8 +200,8 @@ namespace NativeJson
         /// <returns>the value</returns>
         public bool TryGetValue(JsonData data, string key, out JsonObject obj)
         {
-            int num = numRefs;
-            for (int i = 0; i < num; i++)
+            int keyCount = numRefs;
+            for (int i = 0; i < keyCount; i++)
             {
                 var str = data.objects[startRefId + i].GetString(data.jsonStringData);
                 if (str.Equals(key))

@@ -107,8 +107,8 @@ namespace NativeJson
             else if (IsNumberChar(c))
             {
                 JsonObjectType ot;
-                double num = ReadNumber(out ot);
-                return new JsonObject(ot, num);
+                double number = ReadNumber(out ot);
+                return new JsonObject(ot, number);
             }
             else if (TryRead("true"))
             {
@@ -338,8 +338,8 @@ namespace NativeJson
 
         private static bool IsNumberChar(char c)
         {
-            bool num = ((c >= '0' && c <= '9') || c == '.' || c == '-' || c == '+' || c == 'e' || c == 'E');
-            return num;
+            bool isNumber = ((c >= '0' && c <= '9') || c == '.' || c == '-' || c == '+' || c == 'e' || c == 'E');
+            return isNumber;
         }
 
         private void SkipWhitespace()
