@@ -142,9 +142,9 @@ public class AudioManager : Singleton<AudioManager> {
 			sourceTrans = CurrentAudioListener.transform;
 		}
 		if (attachToSource) {
-			MasterAudio.PlaySound3DAtTransformAndForget(sType, sourceTrans);
+			MasterAudio.PlaySound3DFollowTransformAndForget(sType, sourceTrans);
 		} else {
-		    MasterAudio.PlaySound3DFollowTransformAndForget(sType, sourceTrans);
+		    MasterAudio.PlaySound3DAtTransformAndForget(sType, sourceTrans);
 		}
 	}
 

@@ -2,8 +2,7 @@ using UnityEngine;
 
 public partial class Quests : MonoBehaviour {
     /// <summary>
-    /// Subscribes to landing events in its constructor and never unsubscribes, so the handler lives
-    /// with the static event.
+    /// Subscribes to landing events in its constructor and unsubscribes in Cleanup.
     /// </summary>
     public class BirdArriveAtRequirement : QuestRequirement {
         Transform target;
@@ -19,6 +18,10 @@ public partial class Quests : MonoBehaviour {
         }
 
         public override bool IsComplete { get { return FlyingPetBrain.pet.LandedAt == target; } }
+
+        public override void Cleanup() {
+            FlyingPetBrain.OnLandedEvent -= OnLandedEvent;
+        }
 
         void OnLandedEvent (Transform landedAt) {
             if(landedAt == target) {

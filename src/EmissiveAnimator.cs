@@ -101,13 +101,14 @@ public class EmissiveAnimator : MonoBehaviour
     {
         if (index > -1 && index < animations.Length)
         {
+            // Enabled first, as OnEnable resets the time to the start.
+            enabled = true;
             // Replaying the current index resumes it rather than restarting.
             if (currentAnimIndex != index)
             {
                 currentAnimIndex = index;
                 currentTime = animations[index].randomStart ? Random.value : 0.0f;
             }
-            enabled = true;
         }
         else
         {

@@ -248,16 +248,24 @@ public class NavGraph3D : MonoBehaviour, ISerializationCallbackReceiver
         }
 
         /// <summary>
-        /// Descends into the first child containing the point; returns -1 when a node has no
-        /// containing child, including at a leaf.
+        /// Descends into the first child containing the point, down to a leaf (a node with no
+        /// children), whose index it returns; returns -1 when a node has children but none contains
+        /// the point.
         /// </summary>
         public int GetNodeAtPosition(Vector3 pos, NativeArray<CubeGraphNodeNative> graphNodes, NativeArray<int> childrenArr)
         {
             NativeSlice<int> children = GetMyChildren(childrenArr);
+            int nodeIndex = this.gridIndex;
             for (int i = 0; i < children.Length; i++)
-                if (children[i] != -1 && graphNodes[children[i]].ContainsPoint(pos))
-                    return graphNodes[children[i]].GetNodeAtPosition(pos, graphNodes, childrenArr);
-            return -1;
+            {
+                if (children[i] != -1)
+                {
+                    if (graphNodes[children[i]].ContainsPoint(pos))
+                        return graphNodes[children[i]].GetNodeAtPosition(pos, graphNodes, childrenArr);
+                    nodeIndex = -1;
+                }
+            }
+            return nodeIndex;
         }
 
         /// <summary>
@@ -378,7 +386,7 @@ public class NavGraph3D : MonoBehaviour, ISerializationCallbackReceiver
         public int GetNodeAtPosition(Vector3 pos, NavGraph3D ng3d)
         {
             if (children == null)
-                return -1;
+                return native.gridIndex;
             for (int i = 0; i < children.Length; i++)
             {
                 if (children[i] != -1 && ng3d.graphNodes[children[i]].ContainsPoint(pos))

@@ -1087,7 +1087,7 @@ public class PhysicsFlyManeuvers : FlyManeuversBase
         Vector3 flatAccel = accel.Flatten(0f);
         float yAccel = accel.y;
 
-        float flatAccelMag = flatAccel.magnitude / Time.fixedDeltaTime;
+        float flatAccelMag = flatAccel.magnitude;
         if (flatAccelMag > desiredAccelerationMagnitude)
         {
             flatAccel = accel.normalized * desiredAccelerationMagnitude;

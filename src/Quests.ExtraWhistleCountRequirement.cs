@@ -12,11 +12,14 @@ public partial class Quests : MonoBehaviour {
         public ExtraWhistleCountRequirement(int count, Quest myQuest) {
             this.myQuest = myQuest;
             this.count = count;
-            // Never unsubscribed, so the static event keeps this requirement alive.
             PlayerWhistle.OnWhistleBlow += OnWhistle;
         }
 
         public override bool IsComplete { get { return count <= PlayerWhistle.ExtraWhistleCount; } }
+
+        public override void Cleanup() {
+            PlayerWhistle.OnWhistleBlow -= OnWhistle;
+        }
 
         private void OnWhistle() {
             myQuest.CheckCompletion(null);

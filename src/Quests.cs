@@ -30,6 +30,17 @@ public partial class Quests : MonoBehaviour {
         instance = this;
     }
 
+    /// <summary>
+    /// Releases the requirements' event subscriptions, so the quests of an unloaded scene stop
+    /// checking.
+    /// </summary>
+    private void OnDestroy () {
+        if (instance != this) return;
+        for (int i = 0; i<allQuests.Count; i++) {
+            allQuests[i].requirements.ForEach(r => r.Cleanup());
+        }
+    }
+
     [ContextMenu("Check Completion")]
     public void TestCheckCompletion () {
         CheckCompletion();

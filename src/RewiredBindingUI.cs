@@ -800,8 +800,7 @@ public class RewiredBindingUI : PanelUIRoot.PanelUIBase, IExecInt
         // keyboard and mouse listen.
         if (gamepadMap == null && player.controllers.GetController(ControllerType.Joystick, primaryGamepadIndex) != null)
         {
-            // Adds the map to joystick 0 even though it is then fetched from primaryGamepadIndex.
-            player.controllers.maps.AddEmptyMap(ControllerType.Joystick, 0, actionCategory.tag, "Default");
+            player.controllers.maps.AddEmptyMap(ControllerType.Joystick, primaryGamepadIndex, actionCategory.tag, "Default");
             gamepadMap = player.controllers.maps.GetMap(ControllerType.Joystick, primaryGamepadIndex, actionCategory.tag, "Default");
         }
 

@@ -211,6 +211,43 @@ public class FalconTests
 		});
 	}
 
+	// The flight graph's octree lookup (NavGraph3D.cs): from the root cell, the managed and the native lookup both
+	// descend to the leaf cell that holds the point and answer that cell's index.
+	[Fact]
+	public void TheNavGraphLookupAnswersTheLeafCellHoldingThePoint()
+	{
+		var cells = new NavGraph3D.CubeGraphNodeClass[9];
+		var native = new Unity.Collections.NativeArray<NavGraph3D.CubeGraphNodeNative>(9, Unity.Collections.Allocator.Persistent);
+		var children = new Unity.Collections.NativeArray<int>(9 * NavGraph3D.childrenCount, Unity.Collections.Allocator.Persistent);
+		for (int i = 0; i < 9; i++)
+		{
+			Vector3 octant = new Vector3((i - 1) & 1, ((i - 1) >> 1) & 1, ((i - 1) >> 2) & 1) * 2f - Vector3.one;
+			cells[i] = new NavGraph3D.CubeGraphNodeClass { native = new NavGraph3D.CubeGraphNodeNative
+			{
+				gridIndex = i, position = i == 0 ? Vector3.zero : octant, halfExtent = i == 0 ? 2f : 1f
+			} };
+			native[i] = cells[i].native;
+		}
+		cells[0].children = new[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+		for (int c = 0; c < children.Length; c++) children[c] = c < 8 ? c + 1 : -1;
+		GameObject holder = new GameObject("NavGraph");
+		holder.SetActive(false);
+		NavGraph3D graph = holder.AddComponent<NavGraph3D>();
+		graph.graphNodes = cells;
+		try
+		{
+			Vector3 point = new Vector3(0.5f, -0.5f, 0.5f); // in the cell at (1, -1, 1), index 6
+			Assert.Equal(6, cells[0].GetNodeAtPosition(point, graph));
+			Assert.Equal(6, native[0].GetNodeAtPosition(point, native, children));
+		}
+		finally
+		{
+			native.Dispose();
+			children.Dispose();
+			Object.Destroy(holder);
+		}
+	}
+
 	static List<object> WhipTargets()
 	{
 		IEnumerable list = (IEnumerable)typeof(PlayerToolWhip).GetField("allWhipTargets", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);

@@ -87,4 +87,27 @@ public class HintAndEffectTests
 			EngineLoop.RunFrame();
 		}
 	}
+
+	// EmissiveAnimator: an animation with a random start, played on a stopped animator, starts part way through its
+	// gradient, not at its start (the enable that Play does reset the time after the random start was set).
+	[Fact]
+	public void ARandomStartAnimationPlayedOnAStoppedAnimatorStartsPartWay()
+	{
+		EmissiveAnimator animator = TestKit.Make<EmissiveAnimator>(a =>
+		{
+			TestKit.Set(a, "renderers", new Renderer[0]);
+			TestKit.Set(a, "animations", new[] { new EmissiveAnimator.EmissiveAnimation { name = "Glow", gradient = new Gradient(), duration = 10f, randomStart = true, loop = true } });
+		});
+		try
+		{
+			animator.enabled = false;
+			animator.Play("Glow");
+			Assert.True(animator.enabled);
+			Assert.NotEqual(0f, TestKit.Get<float>(animator, "currentTime"));
+		}
+		finally
+		{
+			Object.Destroy(animator.gameObject);
+		}
+	}
 }

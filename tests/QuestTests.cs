@@ -266,6 +266,28 @@ public class QuestTests
 		}
 	}
 
+	// The older Quests component's scene unloads: its quests no longer check when the whistle blows, so their actions
+	// don't run.
+	[Fact]
+	public void LegacyQuestsOfADestroyedComponentNoLongerCheck()
+	{
+		var target = new GameObject("T");
+		Quests quests = TestKit.Make<Quests>(q => TestKit.Set(q, "allQuests", new List<Quests.Quest>
+		{
+			LegacyQuest(target, LegacyRequirement(Quests.Quest.QuestRequirementData.RequirementType.EXTRAWHISTLECOUNT, 0))
+		}));
+		DestroyAll(quests);
+		try
+		{
+			typeof(PlayerWhistle).GetMethod("InternalOnWhistleBlow", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+			Assert.True(target.activeSelf);
+		}
+		finally
+		{
+			DestroyAll(target);
+		}
+	}
+
 	// The older Quests' BACKPACKITEMCOUNT counts every item the player carries, whatever its kind, as items come and go.
 	[Fact]
 	public void LegacyBackpackCountFollowsTheInventory()

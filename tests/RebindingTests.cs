@@ -95,15 +95,15 @@ public class RebindingTests : IDisposable
 	static string Text(BindingElementField field) => TestKit.Get<TextMeshPro>(field, "textMesh").text;
 
 	// The field is chosen (as a click on it does), its row waits five frames and starts the mappers, then the key is
-	// pressed and released on the keyboard.
-	static void Rebind(BindingElementField field, int key)
+	// pressed and released on the keyboard (or the button on the given controller).
+	static void Rebind(BindingElementField field, int key, Controller controller = null)
 	{
 		((IExec)field).Execute();
 		EngineLoop.RunFrames(7);
-		Keyboard keyboard = ReInput.players.GetPlayer(0).controllers.Keyboard;
-		keyboard.SetButton(key, true);
+		controller = controller ?? ReInput.players.GetPlayer(0).controllers.Keyboard;
+		controller.SetButton(key, true);
 		EngineLoop.RunFrame();
-		keyboard.SetButton(key, false);
+		controller.SetButton(key, false);
 		EngineLoop.RunFrame();
 	}
 
@@ -121,6 +121,29 @@ public class RebindingTests : IDisposable
 		ControllerMap keyboardMap = panel.player.controllers.maps.GetMap(ControllerType.Keyboard, 0, "Default", "Default");
 		ActionElementMap binding = Assert.Single(keyboardMap.ElementMapsWithAction(Jump)); // K took J's place
 		Assert.Equal('k', binding.elementIdentifierId);
+	}
+
+	// With the second of two gamepads chosen, which has no map for the category yet, the panel makes that gamepad's
+	// map and a button pressed on it becomes the action's binding there.
+	[Fact]
+	public void AButtonOnTheChosenSecondGamepadBecomesTheActionsBinding()
+	{
+		var pads = new[] { new Joystick("Pad A", Guid.NewGuid()), new Joystick("Pad B", Guid.NewGuid()) };
+		foreach (Joystick pad in pads) ReInput.controllers.ConnectJoystick(pad);
+		try
+		{
+			panel = MakePanel();
+			panel.SetPrimaryGamepadIndex(1);
+			Rebind(JumpField(panel), 3, pads[1]);
+
+			ControllerMap padMap = panel.player.controllers.maps.GetMap(ControllerType.Joystick, pads[1].id, "Default", "Default");
+			Assert.NotNull(padMap);
+			Assert.Equal(3, Assert.Single(padMap.ElementMapsWithAction(Jump)).elementIdentifierId);
+		}
+		finally
+		{
+			foreach (Joystick pad in pads) ReInput.controllers.DisconnectJoystick(pad);
+		}
 	}
 
 	[Fact]
